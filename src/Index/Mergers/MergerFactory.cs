@@ -1,0 +1,80 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using Zendarel.Analysis;
+
+namespace Zendarel.Index.Mergers
+{
+    /// <summary>
+    /// BHSIndexMerger,BufferedIndexMerger、DocumentMerger,
+    /// IndexMerger、KeyMerger、SequenceMergerのインスタンスを生成します。
+    /// </summary>
+    static class MergerFactory
+    {
+        /// <summary>
+        /// Every method returns a new instance; nothing is cached or shared between callers.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IBHSIndexMerger CreateBHSIndexMerger(IFormatter formatter)
+        {
+            IBHSIndexMerger merger = new BHSIndexMerger(formatter);
+            return merger;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IBufferedIndexMerger CreateBufferedIndexMerger(IFormatter formatter)
+        {
+            IBufferedIndexMerger merger = new BufferedIndexMerger(formatter);
+            return merger;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IDocumentMerger CreateDocumentMerger(IFormatter formatter)
+        {
+            IDocumentMerger merger = new DocumentMerger(formatter);
+            return merger;
+        }
+
+        /// <summary>
+        /// The key merger is the only one built without a formatter.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IKeyMerger CreateKeyMerger()
+        {
+            IKeyMerger merger = new KeyMerger();
+            return merger;
+        }
+
+        /// <summary>
+        /// Leaves the choice of formatters to IndexMerger.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IIndexMerger CreateIndexMerger(IAnalyzer analyzer)
+        {
+            IIndexMerger merger = new IndexMerger(analyzer);
+            return merger;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IIndexMerger CreateIndexMerger(IAnalyzer analyzer,
+            IFormatter docFormatter,
+            IFormatter indexDocInfoFormatter,
+            IFormatter sequenceDocInfoFormatter)
+        {
+            // All three formatters have the same type, so argument order alone decides which one
+            // handles documents, index document info and sequence document info.
+            IIndexMerger merger = new IndexMerger(analyzer,
+                docFormatter, indexDocInfoFormatter, sequenceDocInfoFormatter);
+            return merger;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ISequenceMerger CreateSequenceMerger(IFormatter formatter)
+        {
+            ISequenceMerger merger = new SequenceMerger(formatter);
+            return merger;
+        }
+
+    }
+
+}
