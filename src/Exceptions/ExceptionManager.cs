@@ -7,6 +7,11 @@ namespace Zendarel.Exceptions
         private static IExceptionLogger _Logger = null;
         public static IExceptionLogger Logger { set { _Logger = value; } }
 
+        public static void Publish(Exception ex)
+        {
+            Publish(ex, ExceptionPublishWays.Default);
+        }
+
         /// <summary>
         /// Flags can be combined. They run as print, log, pause, then throw, so throwing never
         /// skips the other chosen steps.

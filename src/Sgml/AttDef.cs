@@ -1,0 +1,6 @@
+namespace Zendarel.Sgml
+{
+	internal class AttDef {
+	    internal string Default;             // default value from the DTD
+	}
+}
