@@ -59,7 +59,7 @@ namespace Zendarel.Controls
         /// <summary>
         /// CSS class for highlight only
         /// </summary>
-        const string JQUERY_SELECTED_CLASS = "zendarel_highlight_div";
+        internal const string JQUERY_SELECTED_CLASS = "zendarel_highlight_div";
 
         /// <summary>
         /// If true, WebBrowser will not report the errors encountered while navigating.
@@ -462,11 +462,11 @@ namespace Zendarel.Controls
                     }
                 }
 
-                RaiseLogEventHandlerLog("Selected elements. found:{0} selector:{1}.", context == null ? 0 : 1, jQueryExpression);
+                RaiseLogEventHandlerLog("Selected elements. found:{0} selector:{1}.", context == null || context.IsEmpty() ? 0 : 1, jQueryExpression);
             }
             catch (Exception ex)
             {
-                RaiseLogEventHandlerLog("Selected elements. found:{0} selector:{1}.", ex.Message, jQueryExpression);
+                RaiseLogEventHandlerLog("Selected elements. error:{0} selector:{1}.", ex.Message, jQueryExpression);
 
                 if (OnError != null)
                 {

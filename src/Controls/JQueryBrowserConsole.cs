@@ -135,6 +135,7 @@ namespace Zendarel.Controls
 			// 
 			// jQueryBrowser
 			// 
+			this.jQueryBrowser.Url = new System.Uri("about:blank", System.UriKind.Absolute);
 			this.jQueryBrowser.CurrentElement = null;
 			this.jQueryBrowser.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.jQueryBrowser.HighlightEnabled = true;
@@ -144,7 +145,6 @@ namespace Zendarel.Controls
 			this.jQueryBrowser.Name = "jQueryBrowser";
 			this.jQueryBrowser.Size = new System.Drawing.Size(842, 359);
 			this.jQueryBrowser.TabIndex = 0;
-			this.jQueryBrowser.Url = new System.Uri("about:blank", System.UriKind.Absolute);
 			// 
 			// textBox
 			// 

@@ -238,7 +238,7 @@ namespace BRIDAVAN.Products.SpiderShell
                 Logger.Log(string.Empty, BRIDAVAN.Products.SpiderStudio.DML.LogType.Info);
                 Logger.Log("正在采集" + keyword + "百度搜索内容", BRIDAVAN.Products.SpiderStudio.DML.LogType.Info);
 
-                Default.Navigate("https://www.baidu.com/s?ie=UTF-8&wd=" + ToHex(keyword) + "&pn=0");
+                Default.Navigate("https://www.baidu.com/s?ie=gb2312&wd=" + ToHex(keyword) + "&pn=0");
                 Default.Ready(timeout);
 
                 nodes = Default.SelectNodes("#content_left .c-container");
@@ -361,7 +361,7 @@ namespace BRIDAVAN.Products.SpiderShell
 
                         if ((!checkNode.Text().Contains("小时前")) && !checkNode.Text().Contains("小时之前"))
                         {
-                            dateNode = item.SelectSingleNode(@". __bubble.intro");
+                            dateNode = item.SelectSingleNode(@".__bubble.intro");
 
                             title = linkNode.Text();
                             title = FormatString(title);
@@ -505,9 +505,9 @@ namespace BRIDAVAN.Products.SpiderShell
                         
                         dateNode = item.SelectSingleNode(@".date");
                         // The recency marker is the element following the date, not a child of the
-                        // item.
+                        // item; an item without one is kept.
                         checkNode = dateNode.Next();
-                        if ((!checkNode.Text().Contains("小时前")) && !checkNode.Text().Contains("小时之前"))
+                        if (checkNode == null || ((!checkNode.Text().Contains("小时前")) && !checkNode.Text().Contains("小时之前")))
                         {
 
                             title = linkNode.Text();
