@@ -16,6 +16,8 @@ namespace Zendarel.SpaceManagement
         public const int InitPageCount = 10000;           //初始磁盘块数
         public const int BitArrayCapacity = 2*1024*1024;  //位图占用空间
         public const int PageCapacity = 4 * 1024;         //磁盘块大小
+        /// <summary>Pages the bitmap page at offset 0 covers: 513.</summary>
+        public const int BitmapPageCount = (BitPage.HeaderSize + BitArrayCapacity + PageCapacity - 1) / PageCapacity;
 
 
         private Stream _dataStream;
@@ -42,6 +44,7 @@ namespace Zendarel.SpaceManagement
         public bool CanRead { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanRead; } }
         public bool CanSeek { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanSeek; } }
         public bool CanWrite { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanWrite; } }
+        internal Stream DataStream { get { return _dataStream; } }
         public long StreamLength { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.Length; } }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public ISpaceBlock Allocate(int size)
