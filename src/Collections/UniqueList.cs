@@ -26,6 +26,14 @@ namespace Zendarel.Collections
         #endregion
 
         #region """构造函数"""
+        /// <summary>
+        /// Without a UniqueField, Add refuses every item until one is named.
+        /// </summary>
+        public UniqueList()
+        {
+            _dict = new Dictionary<Object, Object>();
+        }
+
         public UniqueList(String uniqueField)
         {
             _dict = new Dictionary<Object, Object>();

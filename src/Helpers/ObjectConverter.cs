@@ -88,7 +88,7 @@ namespace Zendarel.Helpers
                     buffer = BitConverter.GetBytes((float)value); ;
                     newStream.Write(buffer, 0, buffer.Length);
                 }
-                else if (value is int[])
+                else if (value.GetType() == typeof(int[]))
                 {
                     newStream.WriteByte(4);//标记它为【int[]】
                     int[] data = value as int[];
@@ -118,7 +118,7 @@ namespace Zendarel.Helpers
                     buffer = BitConverter.GetBytes((uint)value);
                     newStream.Write(buffer, 0, buffer.Length);
                 }
-                else if (value is long[])
+                else if (value.GetType() == typeof(long[]))
                 {
                     newStream.WriteByte(6);//标记它为【long[]】
                     long[] data = value as long[];
@@ -148,7 +148,7 @@ namespace Zendarel.Helpers
                     buffer = BitConverter.GetBytes((ulong)value);
                     newStream.Write(buffer, 0, buffer.Length);
                 }
-                else if (value is short[])
+                else if (value.GetType() == typeof(short[]))
                 {
                     newStream.WriteByte(8);//标记它为【short[]】
                     short[] data = value as short[];
