@@ -61,9 +61,11 @@ namespace Zendarel.SpaceManagement
                     // Only the in-memory bitmap changes here. It reaches the stream on Flush.
                     _bitArray[index] = true;
 
-                    BitPage page = new BitPage(index, _dataStream);
+                    BitPage page = new BitPage((long)index * PageCapacity, _dataStream);
                     page.IsUsed = true;
                     page.Size = 0;
+                    page.Capacity = PageCapacity - BitPage.HeaderSize;
+                    page.Next = -1;
 
                     // Pages are doubly linked. The first page's Last is -1, and each page's Next
                     // is set when its successor is created.
@@ -124,8 +126,9 @@ namespace Zendarel.SpaceManagement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public void Clear()
         {
             // Only the in-memory bitmap is reset. Page contents stay in the stream, and the change
-            // is written on the next Flush.
+            // is written on the next Flush. The bitmap page's own pages stay used.
             _bitArray.SetAll(false);
+            ReserveBitmapPages();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public void Close()
         {
@@ -174,6 +177,12 @@ namespace Zendarel.SpaceManagement
 
             // The bitmap is not written here. It first reaches the stream on Flush.
             _bitArray = new BitArray(InitPageCount);
+            ReserveBitmapPages();
+        }
+        void ReserveBitmapPages()
+        {
+            for (int i = 0; i < BitmapPageCount; i++)
+                _bitArray[i] = true;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Load()
         {

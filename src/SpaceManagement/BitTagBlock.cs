@@ -16,6 +16,10 @@ namespace Zendarel.SpaceManagement
 
         public BitTagBlock(BitPage firstPage)
         {
+            _Pages = new List<BitPage> { firstPage };
+            while (_Pages[_Pages.Count - 1].Next >= 0)
+                _Pages.Add(new BitPage(_Pages[_Pages.Count - 1].Next, firstPage.Stream));
+            _Head = new BitTagBlockHead(_Pages);
         }
 
         #region ISpaceBlock 成员
@@ -71,6 +75,8 @@ namespace Zendarel.SpaceManagement
 
         public byte[] GetData(int index, int length)
         {
+            if (length > Header.Size - index)
+                length = Header.Size - index;
             byte[] data = new byte[length];
             int offset = 0;
             foreach (BitPage page in _Pages)
@@ -79,10 +85,11 @@ namespace Zendarel.SpaceManagement
                 {
                     index -= page.Size;
                 }
-                else if (offset + page.Size > length)
+                else if (offset + page.Size - index > length)
                 {
-                    page.GetData(0, length - offset).CopyTo(data, offset);
+                    page.GetData(index, length - offset).CopyTo(data, offset);
                     offset = length;
+                    index = 0;
                 }
                 else
                 {
@@ -160,11 +167,6 @@ namespace Zendarel.SpaceManagement
 
                         page.SetData(bts);
                     }
-
-                    // Stops once everything has been written, so the pages after that are not
-                    // touched.
-                    if (length == 0)
-                        break;
                 }
             }
         }

@@ -51,8 +51,10 @@ namespace Zendarel.SpaceManagement
         {
             get 
             {
-                byte[] data = null;
-                return BitConverter.ToInt32(data, 0);
+                int capacity = 0;
+                foreach (BitPage page in _Pages)
+                    capacity += page.Capacity;
+                return capacity;
             }
         }
 
@@ -60,8 +62,10 @@ namespace Zendarel.SpaceManagement
         {
             get 
             {
-                byte[] data = null;
-                return BitConverter.ToInt32(data, 0);
+                int size = 0;
+                foreach (BitPage page in _Pages)
+                    size += page.Size;
+                return size;
             }
         }
 
