@@ -237,8 +237,7 @@ namespace Zendarel.Collections
                         // Stops the parser from fetching external entities or DTDs.
                         xmldoc.XmlResolver = null;
                         xmldoc.LoadXml(strinfo);
-                        // Both values are parsed as int, so FileSize comes back as a whole number.
-                        m_FileSize = int.Parse(xmldoc.SelectSingleNode(@"CLASS/FileSize").InnerText);
+                        m_FileSize = double.Parse(xmldoc.SelectSingleNode(@"CLASS/FileSize").InnerText);
                         m_UnitSize = int.Parse(xmldoc.SelectSingleNode(@"CLASS/UnitSize").InnerText);
                     }
                 }

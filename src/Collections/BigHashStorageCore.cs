@@ -405,6 +405,11 @@ namespace Zendarel.Collections
 							if(pos == start)
 								break;
 						}
+						// A removed slot (flag 2) takes a write, but a search steps over it.
+						else if(action == "SEARCHFORWRITE")
+							return pos;
+						else if((pos = (pos+1) % m_capacity) == start)
+							break;
 					} while (true);
 				}
 				return -1;
@@ -464,6 +469,10 @@ namespace Zendarel.Collections
 							if(pos == start)
 								break;
 						}
+						else if(action == "SEARCHFORWRITE")
+							return pos;
+						else if((pos = (pos+1) % m_capacity) == start)
+							break;
 					} while (true);
 				}
 				return -1;
@@ -750,7 +759,7 @@ namespace Zendarel.Collections
 					if(m_valSpaceIndex.CanSeek && m_valSpaceIndex.CanWrite)
 						WriteList();
 					// Save infomation of storage
-					if(m_keySpaceIndex.CanSeek && m_valSpaceIndex.CanWrite)
+					if(m_keySpaceIndex.CanSeek && m_keySpaceIndex.CanWrite)
 						SaveInfo();
 
 					// Flush all storages
@@ -906,10 +915,10 @@ namespace Zendarel.Collections
 				if(iPos >= 0) 
 				{
 					byte[] buf = ReadHashItem(iPos);
-					// Clearing the flag is enough to free the slot. The old hashes and pointers
-					// stay in the bytes but are ignored, and the pointers are still read from this
-					// buffer below.
-					buf[0] = 0;
+					// Flag 2 frees the slot and keeps the probe chain going past it. The old hashes
+					// and pointers stay in the bytes but are ignored, and the pointers are still read
+					// from this buffer below.
+					buf[0] = 2;
 
 					//Release current space
 					m_valSpaceManager.Release(BitConverter.ToInt64(buf, VALUE_POINTER_FLAG));

@@ -59,7 +59,7 @@ namespace Zendarel.Collections
                 if (m_index < m_self.m_BHSList.Count)
                 {
                     m_ide = m_self.m_BHSList[m_index].GetEnumerator();
-                    return m_ide.MoveNext();
+                    return MoveNext();
                 }
                 else
                 {

@@ -34,7 +34,7 @@ namespace Zendarel.Collections
         /// 清空队列
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Clear()
+        public override void Clear()
         {
             this.innerList.Clear();
         }
@@ -45,7 +45,7 @@ namespace Zendarel.Collections
         /// <param name="value">对象实例</param>
         /// <returns>如果存在则返回true</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool Contains(object value)
+        public override bool Contains(object value)
         {
             return this.innerList.Contains(value);
         }
@@ -56,7 +56,7 @@ namespace Zendarel.Collections
         /// <param name="array">数组</param>
         /// <param name="index">索引</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void CopyTo(Array array, int index)
+        public override void CopyTo(Array array, int index)
         {
             this.innerList.CopyTo(array, index);
         }
@@ -66,7 +66,7 @@ namespace Zendarel.Collections
         /// </summary>
         /// <returns>迭代器实例</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public IEnumerator GetEnumerator()
+        public override IEnumerator GetEnumerator()
         {
             return this.innerList.GetEnumerator();
         }
@@ -75,7 +75,7 @@ namespace Zendarel.Collections
         /// 获取队列中存储的对象
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object[] ToArray()
+        public override object[] ToArray()
         {
             object[] array = new object[this.Count];
             this.innerList.CopyTo(array, 0);
@@ -87,7 +87,7 @@ namespace Zendarel.Collections
         /// </summary>
         /// <returns>对象实例</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object Dequeue()
+        public override object Dequeue()
         {
             var obj = this.innerList[0];
             this.innerList.RemoveAt(0);
@@ -99,7 +99,7 @@ namespace Zendarel.Collections
         /// </summary>
         /// <param name="value">对象实例</param>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Enqueue(object value)
+        public override void Enqueue(object value)
         {
             this.innerList.Add(value);
         }
@@ -107,7 +107,7 @@ namespace Zendarel.Collections
         /// <summary>
         /// 获取队列中对象的数量
         /// </summary>
-        public int Count
+        public override int Count
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
@@ -119,7 +119,7 @@ namespace Zendarel.Collections
         /// </summary>
         /// <returns>对象实例</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object Peek()
+        public override object Peek()
         {
             return this.innerList[0];
         }

@@ -454,7 +454,7 @@ namespace Zendarel.IO
             {
                 throw new Exceptions.ZendarelIOException("非法路径");
             }
-            Stream _Stream = Open("\\~" + dirname);
+            Stream _Stream = Open2("\\~" + dirname);
             return new LogicDirectory(_Stream);
         }
 

@@ -235,6 +235,7 @@ namespace Zendarel.IO
                 {
                     long addLength = value - Info.Length;
                     long filepos = position;
+                    position = Info.Length;
                     while (addLength > 0)
                     {
                         if (addLength >= zero_buffer.Length)
@@ -270,7 +271,7 @@ namespace Zendarel.IO
                             byte[] newdata = b.GetData(0, (int)length);
                             b.SetData(newdata);
                             Info.Length = value;
-                            return;
+                            length = 0;
                         }
                         else
                         {

@@ -141,12 +141,12 @@ namespace Zendarel.SpaceManagement
 				throw new Exception("空间块已经释放，不能进行操作");
 			}
 
-			mHead.Size = data.Length;
-
 			if (data.Length > mHead.Capacity)
 			{
 				throw new ArgumentOutOfRangeException("数据区容量不足");
 			}
+
+			mHead.Size = data.Length;
 
 			long space = 0;
 			lock (mStream)

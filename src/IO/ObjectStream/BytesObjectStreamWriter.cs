@@ -62,7 +62,7 @@ namespace Zendarel.IO.ObjectStream
         /// <param name="value">指定的对象</param>
         /// <returns>
         /// 写成功时返回写入的字节数；
-        /// 容量不足时返回超出的字节数
+        /// 容量不足时返回超出的字节数的负值
         /// </returns>
         public int Write(object value)
         {
@@ -70,8 +70,8 @@ namespace Zendarel.IO.ObjectStream
             // Room is needed for the 4-byte length prefix as well as the payload.
             if (this._position + _bytes.Length + 4 > this._buffer.Length)
             {
-                // Nothing is written here; position 90, 20 bytes and a 100-byte buffer return 22.
-                return (this._position + _bytes.Length + 4) - this._buffer.Length + 8;
+                // Nothing is written here; position 90, 20 bytes and a 100-byte buffer return -22.
+                return -((this._position + _bytes.Length + 4) - this._buffer.Length + 8);
             }
             BitConverter.GetBytes(_bytes.Length).CopyTo(this._buffer, this._position);
             this._position += 4;
