@@ -105,10 +105,10 @@ namespace Zendarel.Analysis.Analyzers
             this.ToLowerCase = true;
             this.WordMaxLength = 10;
 
-            // Accepts runs of CJK unified ideographs or ASCII letters, or digit groups such as
-            // "1,000".
+            // Accepts runs of CJK unified ideographs or ASCII letters, or runs of digits (the
+            // paragraph stage already cuts at ',' and '.').
             this.SentenceAcceptExpr =
-                @"((\p{IsCJKUnifiedIdeographs}|[a-zA-Z])+)|(\d+(,|.)?)(\d+)+";               
+                @"((\p{IsCJKUnifiedIdeographs}|[a-zA-Z])+)|\d+([,.]\d+)*";               
         }
 
         #endregion
