@@ -52,6 +52,14 @@ namespace Zendarel.Documents
         }
 
         /// <summary>
+        /// 문서의 필드 명에 따른 필드 (대소문자 구분), 없으면 null
+        /// </summary>
+        public Field GetField(string fieldname)
+        {
+            return this[fieldname];
+        }
+
+        /// <summary>
         /// 문서의 필드 명이 존재하는 지 체크한다.
         /// </summary>
         /// <param name="fieldname">문서의 필드 명</param>
@@ -170,7 +178,7 @@ namespace Zendarel.Documents
                 }
                 else
                 {
-                    row[field.Name] = field.Value.ToString();
+                    row[field.Name] = Convert.ToString(field.Value);
                 }
             }
             table.Rows.Add(row);
@@ -269,10 +277,10 @@ namespace Zendarel.Documents
                 XmlDocument xmldoc = new XmlDocument();
                 // With no resolver, external DTDs and entities are not fetched while loading.
                 xmldoc.XmlResolver = null;
-                // A string ending in ".xls" (in any case) is loaded as a file path rather than
+                // A string ending in ".xml" (in any case) is loaded as a file path rather than
                 // parsed as XML text. ValidateXmlData makes the same test, so the two must stay in
                 // step.
-                if (xml.ToLower().EndsWith(".xls"))
+                if (xml.ToLower().EndsWith(".xml"))
                 {
                     xmldoc.Load(xml);
                 }
@@ -290,16 +298,17 @@ namespace Zendarel.Documents
 
                     foreach (XmlNode xmlNodeField in xmlNodeDoc.ChildNodes)
                     {
-                        // Each field element needs both name and type attributes. If either is
-                        // missing, the exception is caught below and rethrown as
-                        // ZendarelDocbaseException.
+                        // Each field element needs a name attribute. If it is missing, the exception
+                        // is caught below and rethrown as ZendarelDocbaseException. A field without
+                        // a type attribute was written with a null value.
                         string name = xmlNodeField.SelectSingleNode("@name").Value;
-                        string type = xmlNodeField.SelectSingleNode("@type").Value;
+                        XmlNode type = xmlNodeField.SelectSingleNode("@type");
+                        XmlNode attribute = xmlNodeField.SelectSingleNode("@attribute");
                         string value = xmlNodeField.InnerText;
 
-                        object objValue = ParseFieldValue(type, value);
+                        object objValue = type == null ? null : ParseFieldValue(type.Value, value);
 
-                        Field field = new Field(name, objValue);
+                        Field field = new Field(name, objValue, attribute == null ? 0 : (FieldAttributes)Enum.Parse(typeof(FieldAttributes), attribute.Value));
 
                         doc.Fields.Add(field);
                     }
@@ -321,32 +330,30 @@ namespace Zendarel.Documents
         {
             try
             {
-                XmlTextReader reader;
-                if (xml.ToLower().EndsWith(".xls"))
-                {
-                    reader = new XmlTextReader(xml);
-                }
-                else
-                {
-                    System.IO.StringReader sr = new System.IO.StringReader(xml);
-                    reader = new XmlTextReader(sr);
-                }
-                reader.XmlResolver = null;
-
-                XmlValidatingReader validator = new XmlValidatingReader(reader);
-                validator.XmlResolver = null;
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.XmlResolver = null;
                 // The schema is added with an empty target namespace, so the document elements
                 // must have no namespace.
-                validator.Schemas.Add(string.Empty, System.Xml.XmlReader.Create(AssemblyHelper.GetStream(typeof(Zendarel.Documents.Document), "Documents.Document.xsd")));
-                validator.ValidationType = ValidationType.Schema;
+                settings.Schemas.Add(string.Empty, System.Xml.XmlReader.Create(AssemblyHelper.GetStream(typeof(Zendarel.Documents.Document), "Documents.Document.xsd")));
+                settings.ValidationType = ValidationType.Schema;
 
-                validator.ValidationEventHandler += new ValidationEventHandler((object sender, ValidationEventArgs args) =>
+                settings.ValidationEventHandler += new ValidationEventHandler((object sender, ValidationEventArgs args) =>
                 {
                     // Any warning or error aborts validation. The exception thrown here surfaces
                     // from Read and is caught below.
                     if(args.Severity == XmlSeverityType.Warning || args.Severity == XmlSeverityType.Error) 
                         throw new ZendarelDocbaseException("XML 문서가 유효성 체크에 실패하였습니다.");
                 });
+
+                XmlReader validator;
+                if (xml.ToLower().EndsWith(".xml"))
+                {
+                    validator = XmlReader.Create(xml, settings);
+                }
+                else
+                {
+                    validator = XmlReader.Create(new System.IO.StringReader(xml), settings);
+                }
 
                 // Validation only happens as the reader advances, so the whole input must be read
                 // to the end.
@@ -355,7 +362,7 @@ namespace Zendarel.Documents
                     string n = validator.Name;
                 }
 
-                reader.Close();
+                validator.Close();
             }
             catch (Exception ex)
             {
@@ -373,10 +380,10 @@ namespace Zendarel.Documents
             if (value == "") return "";
             
             if (type == "ipaddress") return IPAddress.Parse(value);
-            if (type == "int") return int.Parse(value);
+            if (type == "int32") return int.Parse(value);
             // Parsing uses the current culture, as ToString did when writing. Decimal and date
             // text only round-trip if the culture is the same.
-            if (type == "float") return float.Parse(value);
+            if (type == "single") return float.Parse(value);
             if (type == "double") return double.Parse(value);
             if (type == "datetime") return DateTime.Parse(value);
             if (type == "uri") return new Uri(value);

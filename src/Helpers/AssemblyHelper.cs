@@ -79,9 +79,12 @@ namespace Zendarel.Helpers
             {
                 Assembly assemb = type.Assembly;
                 Stream stream = assemb.GetManifestResourceStream(name);
-                resources.Add(key, stream);
+                MemoryStream bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                resources.Add(key, bytes.ToArray());
             }
-            return (Stream)resources[key];
+            //缓存字节，每次返回新的流：读过的流停在末尾
+            return new MemoryStream((byte[])resources[key]);
         }
 
         /// <summary>

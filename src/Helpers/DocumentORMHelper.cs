@@ -47,13 +47,13 @@ namespace Zendarel.Helpers
 
             foreach (Field item in doc.Fields)
             {
-                sb.AppendLine(string.Format(",	{0} {1} ", item.Name, GetTypestring(item.Value.GetType())));
+                sb.AppendLine(string.Format(",	{0} {1} ", item.Name, item.Value == null ? string.Empty : GetTypestring(item.Value.GetType())));
                 sb.AppendLine(string.Format(",	{0}_attrib INTEGER DEFAULT 0 ", item.Name));
             }
 
             if (pkFields != null && pkFields.Length > 0)
             {
-                sb.Append(",	PRIMARY KEY(");
+                sb.Append(",	UNIQUE(");
                 foreach (string pkField in pkFields)
                 {
                     sb.Append(string.Format("{0},", pkField));
@@ -98,7 +98,7 @@ namespace Zendarel.Helpers
                 cmd.Parameters.Clear();
                 int index = 0;
 
-                sb.AppendLine(string.Format("INSERT INTO {0} VALUES( ", table));
+                sb.AppendLine(string.Format("INSERT INTO {0} VALUES( NULL, NULL, ", table));
 
                 foreach (Field item in doc.Fields)
                 {
@@ -107,7 +107,7 @@ namespace Zendarel.Helpers
                     param.Value = Convert.ToString(item.Value);
                     cmd.Parameters.Add(param);
 
-                    sb.AppendFormat("@p{0}, {1},", index, item.Attribute);
+                    sb.AppendFormat("@p{0}, {1},", index, (int)item.Attribute);
                     index++;
                 }
                 sb.Remove(sb.Length - 1, 1); // 删除最后一个 ，

@@ -257,7 +257,7 @@ namespace Zendarel.Index.Accessors
                             ITokenStream stream = _analyzer.GetTokenStream(field);
                             try
                             {
-                                while (stream.Next())
+                                while (stream != null && stream.Next())
                                 {
                                     DeleteIndexDoc(bhs, stream.Current.Keyword, doc.Id);
                                     _isDirty = true;

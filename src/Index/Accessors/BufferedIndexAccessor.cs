@@ -222,7 +222,7 @@ namespace Zendarel.Index.Accessors
                 // their stored entries and positions. New keywords are collected here and merged
                 // once the stream ends. Non-analysed fields are not touched by this method.
                 IDictionary<string, List<IndexDocInfo>> newEntries = (IDictionary<string, List<IndexDocInfo>>) new Dictionary<string, List<IndexDocInfo>>();
-                while (tokenStream.Next())
+                while (tokenStream != null && tokenStream.Next())
                 {
                   if (!fieldIndex.ContainsKey(tokenStream.Current.Keyword))
                   {
@@ -281,7 +281,7 @@ namespace Zendarel.Index.Accessors
               ITokenStream tokenStream = this._analyzer.GetTokenStream(field);
               try
               {
-                while (tokenStream.Next())
+                while (tokenStream != null && tokenStream.Next())
                 {
                   this.DeleteDoc(index, tokenStream.Current.Keyword, doc.Id);
                   this._indexModified = true;

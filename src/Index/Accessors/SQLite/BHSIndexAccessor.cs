@@ -234,7 +234,7 @@ namespace Zendarel.Index.Accessors.SQLite
                         {
                             using ( ITokenStream stream = m_Analyzer.GetTokenStream( field ) )
                             {
-                                while( stream.Next() )
+                                while( stream != null && stream.Next() )
                                 {
                                     this.DeleteKeywordDocIndex( ibhs, stream.Current.Keyword, doc.Id );
                                     m_neverFlushed = true;

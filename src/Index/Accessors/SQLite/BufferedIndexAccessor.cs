@@ -135,7 +135,7 @@ namespace Zendarel.Index.Accessors.SQLite
                             using (ITokenStream ts = _analyzer.GetTokenStream(field))
                             {
                                 int positionIndex = 0;
-                                while (ts.Next())
+                                while (ts != null && ts.Next())
                                 {
                                     if (currentCache.ContainsKey(ts.Current.Keyword))
                                     {
@@ -229,7 +229,7 @@ namespace Zendarel.Index.Accessors.SQLite
 								// check below and lose its position.
 								var newCache = new Dictionary<string, List<IndexDocInfo>>();
 
-                                while (ts.Next())
+                                while (ts != null && ts.Next())
                                 {
                                     // Only keywords absent from the field's index are added.
                                     // Entries for keywords already present are left exactly as
@@ -293,7 +293,7 @@ namespace Zendarel.Index.Accessors.SQLite
                             // its entries are not found.
                             using (ITokenStream ts = _analyzer.GetTokenStream(field))
                             {
-                                while (ts.Next())
+                                while (ts != null && ts.Next())
                                 {
                                     DeleteOneKeyword(currentCache, ts.Current.Keyword, doc.Id);
                                     _hasChanged = true;
