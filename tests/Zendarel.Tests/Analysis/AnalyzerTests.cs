@@ -38,5 +38,14 @@ namespace Zendarel.Tests.Analysis
             Assert.Equal(new[] { "我@0", "爱@1", "北京@2", "天安门@4", "iphone@9", "15@16", "于@19", "10@20", "月@22", "1@23", "日@24", "上市@25" },
                 Words(Create(type), "我爱北京天安门, iPhone 15 于10月1日上市"));
         }
+
+        [Fact]
+        public void FiltersDropMatchingWords()
+        {
+            StandardAnalyzer analyzer = Create(WordProcessType.Forward);
+            analyzer.FilterExpr = @"^\d+$";
+            analyzer.FilterDict = new System.Collections.Hashtable { { "爱", null } };
+            Assert.Equal(new[] { "我@0", "北京@2", "iphone@5" }, Words(analyzer, "我爱北京 iPhone 15"));
+        }
     }
 }
