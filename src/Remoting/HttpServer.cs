@@ -4,7 +4,7 @@ namespace Zendarel.Remoting
     using System.Collections;
     using System.Runtime.Remoting;
     using System.Runtime.Remoting.Channels;
-    using System.Runtime.Remoting.Channels.Tcp;
+    using System.Runtime.Remoting.Channels.Http;
     using System.Runtime.Serialization.Formatters;
     using Zendarel.Exceptions;
 
@@ -18,7 +18,7 @@ namespace Zendarel.Remoting
         private static Object objLock = new Object();
 
         /// <summary>
-        /// Canal TCP onde o servidor ira funcionar
+        /// Canal HTTP onde o servidor ira funcionar
         /// </summary>
         private static IChannel canal = null;
 
@@ -54,7 +54,7 @@ namespace Zendarel.Remoting
             {
                 if (canal != null)
                 {
-                    throw new ZendarelRemotingException("Canal TCP Ja Inicializado");
+                    throw new ZendarelRemotingException("Canal HTTP Ja Inicializado");
                 }
 
                 if (ChannelServices.GetChannel("http") != null)
@@ -74,7 +74,7 @@ namespace Zendarel.Remoting
 
                 props["port"] = port;
 
-                canal = new TcpChannel(props, provedorCliente, provedor);
+                canal = new HttpChannel(props, provedorCliente, provedor);
 
                 ChannelServices.RegisterChannel(canal, enableSecurity);
             }
@@ -90,7 +90,7 @@ namespace Zendarel.Remoting
             {
                 if (canal == null)
                 {
-                    throw new ZendarelRemotingException("Canal TCP Nao Esta Inicializado");
+                    throw new ZendarelRemotingException("Canal HTTP Nao Esta Inicializado");
                 }
 
                 ChannelServices.UnregisterChannel(canal);

@@ -26,7 +26,7 @@ namespace Zendarel.Remoting
             Props["typeFilterLevel"] = TypeFilterLevel.Full;
             Props["timeout"] = timeout;
 
-            IChannel channel = ChannelServices.GetChannel("Tcp");
+            IChannel channel = ChannelServices.GetChannel("tcp");
             if (channel == null)
             {
                 channel = new TcpChannel(Props, ClientProv, ServerProv);
@@ -51,7 +51,7 @@ namespace Zendarel.Remoting
             Props["typeFilterLevel"] = TypeFilterLevel.Full;
             Props["timeout"] = timeout;
 
-            IChannel channel = ChannelServices.GetChannel("Tcp");
+            IChannel channel = ChannelServices.GetChannel("tcp");
             if (channel == null)
             {
                 channel = new TcpChannel(Props, ClientProv, ServerProv);
