@@ -44,8 +44,7 @@ namespace Zendarel.Collections.SQLite
 		public const string Insert_to_IndeicesCache_sql = "INSERT INTO IndeicesCache(Element) VALUES(@Element)";
 		public const string Clear_LogTable_sql = "DELETE FROM History";
 		public const string Clear_SqlTable_sql = "DELETE FROM Contents";
-		// 未绑定参数时存入0
-		public const string Update_MaxInternalIndex = "UPDATE Info SET MaxInternalIndex = IFNULL(@MaxInternalIndex, 0)";
+		public const string Update_MaxInternalIndex = "UPDATE Info SET MaxInternalIndex = @MaxInternalIndex";
 		// 事务中不能VACUUM
 		public const string Vacuum_sql = "PRAGMA incremental_vacuum";
 		public const string Insert_History_sql = "INSERT INTO History(InternalIndex, SequenceIndex, Action, AppliesTo) VALUES(@InternalIndex, @SequenceIndex, @Action, @AppliesTo)";

@@ -447,6 +447,7 @@ namespace Zendarel.Collections.SQLite
         private void DoRemove(object key)
         {
             string md5 = Md5Helper.GetMd5String(key.ToString());
+            if (!m_Dict.ContainsKey(md5)) return;
             int code = m_Dict[md5];
             m_Dict.Remove(md5);
 
@@ -489,6 +490,7 @@ namespace Zendarel.Collections.SQLite
                 lock (this)
                 {
                     string md5 = Md5Helper.GetMd5String(key.ToString());
+                    if (!m_Dict.ContainsKey(md5)) return null;
                     int index = m_Dict[md5];
                     byte[] value = null;
                     SQLiteCommand cmd = m_SQLiteConnection.CreateCommand();
@@ -508,7 +510,7 @@ namespace Zendarel.Collections.SQLite
                             }
                         }
                     }
-                    return ObjectConverter.BytesToObject(value);
+                    return ObjectConverter.BytesToObject(value, Formatter);
                 }
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -517,6 +519,7 @@ namespace Zendarel.Collections.SQLite
                 lock (this)
                 {
                     string md5 = Md5Helper.GetMd5String(key.ToString());
+                    if (!m_Dict.ContainsKey(md5)) { Add(key, value); return; }
                     int index = m_Dict[md5];
                     SQLiteCommand cmd = m_SQLiteConnection.CreateCommand();
                     cmd.CommandText = "UPDATE dict SET  value=:value WHERE code=:code";
@@ -545,17 +548,17 @@ namespace Zendarel.Collections.SQLite
                 SQLiteCommand cmd = m_SQLiteConnection.CreateCommand();
                 cmd.CommandText = "SELECT key, value FROM dict WHERE code=:code";
                 cmd.Parameters.Add(":code", DbType.Int32).Value = code;
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 if (reader.Read())
                 {
                     key = (byte[])reader.GetValue(0);
-                    value = (byte[])reader.GetValue(1);
+                    value = reader.GetValue(1) as byte[];
                 }
 
                 return new DictionaryEntry
                 {
                     Key = ObjectConverter.BytesToObject(key, Formatter),
-                    Value = ObjectConverter.BytesToObject(value, Formatter),
+                    Value = value == null ? null : ObjectConverter.BytesToObject(value, Formatter),
                 };
             }
         }
@@ -569,10 +572,8 @@ namespace Zendarel.Collections.SQLite
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CopyTo(System.Array array, int index)
         {
-            for (int i = 0; i < Count; i++)
-            {
-                array.SetValue(this[i], index + i);
-            }
+            foreach (DictionaryEntry entry in this)
+                array.SetValue(entry, index++);
         }
 
         /// <summary>

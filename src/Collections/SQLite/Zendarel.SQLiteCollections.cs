@@ -52,7 +52,7 @@ namespace Zendarel.Collections.SQLite
 			{
 				SQLiteCommand command = new SQLiteCommand(connection);
 				command.CommandText = DbHelper.CountUniqued_sql;
-				return command.ExecuteReader().Read();
+				using (SQLiteDataReader reader = command.ExecuteReader()) return reader.Read();
 			}
 			set
 			{
@@ -449,7 +449,7 @@ namespace Zendarel.Collections.SQLite
 				command.Parameters.Add(DbHelper.Md5, DbType.String).Value = Md5Generator != null ? Md5Generator(value) : String.Empty;
 				ret = command.ExecuteNonQuery();
 				int _ret = sequenceIndeices.Add(index);
-				return ret;
+				return _ret;
 			}
 			else
 			{
@@ -488,6 +488,7 @@ namespace Zendarel.Collections.SQLite
 			command.CommandText = DbHelper.Clear_LogTable_sql;
 			command.ExecuteNonQuery();
 			command.CommandText = DbHelper.Update_MaxInternalIndex;
+			command.Parameters.Add(DbHelper.MaxInternalIndex, DbType.Int32).Value = 0;
 			command.ExecuteNonQuery();
 			sequenceIndeices.Clear();
 			_max_internal_index = max_sequence_index = 0;
@@ -680,7 +681,7 @@ namespace Zendarel.Collections.SQLite
 					SQLiteCommand command = new SQLiteCommand(connection);
 					command.CommandText = DbHelper.Select_content_sequenceidentity_sql;
 					command.Parameters.Add(DbHelper.SequenceIndex, DbType.Int32).Value = identity;
-					SQLiteDataReader reader = command.ExecuteReader();
+					using (SQLiteDataReader reader = command.ExecuteReader())
 					if (reader.Read())
 					{
 						b = (byte[])reader.GetValue(0);
@@ -775,7 +776,7 @@ namespace Zendarel.Collections.SQLite
 				SQLiteCommand command = new SQLiteCommand(connection);
 				command.CommandText = DbHelper.Select_content_sequenceidentity_sql;
 				command.Parameters.Add(DbHelper.SequenceIndex, DbType.Int32).Value = identity;
-				SQLiteDataReader reader = command.ExecuteReader();
+				using (SQLiteDataReader reader = command.ExecuteReader())
 				if (reader.Read())
 				{
 					b = (byte[])reader.GetValue(0);
@@ -844,7 +845,7 @@ namespace Zendarel.Collections.SQLite
 			SQLiteCommand command = new SQLiteCommand(connection);
 			command.CommandText = DbHelper.Select_Identity_from_ContentTable_by_md5;
 			command.Parameters.Add(DbHelper.Md5, DbType.String).Value = Md5Generator(value);
-			SQLiteDataReader reader = command.ExecuteReader();
+			using (SQLiteDataReader reader = command.ExecuteReader())
 			if (reader.Read())
 			{
 				int identity = reader.GetInt32(0);
