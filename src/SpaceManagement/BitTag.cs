@@ -16,6 +16,8 @@ namespace Zendarel.SpaceManagement
         public const int InitPageCount = 10000;           //初始磁盘块数
         public const int BitArrayCapacity = 2*1024*1024;  //位图占用空间
         public const int PageCapacity = 4 * 1024;         //磁盘块大小
+        /// <summary>Pages the bitmap page at offset 0 covers: 513.</summary>
+        public const int BitmapPageCount = (BitPage.HeaderSize + BitArrayCapacity + PageCapacity - 1) / PageCapacity;
 
 
         private Stream _dataStream;
@@ -42,6 +44,7 @@ namespace Zendarel.SpaceManagement
         public bool CanRead { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanRead; } }
         public bool CanSeek { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanSeek; } }
         public bool CanWrite { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.CanWrite; } }
+        internal Stream DataStream { get { return _dataStream; } }
         public long StreamLength { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return _dataStream.Length; } }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public ISpaceBlock Allocate(int size)
@@ -58,9 +61,11 @@ namespace Zendarel.SpaceManagement
                     // Only the in-memory bitmap changes here. It reaches the stream on Flush.
                     _bitArray[index] = true;
 
-                    BitPage page = new BitPage(index, _dataStream);
+                    BitPage page = new BitPage((long)index * PageCapacity, _dataStream);
                     page.IsUsed = true;
                     page.Size = 0;
+                    page.Capacity = PageCapacity - BitPage.HeaderSize;
+                    page.Next = -1;
 
                     // Pages are doubly linked. The first page's Last is -1, and each page's Next
                     // is set when its successor is created.
@@ -121,8 +126,9 @@ namespace Zendarel.SpaceManagement
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public void Clear()
         {
             // Only the in-memory bitmap is reset. Page contents stay in the stream, and the change
-            // is written on the next Flush.
+            // is written on the next Flush. The bitmap page's own pages stay used.
             _bitArray.SetAll(false);
+            ReserveBitmapPages();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public void Close()
         {
@@ -171,6 +177,12 @@ namespace Zendarel.SpaceManagement
 
             // The bitmap is not written here. It first reaches the stream on Flush.
             _bitArray = new BitArray(InitPageCount);
+            ReserveBitmapPages();
+        }
+        void ReserveBitmapPages()
+        {
+            for (int i = 0; i < BitmapPageCount; i++)
+                _bitArray[i] = true;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] void Load()
         {
