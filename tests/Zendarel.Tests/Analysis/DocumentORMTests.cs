@@ -1,0 +1,51 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Data.SQLite;
+using Xunit;
+using Zendarel.Documents;
+using Zendarel.Helpers;
+
+namespace Zendarel.Tests.Analysis
+{
+    public class DocumentORMTests
+    {
+        static Document Doc(string title, int size)
+        {
+            Document doc = new Document();
+            doc.Fields.Add(new Field("title", title, FieldAttributes.Index | FieldAttributes.Analyse));
+            doc.Fields.Add(new Field("size", size));
+            return doc;
+        }
+
+        static object Scalar(IDbConnection conn, string sql)
+        {
+            IDbCommand cmd = conn.CreateCommand();
+            cmd.CommandText = sql;
+            return cmd.ExecuteScalar();
+        }
+
+        [Fact]
+        public void TableTakesInsertsUpdatesAndDeletes()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            try
+            {
+                using (IDbConnection conn = new SQLiteConnection("Data Source=" + file))
+                {
+                    conn.Open();
+                    DocumentORMHelper.CreateTable(conn, "docs", Doc("", 0), "title");
+                    Assert.Equal(2, DocumentORMHelper.Insert(conn, "docs", Doc("a", 1), Doc("b", 2)));
+                    Assert.Equal(3L, Convert.ToInt64(Scalar(conn, "SELECT title_attrib FROM docs WHERE title = 'a'")));
+                    Assert.Equal(1, DocumentORMHelper.Update(conn, "docs", "size = 5 WHERE title = 'b'"));
+                    Assert.Equal(1, DocumentORMHelper.Delete(conn, "docs", "title = 'a'"));
+                    Assert.Equal(5L, Convert.ToInt64(Scalar(conn, "SELECT size FROM docs")));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
