@@ -10,7 +10,6 @@ using Zendarel.IO;
 using Zendarel.Index.Accessors;
 using Zendarel.Index.Mergers;
 using Zendarel.Index.Builders;
-using Zendarel.Search.Collectors;
 using System.Collections;
 using System.Text;
 
@@ -435,8 +434,7 @@ namespace Zendarel.Index
             foreach (string s in names)
             {
                 name = s;
-                // Names are read back exactly as WriteTxtIndexLst wrote them, in upper case. The
-                // lookup relies on the file system ignoring case.
+                // Names are read back exactly as WriteTxtIndexLst wrote them.
                 subDir = _directory.OpenDirectory(name);
                 accesser = _accessFactory.CreateIndexAccesser(_analyzer,
                 _documentFormatter, _indexDocInfoFormatter, _sequenceDocInfoFormatter);
@@ -623,9 +621,9 @@ namespace Zendarel.Index
                 int i = 0;
                 for (; i < _accessers.Count; i++)
                 {
-                    // Uses the first segment whose range covers docId, with both ends inclusive.
-                    // An id that no segment covers is ignored and leaves _hasChanged untouched.
-                    if (_accessers[i].MinDocId <= docId && _accessers[i].MaxDocId >= docId)
+                    // Uses the segment whose range [MinDocId, MaxDocId) covers docId. An id that no
+                    // segment covers is ignored and leaves _hasChanged untouched.
+                    if (_accessers[i].MinDocId <= docId && _accessers[i].MaxDocId > docId)
                     {
                         accessor = _accessers[i]; break;
                     }
@@ -910,13 +908,10 @@ namespace Zendarel.Index
                 List<SequenceDocInfo> temp;
                 foreach (IIndexAccessor accesser in _accessers)
                 {
-                    // Stops at the first segment that returns a list, even an empty one, so
-                    // results come from only one segment.
                     temp = accesser.SelectSequence(fieldname, value);
                     if (temp != null)
                     {
                         infos.AddRange(temp);
-                        break;
                     }
                 }
                 return infos;
@@ -1039,10 +1034,9 @@ namespace Zendarel.Index
                 SequenceDocInfo info;
                 foreach (IIndexAccessor accesser in _accessers)
                 {
-                    info = accesser.SelectSequence(fieldname, docId);
-                    if (info != null)
+                    if (accesser.MinDocId <= docId && accesser.MaxDocId > docId)
                     {
-                        return info;
+                        return accesser.SelectSequence(fieldname, docId);
                     }
                 }
                 return null;
@@ -1205,9 +1199,7 @@ namespace Zendarel.Index
             List<string> names = new List<string>();
             foreach (IIndexAccessor accessor in _accessers)
             {
-                // Upper-cased so RemoveInvalidDirectorys can match folder names without regard to
-                // case.
-                names.Add(GetDirectoryName(accessor.MinDocId, accessor.Capacity).ToUpper());
+                names.Add(GetDirectoryName(accessor.MinDocId, accessor.Capacity));
             }
             return names;
         }
@@ -1254,14 +1246,14 @@ namespace Zendarel.Index
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RemoveInvalidDirectorys()
         {
-            string[] dirs = _directory.SearchDirectories("[*.idx]");
+            string[] dirs = _directory.SearchDirectories("[*].idx");
             List<string> indexDirs = GetIndexDirectorys();
             foreach (string dir in dirs)
             {
                 FileInfo info = new FileInfo(dir);
                 // Any segment-style folder not named by a current segment is deleted. The folder
                 // "[not.idx]" is always kept.
-                if (indexDirs.Contains(info.Name.ToUpper())==false 
+                if (indexDirs.Contains(info.Name)==false 
                     && info.Name.Equals("[not.idx]",StringComparison.CurrentCultureIgnoreCase)==false)
                 {
                     try

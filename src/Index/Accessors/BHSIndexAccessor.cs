@@ -625,18 +625,22 @@ namespace Zendarel.Index.Accessors
                 foreach (long pointer in pointers)
                 {
                     ISpaceBlock block = _spaceMgr.GetBlock(pointer);
-                    // Only the first length-prefixed record of each block is decoded and rewritten
-                    // here.
+                    // Every length-prefixed record of the block (AppendData joins several) is
+                    // decoded, and the block is rewritten as one record.
                     byte[] data = block.GetData();
                     byte[] lenbytes = new byte[4];
                     using (MemoryStream ms = new MemoryStream(data))
                     {
+                        List<IndexDocInfo> list = new List<IndexDocInfo>();
+                        while (ms.Position < data.Length)
+                        {
                         ms.Read(lenbytes, 0, 4);
                         int len = BitConverter.ToInt32(lenbytes, 0);
                         byte[] bytes = new byte[len];
                         ms.Read(bytes, 0, bytes.Length);
                         bytes = CompressionHelper.Decompress(bytes);
-                        List<IndexDocInfo> list = ObjectConverter.BytesToDocList(bytes, _formatter) as List<IndexDocInfo>;
+                        list.AddRange(ObjectConverter.BytesToDocList(bytes, _formatter));
+                        }
                         // At most one entry with this docId is removed per block.
                         for (int i = 0; i < list.Count; i++)
                         {

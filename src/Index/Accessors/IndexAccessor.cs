@@ -8,7 +8,7 @@ using System.Runtime.Serialization;
 using Zendarel.Helpers;
 using Zendarel.Documents;
 using Zendarel.Analysis;
-using Zendarel.Index.Partitions;
+using Zendarel.Index.Formatters;
 using Zendarel.IO;
 
 namespace Zendarel.Index.Accessors
@@ -40,8 +40,7 @@ namespace Zendarel.Index.Accessors
         IFormatter sequenceDocInfoFormatter;
         /// <summary>
         /// DocIds marked deleted, kept in ascending order. A marked document is hidden from every
-        /// Select call but stays stored until Optimize. Optimize does not clear this list, so ids
-        /// stay hidden and are written to the deletes file even after their documents are gone.
+        /// Select call but stays stored until Optimize, which removes the document and its id.
         /// </summary>
         List<int> deletes;
         bool dirty;
@@ -111,6 +110,15 @@ namespace Zendarel.Index.Accessors
             this.docFormatter = docFormatter;
             this.indexDocInfoFormatter = indexDocInfoFormatter;
             this.sequenceDocInfoFormatter = sequenceDocInfoFormatter;
+        }
+
+        /// <summary>
+        /// Initialize an instance of IndexAccessor with the standard formatters.
+        /// </summary>
+        /// <param name="analyzer">The analyzer used with the index.</param>
+        internal IndexAccessor(IAnalyzer analyzer)
+            : this(analyzer, DocumentFormatterFactory.CreateDocumentFormatter(), new IndexDocInfoFormatter(), new SequenceDocInfoFormatter())
+        {
         }
 
         /// <summary>
@@ -355,7 +363,7 @@ namespace Zendarel.Index.Accessors
         {
             lock (this)
             {
-                foreach (int docId in this.deletes)
+                foreach (int docId in this.deletes.ToArray())
                 {
                     // A null result means the store no longer has this DocId, for example after an
                     // earlier Optimize, so that id is skipped.
@@ -368,6 +376,7 @@ namespace Zendarel.Index.Accessors
                         // The document store is deleted from last. The Document object used by the
                         // other accessors was read from it before any removal began.
                         docAccessor.Delete(doc);
+                        deletes.Remove(docId);
                         dirty = true;
                     }
                 }
@@ -699,9 +708,7 @@ namespace Zendarel.Index.Accessors
             lock (this)
             {
                 SequenceDocInfo docInfo = seqAccessor.SelectSequence(fieldname, docId);
-                // docInfo is dereferenced without a check, so the sequence accessor must return an
-                // object for this DocId.
-                if (!IsDeletedDocId(docInfo.DocId))
+                if (docInfo != null && !IsDeletedDocId(docInfo.DocId))
                     return docInfo;
                 return null;
             }
@@ -745,11 +752,10 @@ namespace Zendarel.Index.Accessors
                 List<IndexDocInfo> docInfos;
                 //优先查询buffer
                 List<IndexDocInfo> a = bufIndexAccessor.SelectIndex(fieldname, keyword, length);
-                // When the buffer alone fills the requested length, its results are returned as
-                // they are, without the deleted-id trimming or the sort done in the overload
-                // without a length.
+                // When the buffer alone fills the requested length, its results are returned
+                // without the sort done in the overload without a length.
                 if (a != null && a.Count == length)
-                    return a;
+                    return TrimWithDeletes(new List<IndexDocInfo>(a));
                 //然后查询bhs
                 if (a != null)
                     length -= a.Count;

@@ -79,7 +79,7 @@ namespace Zendarel.Index.Accessors {
         /// </summary>
         /// <returns>新的关键词-文档存取器</returns>
         public override IKeyIndexAccessor CreateKeyIndexAccesser() {
-            IKeyIndexAccessor ret = new SQLite.KeyIndexAccessor();
+            IKeyIndexAccessor ret = new KeyIndexAccessor();
             return ret;
         }
 

@@ -15,7 +15,7 @@ namespace Zendarel.Index.Accessors
     /// to position in that list. Every public member locks on this instance. Monitor locks are
     /// re-entrant, so the nested calls between members do not deadlock.
     /// </summary>
-    public class SequenceAccessor : ISequenceAccessor
+    internal class SequenceAccessor : ISequenceAccessor
     {
         /// <summary>
         /// Holds one field name per line. A name's line number picks its list's directory, so the
@@ -193,7 +193,7 @@ namespace Zendarel.Index.Accessors
                             // Ascending output walks from low up to height. Descending output
                             // walks from height down to low.
                             for (int i = low;
-                                i <= height && i < sequenceData.Count && (result.Count <= length);
+                                i <= height && i < sequenceData.Count && (result.Count < length);
                                 ++i)
                             {
                                 result.Add(sequenceData[i] as SequenceDocInfo);
@@ -203,7 +203,7 @@ namespace Zendarel.Index.Accessors
                         {
                             for (int i = height;
                                 i >= low && i >= 0 &&
-                                (result.Count <= length); --i)
+                                (result.Count < length); --i)
                             {
                                 result.Add(sequenceData[i] as SequenceDocInfo);
                             }
@@ -313,9 +313,13 @@ namespace Zendarel.Index.Accessors
                 this.ReloadSequenceRev();
 
                 // The document number is turned into a slot by subtracting MinDocId. The slot
-                // gives the entry's position in the sorted list. With MinDocId 100, document 103
-                // reads slot 3.
-                return sequences[fieldname][sequenceRev[fieldname][docId - this.OwnerIndexAccessor.MinDocId]] as SequenceDocInfo;
+                // gives the entry's position in the sorted list, or -1 for none. With MinDocId
+                // 100, document 103 reads slot 3. An unknown field or id gives null.
+                int slot = docId - this.OwnerIndexAccessor.MinDocId;
+                List<int> rev;
+                if (!sequenceRev.TryGetValue(fieldname, out rev) || slot < 0 || slot >= rev.Count || rev[slot] < 0)
+                    return null;
+                return this.XCheckSequence(fieldname)[rev[slot]] as SequenceDocInfo;
             }
         }
 
@@ -500,11 +504,12 @@ namespace Zendarel.Index.Accessors
                     foreach (string fieldname in this.fieldnames)
                     {
                         IBigList sequenceData = this.XCheckSequence(fieldname);
-                        // Each field gets one slot per entry, filled with -1 first. Every entry's
-                        // DocId minus MinDocId must be below the entry count. For example,
-                        // document numbers 100 to 102 with MinDocId 100 fill slots 0 to 2.
-                        sequenceRev.Add(fieldname, new List<int>(sequenceData.Count));
-                        for (int i = 0; i < sequenceData.Count; ++i)
+                        // Each field gets one slot per id issued (Seed minus MinDocId), filled with -1
+                        // first, which stays for an id without an entry. For example, document
+                        // numbers 100 to 102 with MinDocId 100 fill slots 0 to 2.
+                        int slots = this.OwnerIndexAccessor.Seed - this.OwnerIndexAccessor.MinDocId;
+                        sequenceRev.Add(fieldname, new List<int>(slots));
+                        for (int i = 0; i < slots; ++i)
                         {
                             sequenceRev[fieldname].Add(-1);
                         }

@@ -22,13 +22,14 @@ namespace Zendarel.Index.Mergers
         /// <summary>
         /// 构造BHS索引合并实现类的实例
         /// </summary>
+        /// <param name="analyzer">文本分析器</param>
         /// <param name="formatter">BHS索引信息格式器</param>
-        public BHSIndexMerger(IFormatter formatter)
+        public BHSIndexMerger(Zendarel.Analysis.IAnalyzer analyzer, IFormatter formatter)
         {
             factory = new StandardAccessorFactory();
             // The target accessor is created once. Every Merge call writes into it and returns
             // this same instance.
-            accesser = factory.CreateBHSIndexAccesser(null, formatter);
+            accesser = factory.CreateBHSIndexAccesser(analyzer, formatter);
             accessers = new List<IBHSIndexAccessor>();
         }
 

@@ -20,11 +20,12 @@ namespace Zendarel.Index.Mergers
 		/// <summary>
 		/// 构造一个缓存索引创建器实例。
 		/// </summary>
+		/// <param name="analyzer">文本分析器。</param>
 		/// <param name="formatter">指定序列化实现。</param>
-		public BufferedIndexMerger(IFormatter formatter)
+		public BufferedIndexMerger(Zendarel.Analysis.IAnalyzer analyzer, IFormatter formatter)
 		{
 			_factory = new StandardAccessorFactory();
-			_accesser = _factory.CreateBufferedIndexAccesser(null, formatter);
+			_accesser = _factory.CreateBufferedIndexAccesser(analyzer, formatter);
 			_list = new List<IBufferedIndexAccessor>();
 		}
 

@@ -4,6 +4,8 @@ using Zendarel.Analysis;
 using System.Runtime.Serialization;
 using Zendarel.IO;
 using Zendarel.Index.Accessors;
+using Zendarel.Index.Formatters;
+using Zendarel.Documents;
 namespace Zendarel.Index.Mergers
 {
     /// <summary>
@@ -82,8 +84,8 @@ namespace Zendarel.Index.Mergers
             mSequenceDocFmt = sequenceDocInfoFormatter;
 
             mDocMerger = MergerFactory.CreateDocumentMerger(docFormatter);
-            mBufIdxMerger = MergerFactory.CreateBufferedIndexMerger(indexDocInfoFormatter);
-            mBhsIdxMerger = MergerFactory.CreateBHSIndexMerger(indexDocInfoFormatter);
+            mBufIdxMerger = MergerFactory.CreateBufferedIndexMerger(analyzer, indexDocInfoFormatter);
+            mBhsIdxMerger = MergerFactory.CreateBHSIndexMerger(analyzer, indexDocInfoFormatter);
             mSeqMerger = MergerFactory.CreateSequenceMerger(sequenceDocInfoFormatter);
             mKeyIndexMerger = MergerFactory.CreateKeyMerger();
 
@@ -91,6 +93,10 @@ namespace Zendarel.Index.Mergers
             mAccessers = new List<IIndexAccessor>();
 
             mMergeTo = mAccessFactory.CreateIndexAccesser(mAnalyzer, mDocFmt, mIndexDocFmt, mSequenceDocFmt);
+        }
+        public IndexMerger(IAnalyzer analyzer)
+            : this(analyzer, DocumentFormatterFactory.CreateDocumentFormatter(), new IndexDocInfoFormatter(), new SequenceDocInfoFormatter())
+        {
         }
         #region IIndexMerger Members
 

@@ -15,16 +15,16 @@ namespace Zendarel.Index.Mergers
         /// Every method returns a new instance; nothing is cached or shared between callers.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static IBHSIndexMerger CreateBHSIndexMerger(IFormatter formatter)
+        public static IBHSIndexMerger CreateBHSIndexMerger(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBHSIndexMerger merger = new BHSIndexMerger(formatter);
+            IBHSIndexMerger merger = new BHSIndexMerger(analyzer, formatter);
             return merger;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static IBufferedIndexMerger CreateBufferedIndexMerger(IFormatter formatter)
+        public static IBufferedIndexMerger CreateBufferedIndexMerger(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBufferedIndexMerger merger = new BufferedIndexMerger(formatter);
+            IBufferedIndexMerger merger = new BufferedIndexMerger(analyzer, formatter);
             return merger;
         }
 

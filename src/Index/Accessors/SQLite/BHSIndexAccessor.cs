@@ -11,7 +11,6 @@ using Zendarel.Collections.SQLite;
 using Zendarel.SpaceManagement;
 using Zendarel.Exceptions;
 using System.IO;
-using Zendarel.Text;
 using System.Text;
 using Zendarel.Helpers;
 
@@ -456,7 +455,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 int index = m_FieldNames.IndexOf( fieldname );
                 if( index >= 0 )
                 {
-                    string file = String.Format( @"{0}\{1}.{2}", m_Directory.Path, index, c_Extention );
+                    string file = Path.Combine( m_Directory.Path, String.Format( "{0}.{1}", index, c_Extention ) );
                     SQLiteDict bhs = SQLiteDict.OpenOrCreate( file, false, true );
                     bhs.Formatter = m_Formatter;
                     m_IndexFileAccessors.Add( fieldname, bhs );
@@ -465,7 +464,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 else
                 {
                     index = m_FieldNames.Count;
-                    string file = String.Format( @"{0}\{1}.{2}", m_Directory.Path, index, c_Extention );
+                    string file = Path.Combine( m_Directory.Path, String.Format( "{0}.{1}", index, c_Extention ) );
                     SQLiteDict bhs = SQLiteDict.Create( file, false, true );
                     bhs.Formatter = m_Formatter;
                     m_FieldNames.Add( fieldname );
@@ -490,7 +489,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 int index = m_FieldNames.IndexOf( fieldname );
                 if( index >= 0 )
                 {
-                    string file = String.Format( @"{0}\{1}.{2}", m_Directory.Path, index, c_Extention );
+                    string file = Path.Combine( m_Directory.Path, String.Format( "{0}.{1}", index, c_Extention ) );
                     SQLiteDict bhs = SQLiteDict.Open( file, true );
                     bhs.Formatter = m_Formatter;
                     m_IndexFileAccessors.Add( fieldname, bhs );

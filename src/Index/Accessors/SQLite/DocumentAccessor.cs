@@ -8,7 +8,6 @@ using Zendarel.Helpers;
 using Zendarel.Exceptions;
 using Zendarel.Collections;
 using Zendarel.Collections.SQLite;
-using Zendarel.Collections.Pages;
 
 namespace Zendarel.Index.Accessors.SQLite
 {
@@ -192,8 +191,8 @@ namespace Zendarel.Index.Accessors.SQLite
             {
                 m_Directory = dir;
                 m_SQLite_Helper = new SQLiteHelper(
-                    string.Format("Data Source={0}\\{1};",
-                    m_Directory.Path, DIR_SEED));
+                    string.Format("Data Source={0};",
+                    System.IO.Path.Combine(m_Directory.Path, DIR_SEED)));
 
                 // The seed starts at minDocId, so the first Add gets minDocId. For example,
                 // New(dir, 1000, 2000) issues ids 1000 to 1999, which is 1000 documents.
@@ -202,7 +201,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 m_MinDocId = minDocId; // Minimum document ID will be stored and return
                 m_MaxDocId = maxDocId; // Maximun document ID
 
-                string path = string.Format("{0}\\{1}",
+                string path = System.IO.Path.Combine(
                     m_Directory.Path, DIR_DOCS);
 
                 m_SQLiteList = SQLiteList.Create(path);
@@ -234,10 +233,10 @@ namespace Zendarel.Index.Accessors.SQLite
                 // Open takes no range arguments. The seed and range are read back from the seed
                 // database when they are used.
                 m_SQLite_Helper = new SQLiteHelper(
-                    string.Format("Data Source={0}\\{1};",
-                    m_Directory.Path, DIR_SEED));
+                    string.Format("Data Source={0};",
+                    System.IO.Path.Combine(m_Directory.Path, DIR_SEED)));
 
-                string path = string.Format("{0}\\{1}",
+                string path = System.IO.Path.Combine(
                     m_Directory.Path, DIR_DOCS);
 
                 m_SQLiteList = SQLiteList.Open(path, true);

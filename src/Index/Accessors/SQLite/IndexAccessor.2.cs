@@ -8,6 +8,7 @@ using Zendarel.IO;
 using Zendarel.Helpers;
 using Zendarel.Analysis;
 using Zendarel.Documents;
+using Zendarel.Index.Formatters;
 using System.Text.RegularExpressions;
 
 namespace Zendarel.Index.Accessors.SQLite
@@ -204,6 +205,13 @@ namespace Zendarel.Index.Accessors.SQLite
             this.docFormatter = docFormatter;
             this.indexDocFormatter = indexDocInfoFormatter;
             this.seqDocFormatter = sequenceDocInfoFormatter;
+        }
+        /// <summary>
+        /// 用标准的序列化器构造一个建引访问器
+        /// </summary>
+        internal IndexAccessor(IAnalyzer analyzer)
+            : this(analyzer, DocumentFormatterFactory.CreateDocumentFormatter(), new IndexDocInfoFormatter(), new SequenceDocInfoFormatter())
+        {
         }
         /// <summary>
         /// 初始化访问器对象
@@ -460,12 +468,11 @@ namespace Zendarel.Index.Accessors.SQLite
         public void Optimize()
         {
             lock (this)
-                foreach (int docId in delDocIds)
+                foreach (int docId in delDocIds.ToArray())
                 {
                     Document doc = docAccesser.SelectDoc(docId);
-                    // Ids whose document the store no longer returns are skipped. Optimize leaves
-                    // the ids in delDocIds, so they are still written out by Flush and still
-                    // filtered from results.
+                    // Ids whose document the store no longer returns are skipped. The id of a
+                    // removed document leaves delDocIds.
                     if (doc != null)
                     {
                         // The loaded document is removed from the buffered, sequence and BHS
@@ -474,6 +481,7 @@ namespace Zendarel.Index.Accessors.SQLite
                         seqAccesser.Delete(doc);
                         bhsIdxAccesser.Delete(doc);
                         docAccesser.Delete(doc);
+                        delDocIds.Remove(docId);
                         modified = true;
                     }
                 }
@@ -771,7 +779,7 @@ namespace Zendarel.Index.Accessors.SQLite
             {
                 SequenceDocInfo sdi = seqAccesser.SelectSequence(fieldname, docId);
                 // Returns null when the document found for docId is marked deleted.
-                return HasDeleted(sdi.DocId) ? null : sdi;
+                return sdi == null || HasDeleted(sdi.DocId) ? null : sdi;
             }
         }
         /// <summary>
@@ -811,7 +819,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 List<IndexDocInfo> idilBuf = bufIdxAccesser.SelectIndex(fieldname, keyword,length);
                 // The buffer is asked first. If it alone fills the requested length, the BHS store
                 // is not queried at all.
-                if (idilBuf != null && idilBuf.Count == length) return idilBuf;
+                if (idilBuf != null && idilBuf.Count == length) return RemoveDeletedObject(new List<IndexDocInfo>(idilBuf));
                 // Only the shortfall is requested from the BHS store. For example, length 20 with
                 // 8 buffered hits asks the BHS store for 12. Buffered entries come first and the
                 // merged list is not sorted, unlike the other SelectIndex. Deleted ids are removed

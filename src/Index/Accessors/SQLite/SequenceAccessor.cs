@@ -7,7 +7,6 @@ using Zendarel.Collections.SQLite;
 using Zendarel.Documents;
 using Zendarel.IO;
 using Zendarel.Helpers;
-using Zendarel.Index.Comparers;
 using System.Runtime.Serialization;
 using System.IO;
 
@@ -19,7 +18,7 @@ namespace Zendarel.Index.Accessors.SQLite
     /// in a file named after the field's position in fieldNames. A reverse map leads from a
     /// document id to that document's position in each list.
     /// </summary>
-    public class SequenceAccessor : ISequenceAccessor
+    internal class SequenceAccessor : ISequenceAccessor
     {
         #region SequenceAccessor 成员
 
@@ -172,14 +171,14 @@ namespace Zendarel.Index.Accessors.SQLite
                     {
                         if (asc)
                         {
-                            for (int i = index1; i <= index2 && i < list.Count && sdiList.Count <= length; i++)
+                            for (int i = index1; i <= index2 && i < list.Count && sdiList.Count < length; i++)
                             {
                                 sdiList.Add(list[i] as SequenceDocInfo);
                             }
                         }
                         else
                         {
-                            for (int i = index2; i >= index1 && i >= 0 && sdiList.Count <= length; i--)
+                            for (int i = index2; i >= index1 && i >= 0 && sdiList.Count < length; i--)
                             {
                                 sdiList.Add(list[i] as SequenceDocInfo);
                             }
@@ -261,8 +260,12 @@ namespace Zendarel.Index.Accessors.SQLite
         public SequenceDocInfo SelectSequence(string fieldname, int docId) { lock (this) {
             CreateOrUpdateSequenceReverseIndexer();
             // The map is indexed by id minus the owner's MinDocId: with MinDocId 100, document 105
-            // reads slot 5. OwnerIndexAccessor must be set first.
-            return (sequences[fieldname][sequenceReverse[fieldname][docId - OwnerIndexAccessor.MinDocId]]) as SequenceDocInfo;
+            // reads slot 5, where -1 means no entry. An unknown field or id gives null.
+            int slot = docId - OwnerIndexAccessor.MinDocId;
+            List<int> rev;
+            if (!sequenceReverse.TryGetValue(fieldname, out rev) || slot < 0 || slot >= rev.Count || rev[slot] < 0)
+                return null;
+            return OpenList(fieldname)[rev[slot]] as SequenceDocInfo;
             } }
 
         public void Flush() { lock (this) {
@@ -324,11 +327,11 @@ namespace Zendarel.Index.Accessors.SQLite
             }
             int index = fieldNames.IndexOf(fieldname);
             string filename;
-            IBigList list;
+            SQLiteList list;
             if (index >= 0) {
                 // The file name is the field's position, e.g. the third field uses "2.seq". For
                 // that reason the order in fields.seq must never change.
-                filename = string.Format("{0}\\{1}.{2}", directory.Path, index, SEQUENCE_PREFIX);
+                filename = Path.Combine(directory.Path, string.Format("{0}.{1}", index, SEQUENCE_PREFIX));
                 list = SQLiteList.OpenOrCreate(filename, false, IsStore);
                 list.Formatter = formatter;
                 sequences.Add(fieldname, list);
@@ -337,7 +340,7 @@ namespace Zendarel.Index.Accessors.SQLite
             // A new field takes the next position and is appended to fieldNames, so the names file
             // and the list files stay aligned.
             index = fieldNames.Count;
-            filename = string.Format("{0}\\{1}.{2}", directory.Path, index, SEQUENCE_PREFIX);
+            filename = Path.Combine(directory.Path, string.Format("{0}.{1}", index, SEQUENCE_PREFIX));
             list = SQLiteList.Create(filename, false, IsStore);
             list.Formatter = formatter;
             fieldNames.Add(fieldname);
@@ -356,8 +359,8 @@ namespace Zendarel.Index.Accessors.SQLite
             int index = fieldNames.IndexOf(fieldname);
             if (index >= 0)
             {
-                string filename = string.Format("{0}\\{1}.{2}", directory.Path, index, SEQUENCE_PREFIX);
-                IBigList list = SQLiteList.Open(filename, true);
+                string filename = Path.Combine(directory.Path, string.Format("{0}.{1}", index, SEQUENCE_PREFIX));
+                SQLiteList list = SQLiteList.Open(filename, true);
                 list.Formatter = formatter;
                 sequences.Add(fieldname, list);
                 return list;
@@ -404,9 +407,10 @@ namespace Zendarel.Index.Accessors.SQLite
                 {
                     IBigList list = OpenList(fieldname);
                     // Slots are prefilled with -1, so a position with no entry reads -1. There is
-                    // one slot per entry, so every docId - MinDocId must be below list.Count.
-                    sequenceReverse.Add(fieldname, new List<int>(list.Count));
-                    for (int i = 0; i < list.Count; i++)
+                    // one slot per id issued, Seed - MinDocId.
+                    int slots = OwnerIndexAccessor.Seed - OwnerIndexAccessor.MinDocId;
+                    sequenceReverse.Add(fieldname, new List<int>(slots));
+                    for (int i = 0; i < slots; i++)
                     {
                         sequenceReverse[fieldname].Add(-1);
                     }

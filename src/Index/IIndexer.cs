@@ -1,0 +1,9 @@
+namespace Zendarel.Index
+{
+    /// <summary>
+    /// Marks an index that documents are added to.
+    /// </summary>
+    public interface IIndexer
+    {
+    }
+}
