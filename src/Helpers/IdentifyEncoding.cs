@@ -21,7 +21,9 @@ namespace Zendarel.Helpers
                 return "utf-8";
             try
             {
-                return Encoding.GetEncoding(detected.EncodingName).WebName;
+                // GB2312/GBK text is reported as gb18030, whose Mono decoder drops a character split
+                // across two reads; GBK reads that text and keeps the split byte.
+                return Encoding.GetEncoding(detected.EncodingName == "gb18030" ? "gbk" : detected.EncodingName).WebName;
             }
             catch (ArgumentException)
             {

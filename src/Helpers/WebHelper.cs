@@ -63,14 +63,17 @@ namespace Zendarel.Helpers
                 {
                     int readLength = 0;
                     Encoding encoding = null;
+                    Decoder decoder = null;
                     while ((readLength = streamResponse.Read(readBuffer, 0, readBuffer.Length)) > 0)
                     {
                         if (encoding == null)
                         {
                             encoding = EncodingHelper.GetEncoding(readBuffer, readLength);
+                            decoder = encoding.GetDecoder();
                         }
 
-                        strRlt.Append(encoding.GetString(readBuffer, 0, readLength));
+                        char[] chars = new char[encoding.GetMaxCharCount(readLength)];
+                        strRlt.Append(chars, 0, decoder.GetChars(readBuffer, 0, readLength, chars, 0));
                         totalLength += readLength;
 
                         if (totalLength >= maxSize * 1024) { request.Abort(); break; }
@@ -132,16 +135,19 @@ namespace Zendarel.Helpers
                 {
                     int readLength = 0;
                     Encoding encoding = null;
+                    Decoder decoder = null;
                     while ((readLength = streamResponse.Read(readBuffer, 0, readBuffer.Length)) > 0)
                     {
                         if (encoding == null)
                         {
                             encoding = EncodingHelper.GetEncoding(readBuffer, readLength);
+                            decoder = encoding.GetDecoder();
                         }
                         byte[] writeBuffer;
                         if (encoding != Encoding.UTF8)
                         {
-                            writeBuffer = Encoding.Convert(encoding, Encoding.UTF8, readBuffer, 0, readLength);
+                            char[] chars = new char[encoding.GetMaxCharCount(readLength)];
+                            writeBuffer = Encoding.UTF8.GetBytes(chars, 0, decoder.GetChars(readBuffer, 0, readLength, chars, 0));
                             readLength = writeBuffer.Length;
                         }
                         else
