@@ -15,10 +15,10 @@ namespace Zendarel.Helpers
     public static class HtmlHelper
     {
         /// <summary>
-        /// Appended after every script that Select and Execute run, so jQuery gives back the global
-        /// $ variable once the script body finishes.
+        /// The name jQuery stays reachable under once the page's own $ is handed back. Select and
+        /// Execute append it to their scripts as a bare statement, which does nothing.
         /// </summary>
-        public static string m_JQueryNoConflict = "jQuery.noConflict();";
+        public static string m_JQueryNoConflict = "jQueryNoConflict";
 
         /// <summary>
         /// Only quoted href values match, in double or single quotes. The text group stops at the
@@ -28,7 +28,7 @@ namespace Zendarel.Helpers
             @"<a\s+[^>]*href=(""(?<url>[^""]*)""|'(?<url>[^']*)')[^>]*>(?<text>.*?)</a>",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static Regex reImages = new Regex(
-            @"<img\s+[^>]*src=(""(?<url>[^""]*)""|'(?<url>[^']*)')[^>]*>",
+            @"<img(?:(?=[^>]*\salt=(""(?<text>[^""]*)""|'(?<text>[^']*)')))?\s+[^>]*src=(""(?<url>[^""]*)""|'(?<url>[^']*)')[^>]*>",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
         /// <summary>
         /// An extension of 1 to 10 letters or digits 1 to 9 at the very end of the page name.
@@ -83,7 +83,7 @@ namespace Zendarel.Helpers
                     alt = System.Text.RegularExpressions.Regex.Replace(alt, @"<.*?>", string.Empty,
                         System.Text.RegularExpressions.RegexOptions.Compiled);
 
-                    // An image adds its URI only when its text is non-empty. An anchor entry that
+                    // An image adds its URI only when its alt text is non-empty. An anchor entry that
                     // already exists keeps its text unless that text is empty.
                     if (!string.IsNullOrEmpty(alt))
                     {
@@ -217,41 +217,33 @@ namespace Zendarel.Helpers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ParseEscapeCharacter(string escChar)
         {
-            // Lowercased first, so tag case does not matter. Every case, including the default,
-            // yields an empty string.
+            // Lower-casing lets "&AMP;" and "&Amp;" decode like "&amp;". A null argument throws
+            // here.
             escChar = escChar.ToLower();
             switch (escChar)
             {
-                case "<br>":
-                case "<br/>":
-                    return "";
-                case "<p>":
-                case "</p>":
-                    return "";
-                case "<div>":
-                case "</div>":
-                    return "";
-                case "<h1>":
-                case "</h1>":
-                    return "";
-                case "<h2>":
-                case "</h2>":
-                    return "";
-                case "<h3>":
-                case "</h3>":
-                    return "";
-                case "<h4>":
-                case "</h4>":
-                    return "";
-                case "<h5>":
-                case "</h5>":
-                    return "";
-                case "<h6>":
-                case "</h6>":
-                    return "";
-                case "<tr>":
-                case "</tr>":
-                    return "";
+                case @"&quot;":
+                case @"&#34;":
+                    return "\"";
+
+                case @"&amp;":
+                case @"&#38;":
+                    return @"&";
+
+                case @"&lt;":
+                case @"&#60;":
+                    return @"<";
+
+                case @"&gt;":
+                case @"&#62;":
+                    return @">";
+
+                case @"&nbsp;":
+                case @"&#160;":
+                    return @" ";
+
+                // Unrecognised input yields an empty string, so GetTextFromHtml drops every tag
+                // and every unknown entity it matches.
                 default:
                     return string.Empty;
             }
@@ -327,7 +319,7 @@ namespace Zendarel.Helpers
                     element.Id = "jQuery";
 
                     element.SetAttribute("language", "javascript");
-                    element.SetAttribute("src", AssemblyHelper.GetText("JQUERY_SCRIPT"));
+                    element.SetAttribute("text", AssemblyHelper.GetText("JQUERY_SCRIPT"));
 
                     doc.Body.AppendChild(element);
                 }
@@ -383,10 +375,9 @@ namespace Zendarel.Helpers
                 // The tick suffix gives each call a new function name, so the call below runs the
                 // body just written and not one defined earlier.
                 string functionName = string.Format("jquery_select_function_{0}", DateTime.Now.Ticks);
-                // Doubled braces are literal braces in string.Format. noConflict runs after the
-                // body, so a script that returns early skips it. To pass a value back, the script
-                // must return it.
-                element.SetAttribute("text", string.Format("function {0}() {{\r\n{1}\r\n{2}\r\n}}", functionName, jQueryScript, m_JQueryNoConflict));
+                // Doubled braces are literal braces in string.Format. The script is one
+                // expression, and its value is passed back.
+                element.SetAttribute("text", string.Format("function {0}() {{\r\n{2}\r\nreturn {1}\r\n}}", functionName, jQueryScript, m_JQueryNoConflict));
                 object obj = doc.InvokeScript(functionName);
                 return obj;
             }
@@ -422,18 +413,18 @@ namespace Zendarel.Helpers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetTextFromHtml(string html, string exceptTags)
         {
-            string sExceptTags = @"script|style|(img[^>]+</\1><input[^>]+width=0\s*[^>]+>)";
+            string sExceptTags = @"script|style|{0}";
             string sLineBreakTags = @"br|p|div|h1|h2|h3|h4|h5|h6|tr";
             string sTabs = @"tab";
-            string sEscapeCharacters = @"\s*";
+            string sEscapeCharacters = @"&#?\w+;";
             sExceptTags = string.Format(sExceptTags, exceptTags);
             Regex re = new Regex(
-                string.Format(@"<({0})[^(<>)]*?/?>.*?(</\1[^(<>)]*>)??|({1})|(<({2})[^>]*/?>)|({3})", 
+                string.Format(@"<({0})\b[^>]*>.*?</\1\s*>|</?({1})\b[^>]*>|(<({2})[^>]*/?>)|({3})|<[!/]?[a-z][^>]*>", 
                     new object[] { sExceptTags, sLineBreakTags, sTabs, sEscapeCharacters }),
-                RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
 
             // A match that IsLineBreak accepts becomes a newline. Any other match becomes
-            // ParseEscapeCharacter's result, which is always empty, so it is removed.
+            // ParseEscapeCharacter's result: an entity decoded, any tag or element removed.
             return re.Replace(html, delegate(Match m)
             {
                 if (IsLineBreak(m.Value))
