@@ -67,6 +67,7 @@ namespace Zendarel.Task
 		{
 			lock (this)
 			{
+				if (m_Status == value) return;
 				m_Status = value;
 				// 通知状态改变
 				if (StatusChanged != null)
@@ -132,11 +133,13 @@ namespace Zendarel.Task
 		/// <param name="maxThreadCount">最大线程数量.</param>
 		public virtual void Start(int maxThreadCount)
 		{
+			if (maxThreadCount < 1 || maxThreadCount > 64)
+				throw new ArgumentOutOfRangeException("maxThreadCount");
 			// Clearing the stop event lets a stopped manager be started again.
 			m_EventStoped.Reset();
+			SetStatus(TaskManagerStatus.StartPending);  //启动线程置位开始工作状态
 			Thread thread = new Thread(new ParameterizedThreadStart(OnStart));
 			thread.Start(maxThreadCount);
-			SetStatus(TaskManagerStatus.StartPending);  //启动线程置位开始工作状态
 		}
 
 
