@@ -34,9 +34,9 @@ namespace Zendarel.Helpers
             {
                 Assembly assemb = typeof(AssemblyHelper).Assembly;
                 Stream stream = assemb.GetManifestResourceStream(string.Format("info.tellemex.Zero.{0}", filename));
-                resources.Add(key, stream);
+                resources.Add(key, stream == null ? null : new BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            return (Stream)resources[key];
+            return resources[key] == null ? null : new MemoryStream((byte[])resources[key], false);
         }
 
         /// <summary>
@@ -79,9 +79,9 @@ namespace Zendarel.Helpers
             {
                 Assembly assemb = type.Assembly;
                 Stream stream = assemb.GetManifestResourceStream(name);
-                resources.Add(key, stream);
+                resources.Add(key, stream == null ? null : new BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            return (Stream)resources[key];
+            return resources[key] == null ? null : new MemoryStream((byte[])resources[key], false);
         }
 
         /// <summary>

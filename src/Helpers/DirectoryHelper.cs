@@ -120,18 +120,13 @@ namespace Zendarel.Helpers
         /// <returns>压缩后的二进制字节。</returns>
         public static byte[] DirectoryToByte( string path )
         {
-            // The archive is built in a temporary file named from path with ".gzip" added,
-            // although its content is in zip format. The file is read back whole and then deleted.
+            // The archive is built in a temporary file, read back whole and then deleted.
             try
             {
                 FastZip fz = new FastZip();
                 fz.CreateEmptyDirectories = true;
 
-                DirectoryInfo info = new DirectoryInfo( path );
-                string p = path.Replace( info.Parent.Name.ToString(), "" );
-                p += ".gzip";
-
-                string i = System.IO.Path.Combine( info.Parent.Name, p );
+                string i = System.IO.Path.GetTempFileName();
                 fz.CreateZip( i, path, true, "" );
 
                 fz = null;

@@ -9,7 +9,7 @@ namespace Zendarel.Helpers
     {
         #region Atributos
 
-        private static PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time");
+        private static PerformanceCounter cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
 
         #endregion
 

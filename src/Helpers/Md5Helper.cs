@@ -13,7 +13,7 @@ namespace Zendarel.Helpers
 		/// 返回Md5编码值，并使用Base64编码。
 		/// </summary>
 		/// <param name="source">要编码的文本。</param>
-		public static String GetMd5String(String source)
+		public static String GetMd5String(this String source)
 		{
 			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 			// A 16-byte digest always encodes to 24 Base64 characters ending in "==".

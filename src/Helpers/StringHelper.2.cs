@@ -103,7 +103,7 @@ namespace Zendarel.Helpers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsRepeatNonsense(string input, int maxRepeat)
         {
-            Regex regex = new Regex(string.Format(@"((\w)\2{{{0},}})", maxRepeat - 1), RegexOptions.IgnoreCase);
+            Regex regex = new Regex(string.Format(@"((\w)\2{{{0},}})", maxRepeat), RegexOptions.IgnoreCase);
             bool result = regex.Match(input).Success;
             return result;
         }
@@ -126,7 +126,7 @@ namespace Zendarel.Helpers
                     c[i] = (char)12288;
                     continue;
                 }
-                if (c[i] < 127)
+                if (c[i] > 32 && c[i] < 127)
                 {
                     c[i] = (char)(c[i] + 65248);
                 }
