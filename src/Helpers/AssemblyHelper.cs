@@ -34,9 +34,9 @@ namespace Zendarel.Helpers
             {
                 Assembly assemb = typeof(AssemblyHelper).Assembly;
                 Stream stream = assemb.GetManifestResourceStream(string.Format("info.tellemex.Zero.{0}", filename));
-                resources.Add(key, stream);
+                resources.Add(key, stream == null ? null : new BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            return (Stream)resources[key];
+            return resources[key] == null ? null : new MemoryStream((byte[])resources[key], false);
         }
 
         /// <summary>
@@ -79,12 +79,9 @@ namespace Zendarel.Helpers
             {
                 Assembly assemb = type.Assembly;
                 Stream stream = assemb.GetManifestResourceStream(name);
-                MemoryStream bytes = new MemoryStream();
-                stream.CopyTo(bytes);
-                resources.Add(key, bytes.ToArray());
+                resources.Add(key, stream == null ? null : new BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            //缓存字节，每次返回新的流：读过的流停在末尾
-            return new MemoryStream((byte[])resources[key]);
+            return resources[key] == null ? null : new MemoryStream((byte[])resources[key], false);
         }
 
         /// <summary>
