@@ -54,6 +54,11 @@ namespace Zendarel.Search
             string tmpStr = string.Format("{0}:{1}", this.m_Index, this.m_Count);
             return tmpStr.GetHashCode();
         }
+
+        public override string ToString()
+        {
+            return string.Format("PageFilter({0}, {1})", this.m_Index, this.m_Count);
+        }
         #endregion
 
         #region 成员声明 / 定义

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using Zendarel.Documents;
 using Zendarel.Index;
 using Zendarel.Search.Caches;
-using Zendarel.Search.Queries;
 using Zendarel.Helpers;
 
 namespace Zendarel.Search
@@ -52,9 +51,9 @@ namespace Zendarel.Search
             // both query the index for one key.
             lock (this)
             {
-                // The key joins the string forms of all five arguments without separators, then
-                // hashes them to a fixed-length MD5 string.
-                string key = string.Format("{0}{1}{2}{3}{4}", query, scorer, filter, sorter, resultCount);
+                // The key joins the string forms of all five arguments, each with its settings
+                // (a query's with its NOT flag), then hashes them to a fixed-length MD5 string.
+                string key = string.Format("{0}|{1}|{2}|{3}|{4}", query, scorer, filter, sorter, resultCount);
                 key = Md5Helper.GetMd5String(key);
 
                 Hits hits = this.QueryCacher.Get(key);
@@ -96,9 +95,9 @@ namespace Zendarel.Search
                     doc = this.DocCacher.Get(docId);
                     if (doc == null)
                     {
-                        // This is stored under docId alone, so later calls of any select overload
-                        // for this id return this document as fetched here.
-                        doc = base.SelectDoc(docId, fieldnames);
+                        // The whole document is stored under docId, so later calls of any select
+                        // overload for this id find all its fields.
+                        doc = base.SelectDoc(docId);
 
                         this.DocCacher.Add(docId, doc);
                     }

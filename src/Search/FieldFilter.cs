@@ -60,5 +60,10 @@ namespace Zendarel.Search
 		{
 			return string.Format( "{0}{1}{2}{3}", _field.GetHashCode(), _minValue.GetHashCode(), _maxValue.GetHashCode(), _cached.GetHashCode() ).GetHashCode();
 		}
+
+		public override string ToString()
+		{
+			return string.Format( "FieldFilter({0}, {1}, {2}, {3})", _field, _minValue, _maxValue, _cached );
+		}
 	}
 }

@@ -92,6 +92,18 @@ namespace Zendarel.Search
         }
 
         /// <summary>
+        /// A hit with no positions and boost 1, such as one of a NOT result.
+        /// </summary>
+        public HitDoc(int docId, float score, ISearcher searcher)
+            : this(docId, new List<Position>(), 1f, score, searcher) { }
+
+        /// <summary>
+        /// A copy of another hit, with its own position list.
+        /// </summary>
+        public HitDoc(HitDoc other)
+            : this(other.docId, other.positions, other.boost, other.score, other.searcher) { }
+
+        /// <summary>
         /// Score is not set here and keeps its initial 0. The four-argument constructor passes 1
         /// instead.
         /// </summary>

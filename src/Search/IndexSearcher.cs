@@ -909,8 +909,8 @@ namespace Zendarel.Search
         }
 
         /// <summary>
-        /// Builds the complement over doc ids 0 to MaxDocId − 1. For example, with MaxDocId 5 and
-        /// hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because BinarySearch needs Id
+        /// Builds the complement over the index's doc ids, MinDocId up to the next id (Seed) − 1. For
+        /// example, with ids 0 to 4 and hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because BinarySearch needs Id
         /// order. Ids are visited in ascending order, so the output is already sorted, and the loop
         /// stops once resultCount documents are collected.
         /// </summary>
@@ -919,8 +919,8 @@ namespace Zendarel.Search
             _hits.HitDocs.Sort();
             Hits result = new Hits();
 
-            int docid = 0;
-            while (docid < _indexer.MaxDocId && result.HitDocs.Count < resultCount)
+            int docid = _indexer.MinDocId;
+            while (docid < _indexer.Seed && result.HitDocs.Count < resultCount)
             {
                 HitDoc doc = new HitDoc(docid, 1, this);
                 if (_hits.HitDocs.BinarySearch(doc) < 0)

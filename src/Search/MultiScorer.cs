@@ -29,5 +29,10 @@ namespace Zendarel.Search
                 scorer.Score(hits, query);
             }
         }
+
+        public override string ToString()
+        {
+            return string.Format("MultiScorer({0})", string.Join<IHitsScorer>(", ", scorers));
+        }
     }
 }

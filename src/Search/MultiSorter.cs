@@ -51,7 +51,7 @@ namespace Zendarel.Search
         #region object
         public override bool Equals(object obj)
         {
-            IHitsSorter[] ss = obj as IHitsSorter[];
+            IHitsSorter[] ss = obj is MultiSorter ? ((MultiSorter)obj)._sorters : null;
             if (ss == null)
                 return false;
             if (ss.Length == this._sorters.Length)
@@ -77,6 +77,11 @@ namespace Zendarel.Search
             }
             s += this._sorters[this._sorters.Length - 1].GetHashCode();
             return s.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return string.Format("MultiSorter({0})", string.Join<IHitsSorter>(", ", this._sorters));
         }
         #endregion
     }

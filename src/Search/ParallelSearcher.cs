@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Zendarel.Analysis;
 using Zendarel.Documents;
 using Zendarel.Search.Parsers;
-using Zendarel.Search.Parsers.Nodes;
 using Zendarel.Documents.Formatters;
 using Antlr.Runtime;
 using Zendarel.IO;

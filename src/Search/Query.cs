@@ -1,5 +1,4 @@
 using System;
-using Zendarel.IndexManagement;
 using Zendarel.Analysis;
 
 namespace Zendarel.Search
@@ -28,6 +27,16 @@ namespace Zendarel.Search
         public float Boost { get { return _boost; } }
 
         /// <summary>
+        /// true when the query stands for the documents it does not match
+        /// </summary>
+        public bool IsNOT { get; internal set; }
+
+        /// <summary>
+        /// no query; the operators treat it as absent
+        /// </summary>
+        public static readonly Query Empty = null;
+
+        /// <summary>
         /// constructor function
         /// </summary>
         /// <param name="boost"></param>
@@ -52,6 +61,27 @@ namespace Zendarel.Search
         public abstract override int GetHashCode();
 
         public abstract override string ToString();
+
+        #endregion
+
+        #region operators
+
+        public static Query operator &(Query a, Query b)
+        {
+            return a == null ? b : b == null ? a : new BooleanQuery(a, b, QueryOperationType.AND);
+        }
+
+        public static Query operator |(Query a, Query b)
+        {
+            return a == null ? b : b == null ? a : new BooleanQuery(a, b, QueryOperationType.OR);
+        }
+
+        public static Query operator !(Query a)
+        {
+            Query result = a.Clone();
+            result.IsNOT = !a.IsNOT;
+            return result;
+        }
 
         #endregion
     }

@@ -1,5 +1,4 @@
 using System;
-using Zendarel.IndexManagement;
 
 namespace Zendarel.Search
 {
@@ -155,8 +154,8 @@ namespace Zendarel.Search
         public override string ToString()
         {
             // Only the minimum term's field name is printed, so the text shows a single field
-            // ranging from the minimum value to the maximum value.
-            return string.Format("IN(\"{0}\" From \"{1}\" To \"{2}\")", _minTerm.FieldName, _minTerm.Value, _maxTerm.Value);
+            // ranging from the minimum value to the maximum value, then the length and order.
+            return string.Format("{0}IN(\"{1}\" From \"{2}\" To \"{3}\" Length {4} Asc {5})", IsNOT ? "!" : "", _minTerm.FieldName, _minTerm.Value, _maxTerm.Value, _length, _asc);
         }
     }
 }

@@ -51,12 +51,17 @@ namespace Zendarel.Search
 
 		public override bool Equals(object obj)
 		{
-			return true;
+			return obj is ScoreSorter && ((ScoreSorter)obj)._asc == _asc;
 		}
 
 		public override int GetHashCode()
 		{
 			return string.Format( "Score" ).GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return string.Format( "ScoreSorter({0})", _asc );
 		}
 	}
 }

@@ -52,5 +52,10 @@ namespace Zendarel.Search
             }
         }
         #endregion
+
+        public override string ToString()
+        {
+            return string.Format("UniqueFilter({0})", this.field);
+        }
     }
 }

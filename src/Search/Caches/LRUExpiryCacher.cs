@@ -18,13 +18,14 @@ namespace Zendarel.Search.Caches
             : base(maxSize)
         {
             Expiry = TimeSpan.FromSeconds(30);
-        }
-
-        public LRUExpiryCacher()
-        {
             expiryThread = new Thread(ExpiryProc);
             expiryThread.IsBackground = true;
             expiryThread.Start();
+        }
+
+        public LRUExpiryCacher()
+            : this(1000)
+        {
         }
 
         public override void Add(TKey key, TValue value)

@@ -99,7 +99,7 @@ namespace Zendarel.Search.Parsers {
             DFA7_max = Antlr.Runtime.DFA.UnpackEncodedStringToUnsignedChars(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.eopWKtZX1(11312));
             DFA7_accept = Antlr.Runtime.DFA.UnpackEncodedString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.eopWKtZX1(11692));
             DFA7_special = Antlr.Runtime.DFA.UnpackEncodedString(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.eopWKtZX1(11900));
-            DFA7_transition = Antlr.Runtime.DFA.UnpackEncodedStringArray(DFA7_transitionS);
+            DFA7_transition = System.Array.ConvertAll(DFA7_transitionS, Antlr.Runtime.DFA.UnpackEncodedString);
         }
         
         private static readonly string[] DFA7_transitionS;
@@ -1076,13 +1076,12 @@ namespace Zendarel.Search.Parsers {
         }
 
         private void InitializeCyclicDFAs() {
-            this.dfa7 = new DFA7(this);
-            this.dfa7.specialStateTransitionHandler = new DFA.SpecialStateTransitionHandler(DFA7_SpecialStateTransition);
+            this.dfa7 = new DFA7(this, DFA7_SpecialStateTransition);
         }
 
         protected class DFA7 : DFA {
             
-            public DFA7(BaseRecognizer recognizer) {
+            public DFA7(BaseRecognizer recognizer, SpecialStateTransitionHandler t) : base(t) {
                 eoP53YVgQa1lbB0Xy6.eGujxxQN0KjsXHehk2.BxbonfBzpPCFR();
                 this.recognizer = recognizer;
                 this.decisionNumber = 7;

@@ -28,7 +28,6 @@ namespace Zendarel.Search.Parsers
 	using IAnalyzer = Zendarel.Analysis.IAnalyzer;
 	using ITokenStream = Zendarel.Analysis.ITokenStream;
 	using Token = Zendarel.Analysis.Token;
-	using TokenType = Zendarel.Analysis.TokenType;
 
 	public class QueryParser : Parser
 	{
@@ -111,6 +110,11 @@ namespace Zendarel.Search.Parsers
 		protected ITreeAdaptor adaptor;
 
 		#endregion
+
+		public QueryParser(Antlr.Runtime.ITokenStream input)
+			: this(input, new RecognizerSharedState())
+		{
+		}
 
 		public QueryParser(Antlr.Runtime.ITokenStream input, RecognizerSharedState state)
 			: base(input, state)
@@ -211,7 +215,7 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				int cnt1 = 0;
 				bool loop1 = true;
@@ -296,7 +300,7 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				CRITICAL2=(IToken)Match(input,CRITICAL,FOLLOW_CRITICAL_in_fieldValue67); 
 				CRITICAL2_tree = (CommonTree)adaptor.Create(CRITICAL2);
@@ -343,11 +347,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_termQuery82);
 				fieldName3 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName3.Tree);
 				char_literal4=(IToken)input.LT(1);
@@ -365,7 +369,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_termQuery92);
 				fieldValue5 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue5.Tree);
 				retval.value = CreateTermQuery(((fieldName3 != null) ? input.ToString((IToken) fieldName3.Start,(IToken) fieldName3.Stop) : null), ((fieldValue5 != null) ? input.ToString((IToken) fieldValue5.Start,(IToken) fieldValue5.Stop) : null));
@@ -418,11 +422,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_rangeQuery115);
 				fieldName6 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName6.Tree);
 				set7 = (IToken)input.LT(1);
@@ -444,7 +448,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_rangeQuery133);
 				fieldValue9 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue9.Tree);
 				string_literal10=(IToken)Match(input,19,FOLLOW_19_in_rangeQuery135); 
@@ -453,7 +457,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_rangeQuery141);
 				fieldValue11 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue11.Tree);
 				string_literal12=(IToken)Match(input,20,FOLLOW_20_in_rangeQuery143); 
@@ -502,11 +506,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_prefixQuery166);
 				fieldName13 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName13.Tree);
 				set14 = (IToken)input.LT(1);
@@ -524,7 +528,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_prefixQuery174);
 				fieldValue15 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue15.Tree);
 				retval.value = new PrefixQuery(new Term(((fieldName13 != null) ? input.ToString((IToken) fieldName13.Start,(IToken) fieldName13.Stop) : null), ParseValue(((fieldName13 != null) ? input.ToString((IToken) fieldName13.Start,(IToken) fieldName13.Stop) : null), TrimMacro(((fieldValue15 != null) ? input.ToString((IToken) fieldValue15.Start,(IToken) fieldValue15.Stop) : null)))));
@@ -569,11 +573,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_postfixQuery197);
 				fieldName17 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName17.Tree);
 				set18 = (IToken)input.LT(1);
@@ -591,7 +595,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_postfixQuery205);
 				fieldValue19 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue19.Tree);
 				retval.value = new PostfixQuery(new Term(((fieldName17 != null) ? input.ToString((IToken) fieldName17.Start,(IToken) fieldName17.Stop) : null), ParseValue(((fieldName17 != null) ? input.ToString((IToken) fieldName17.Start,(IToken) fieldName17.Stop) : null), TrimMacro(((fieldValue19 != null) ? input.ToString((IToken) fieldValue19.Start,(IToken) fieldValue19.Stop) : null)))));
@@ -636,11 +640,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_wildcardQuery228);
 				fieldName21 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName21.Tree);
 				set22 = (IToken)input.LT(1);
@@ -658,7 +662,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_wildcardQuery236);
 				fieldValue23 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue23.Tree);
 				retval.value = new WildcardQuery(new Term(((fieldName21 != null) ? input.ToString((IToken) fieldName21.Start,(IToken) fieldName21.Stop) : null), ParseValue(((fieldName21 != null) ? input.ToString((IToken) fieldName21.Start,(IToken) fieldName21.Stop) : null), TrimMacro(((fieldValue23 != null) ? input.ToString((IToken) fieldValue23.Start,(IToken) fieldValue23.Stop) : null)))));
@@ -703,11 +707,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_fieldName_in_regexQuery259);
 				fieldName25 = fieldName();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldName25.Tree);
 				set26 = (IToken)input.LT(1);
@@ -725,7 +729,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_fieldValue_in_regexQuery267);
 				fieldValue27 = fieldValue();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, fieldValue27.Tree);
 				retval.value = new RegexQuery(new Term(((fieldName25 != null) ? input.ToString((IToken) fieldName25.Start,(IToken) fieldName25.Stop) : null), ParseValue(((fieldName25 != null) ? input.ToString((IToken) fieldName25.Start,(IToken) fieldName25.Stop) : null), TrimMacro(((fieldValue27 != null) ? input.ToString((IToken) fieldValue27.Start,(IToken) fieldValue27.Stop) : null)))));
@@ -770,11 +774,11 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				PushFollow(FOLLOW_booleanQuery_in_query292);
 				booleanQuery28 = booleanQuery();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, booleanQuery28.Tree);
 				retval.value = ((booleanQuery28 != null) ? booleanQuery28.value : default(Query));
@@ -796,12 +800,12 @@ namespace Zendarel.Search.Parsers
 						{
 						PushFollow(FOLLOW_isAnd_in_query297);
 						isAnd30 = isAnd();
-						state.followingStackPointer--;
+						PopFollow();
 
 						adaptor.AddChild(root_0, isAnd30.Tree);
 						PushFollow(FOLLOW_booleanQuery_in_query303);
 						booleanQuery29 = booleanQuery();
-						state.followingStackPointer--;
+						PopFollow();
 
 						adaptor.AddChild(root_0, booleanQuery29.Tree);
 						if (((isAnd30 != null) ? isAnd30.value : default(bool)))
@@ -861,7 +865,7 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				int alt3 = 2;
 				int LA3_0 = input.LA(1);
@@ -876,7 +880,7 @@ namespace Zendarel.Search.Parsers
 					{
 					PushFollow(FOLLOW_isNot_in_booleanQuery331);
 					isNot31 = isNot();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, isNot31.Tree);
 
@@ -887,7 +891,7 @@ namespace Zendarel.Search.Parsers
 
 				PushFollow(FOLLOW_commonQuery_in_booleanQuery334);
 				commonQuery32 = commonQuery();
-				state.followingStackPointer--;
+				PopFollow();
 
 				adaptor.AddChild(root_0, commonQuery32.Tree);
 				if (((isNot31 != null) ? isNot31.value : default(bool)))
@@ -956,11 +960,11 @@ namespace Zendarel.Search.Parsers
 				{
 				case 1:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_termQuery_in_commonQuery355);
 					termQuery33 = termQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, termQuery33.Tree);
 					retval.value = ((termQuery33 != null) ? termQuery33.value : default(Query));
@@ -969,11 +973,11 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 2:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_prefixQuery_in_commonQuery362);
 					prefixQuery34 = prefixQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, prefixQuery34.Tree);
 					retval.value = ((prefixQuery34 != null) ? prefixQuery34.value : default(Query));
@@ -982,11 +986,11 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 3:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_postfixQuery_in_commonQuery369);
 					postfixQuery35 = postfixQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, postfixQuery35.Tree);
 					retval.value = ((postfixQuery35 != null) ? postfixQuery35.value : default(Query));
@@ -995,11 +999,11 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 4:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_wildcardQuery_in_commonQuery376);
 					wildcardQuery36 = wildcardQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, wildcardQuery36.Tree);
 					retval.value = ((wildcardQuery36 != null) ? wildcardQuery36.value : default(Query));
@@ -1008,11 +1012,11 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 5:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_rangeQuery_in_commonQuery383);
 					rangeQuery37 = rangeQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, rangeQuery37.Tree);
 					retval.value = ((rangeQuery37 != null) ? rangeQuery37.value : default(Query));
@@ -1021,11 +1025,11 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 6:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					PushFollow(FOLLOW_regexQuery_in_commonQuery390);
 					regexQuery38 = regexQuery();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, regexQuery38.Tree);
 					retval.value = ((regexQuery38 != null) ? regexQuery38.value : default(Query));
@@ -1034,7 +1038,7 @@ namespace Zendarel.Search.Parsers
 					break;
 				case 7:
 					{
-					root_0 = (CommonTree)adaptor.GetNilNode();
+					root_0 = (CommonTree)adaptor.Nil();
 
 					char_literal39=(IToken)Match(input,29,FOLLOW_29_in_commonQuery397); 
 					char_literal39_tree = (CommonTree)adaptor.Create(char_literal39);
@@ -1042,7 +1046,7 @@ namespace Zendarel.Search.Parsers
 
 					PushFollow(FOLLOW_query_in_commonQuery399);
 					query40 = query();
-					state.followingStackPointer--;
+					PopFollow();
 
 					adaptor.AddChild(root_0, query40.Tree);
 					char_literal41=(IToken)Match(input,30,FOLLOW_30_in_commonQuery401); 
@@ -1089,7 +1093,7 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				set42 = (IToken)input.LT(1);
 				if ( (input.LA(1) >= T__31 && input.LA(1) <= T__36) ) 
@@ -1149,7 +1153,7 @@ namespace Zendarel.Search.Parsers
 			try 
 			{
 				{
-				root_0 = (CommonTree)adaptor.GetNilNode();
+				root_0 = (CommonTree)adaptor.Nil();
 
 				set43 = (IToken)input.LT(1);
 				if ( (input.LA(1) >= T__37 && input.LA(1) <= T__39) ) 
@@ -1209,154 +1213,154 @@ namespace Zendarel.Search.Parsers
 
 		#region Return scopes
 
-		public class fieldName_return : ParserRuleReturnScope
+		public class fieldName_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class fieldValue_return : ParserRuleReturnScope
+		public class fieldValue_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class termQuery_return : ParserRuleReturnScope
-		{
-			public Query value;
-			private CommonTree tree;
-
-			override public object Tree
-			{
-				get { return tree; }
-				set { tree = (CommonTree) value; }
-			}
-		}
-
-		public class rangeQuery_return : ParserRuleReturnScope
+		public class termQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class prefixQuery_return : ParserRuleReturnScope
+		public class rangeQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class postfixQuery_return : ParserRuleReturnScope
+		public class prefixQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class wildcardQuery_return : ParserRuleReturnScope
+		public class postfixQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class regexQuery_return : ParserRuleReturnScope
+		public class wildcardQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class query_return : ParserRuleReturnScope
+		public class regexQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class booleanQuery_return : ParserRuleReturnScope
+		public class query_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class commonQuery_return : ParserRuleReturnScope
+		public class booleanQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public Query value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class isAnd_return : ParserRuleReturnScope
+		public class commonQuery_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
+		{
+			public Query value;
+			private CommonTree tree;
+
+			public object Tree
+			{
+				get { return tree; }
+				set { tree = (CommonTree) value; }
+			}
+		}
+
+		public class isAnd_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public bool value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
 			}
 		}
 
-		public class isNot_return : ParserRuleReturnScope
+		public class isNot_return : ParserRuleReturnScope<IToken>, IAstRuleReturnScope
 		{
 			public bool value;
 			private CommonTree tree;
 
-			override public object Tree
+			public object Tree
 			{
 				get { return tree; }
 				set { tree = (CommonTree) value; }
@@ -1398,7 +1402,7 @@ namespace Zendarel.Search.Parsers
 			private static readonly char[] DFA4_max = DFA.UnpackEncodedStringToUnsignedChars(DFA4_maxS);
 			private static readonly short[] DFA4_accept = DFA.UnpackEncodedString(DFA4_acceptS);
 			private static readonly short[] DFA4_special = DFA.UnpackEncodedString(DFA4_specialS);
-			private static readonly short[][] DFA4_transition = DFA.UnpackEncodedStringArray(DFA4_transitionS);
+			private static readonly short[][] DFA4_transition = System.Array.ConvertAll(DFA4_transitionS, DFA.UnpackEncodedString);
 
 			public DFA4(BaseRecognizer recognizer)
 			{
