@@ -64,7 +64,9 @@ namespace Zendarel.Search
                     this.QueryCacher.Add(key, hits);
                 }
 
-                return hits;
+                // A copy is returned so that the cached hits are never changed by a caller (an AND
+                // or OR merge writes into its operands' hits).
+                return new Hits(hits.HitDocs.ConvertAll(hit => new HitDoc(hit))) { OriginalCount = hits.OriginalCount, SearchTime = hits.SearchTime };
             }
         }
         /// <summary>

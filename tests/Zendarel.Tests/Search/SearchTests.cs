@@ -24,6 +24,8 @@ namespace Zendarel.Tests.Search
 
         static int[] Ids(Hits hits) { return hits.HitDocs.Select(h => h.DocId).OrderBy(id => id).ToArray(); }
 
+        static string[] Marks(Hits hits) { return hits.HitDocs.OrderBy(h => h.DocId).Select(h => h.DocId + ":" + h.Score + ":" + h.Positions.Count).ToArray(); }
+
         static int[] Where(Func<int, bool> test) { return Enumerable.Range(0, 25).Where(test).ToArray(); }
 
         [Fact]
@@ -82,7 +84,8 @@ namespace Zendarel.Tests.Search
             IndexSearcher s = new IndexSearcher(_ix.Big);
             using (CacheSearcher c = new CacheSearcher(_ix.Big) { QueryCacher = new LRUCacher<string, Hits>(), DocCacher = new LRUCacher<int, Document>(), FieldCacher = new LRUCacher<string, Field>() })
             {
-                Assert.Equal(Ids(s.Search(T("apple") & T("banana"))), Ids(c.Search(T("apple") & T("banana"))));
+                Assert.Equal(Marks(s.Search(T("apple") & T("banana"))), Marks(c.Search(T("apple") & T("banana"))));
+                Assert.Equal(Marks(s.Search(T("apple") | T("banana"))), Marks(c.Search(T("apple") | T("banana"))));
                 Assert.Equal(Ids(s.Search(T("apple"))), Ids(c.Search(T("apple"))));
                 Assert.Equal(Where(i => i % 2 == 1), Ids(c.Search(!T("apple"))));
                 c.Search(T("apple"), new DefaultScorer(), new PageFilter(0, 5));
