@@ -909,10 +909,10 @@ namespace Zendarel.Search
         }
 
         /// <summary>
-        /// Builds the complement over the index's doc ids, MinDocId up to the next id (Seed) − 1. For
-        /// example, with ids 0 to 4 and hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because BinarySearch needs Id
-        /// order. Ids are visited in ascending order, so the output is already sorted, and the loop
-        /// stops once resultCount documents are collected.
+        /// Builds the complement over doc ids MinDocId to Seed − 1 (Seed is the next id). For example,
+        /// with ids 0 to 4 and hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because
+        /// BinarySearch needs Id order. Ids are visited in ascending order, so the output is already
+        /// sorted, and the loop stops once resultCount documents are collected.
         /// </summary>
         private Hits NOTResult(Hits _hits, int resultCount)
         {
