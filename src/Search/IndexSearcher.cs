@@ -909,18 +909,18 @@ namespace Zendarel.Search
         }
 
         /// <summary>
-        /// Builds the complement over doc ids 0 to MaxDocId − 1. For example, with MaxDocId 5 and
-        /// hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because BinarySearch needs Id
-        /// order. Ids are visited in ascending order, so the output is already sorted, and the loop
-        /// stops once resultCount documents are collected.
+        /// Builds the complement over doc ids MinDocId to Seed − 1 (Seed is the next id). For example,
+        /// with ids 0 to 4 and hits {1, 3} the result is {0, 2, 4}. _hits is sorted first because
+        /// BinarySearch needs Id order. Ids are visited in ascending order, so the output is already
+        /// sorted, and the loop stops once resultCount documents are collected.
         /// </summary>
         private Hits NOTResult(Hits _hits, int resultCount)
         {
             _hits.HitDocs.Sort();
             Hits result = new Hits();
 
-            int docid = 0;
-            while (docid < _indexer.MaxDocId && result.HitDocs.Count < resultCount)
+            int docid = _indexer.MinDocId;
+            while (docid < _indexer.Seed && result.HitDocs.Count < resultCount)
             {
                 HitDoc doc = new HitDoc(docid, 1, this);
                 if (_hits.HitDocs.BinarySearch(doc) < 0)
