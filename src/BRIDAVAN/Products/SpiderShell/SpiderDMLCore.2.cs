@@ -99,7 +99,8 @@ namespace BRIDAVAN.Products.SpiderShell
             try
             {
                 var context = Zendarel.Helpers.WebHelper.Download(url);
-                var text = Zendarel.Helpers.HtmlHelper.GetTextFromHtml(context, "body");
+                // The tags named are left out with their content: leaving out the head keeps the body's text.
+                var text = Zendarel.Helpers.HtmlHelper.GetTextFromHtml(context, "head");
 
                 // Logged only after the download and text extraction succeed; failures are logged
                 // with the exception message and return an empty string.
