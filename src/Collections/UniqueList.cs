@@ -6,7 +6,7 @@ using Zendarel.Exceptions;
 namespace Zendarel.Collections
 {
     [Serializable()]
-    public class UniqueList<T> : List<T>
+    public class UniqueList<T> : List<T>, IList<T>
     {
         #region """私有域"""
         /// <summary>
@@ -27,7 +27,7 @@ namespace Zendarel.Collections
 
         #region """构造函数"""
         /// <summary>
-        /// Without a UniqueField, Add refuses every item until one is named.
+        /// Without a UniqueField, Add refuses every item, while IList&lt;T&gt;.Add takes every item.
         /// </summary>
         public UniqueList()
         {
@@ -53,8 +53,8 @@ namespace Zendarel.Collections
         #region """公共方法"""
 
         /// <summary>
-        /// Hides List.Add instead of overriding it. Calls through a List&lt;T&gt; or IList&lt;T&gt;
-        /// reference, and AddRange or Insert, skip both the check and the key set.
+        /// Hides List.Add instead of overriding it. Calls through a List&lt;T&gt; reference, and
+        /// AddRange or Insert, skip both the check and the key set.
         /// </summary>
         public new void Add(T item)
         {
@@ -77,6 +77,14 @@ namespace Zendarel.Collections
                     _dict.Add(key, null);
                 }
             }
+        }
+
+        /// <summary>
+        /// Checked as Add where a UniqueField is set; a list without one, as Document's fields, takes every item.
+        /// </summary>
+        void ICollection<T>.Add(T item)
+        {
+            if (String.IsNullOrEmpty(this.UniqueField)) base.Add(item); else Add(item);
         }
         #endregion
     }

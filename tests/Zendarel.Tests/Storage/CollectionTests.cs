@@ -83,6 +83,7 @@ namespace Zendarel.Tests.Storage
             list.Add(new Named { Name = "a" });
             list.Add(new Named { Name = "b" });
             Assert.Throws<ZendarelCollectionException>(() => list.Add(new Named { Name = "a" }));
+            Assert.Throws<ZendarelCollectionException>(() => ((IList<Named>)list).Add(new Named { Name = "b" }));
             Assert.Equal(2, list.Count);
         }
     }
