@@ -162,7 +162,7 @@ namespace Zendarel.Index.Accessors.SQLite
                             try
                             {
                                 int tokenIndex = 0;
-                                while (tokenStream.Next())
+                                while (tokenStream != null && tokenStream.Next())
                                 {
                                     if (index.ContainsKey(tokenStream.Current.Keyword))
                                     {
@@ -274,7 +274,7 @@ namespace Zendarel.Index.Accessors.SQLite
                                 // after the stream ends. Words the field already holds are skipped
                                 // completely, so their lists gain no entry for this document.
                                 tempIndex = new Dictionary<string, List<IndexDocInfo>>();
-                                while (tokenStream.Next())
+                                while (tokenStream != null && tokenStream.Next())
                                 {
                                     if (!index.ContainsKey(tokenStream.Current.Keyword))
                                     {
@@ -342,7 +342,7 @@ namespace Zendarel.Index.Accessors.SQLite
                             ITokenStream tokenStream = mAnalyzer.GetTokenStream(field);
                             try
                             {
-                                while (tokenStream.Next())
+                                while (tokenStream != null && tokenStream.Next())
                                 {
                                     DeleteDoc(index, tokenStream.Current.Keyword, doc.Id);
                                     // The changed flag is set even when the keyword or document
