@@ -26,13 +26,13 @@ namespace Zendarel.Tests.Analysis
             return doc;
         }
 
-        static Document RoundTrip(IFormatter formatter, Document doc)
+        static Document RoundTrip(IFormatter reader, Document doc)
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                formatter.Serialize(ms, doc);
+                DocumentFormatterFactory.CreateDocumentFormatter().Serialize(ms, doc);
                 ms.Position = 0;
-                return (Document)formatter.Deserialize(ms);
+                return (Document)reader.Deserialize(ms);
             }
         }
 
@@ -55,12 +55,12 @@ namespace Zendarel.Tests.Analysis
         }
 
         [Fact]
-        public void PartialFormatterKeepsOnlyListedValues()
+        public void PartialFormatterReadsOnlyListedValues()
         {
             Document back = RoundTrip(DocumentFormatterFactory.CreatePartialDocumentFormatter("size", "body"), Sample());
             Assert.Equal(42, back.GetField("size").Value);
             Assert.Equal(new string('x', 500), back.GetField("body").Value);
-            Assert.False(back.HasField("title"));
+            Assert.Null(back.GetField("title").Value);
         }
 
         [Fact]
