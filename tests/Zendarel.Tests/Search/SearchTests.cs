@@ -74,6 +74,7 @@ namespace Zendarel.Tests.Search
             foreach (ISearcher s in new ISearcher[] { new MultiSearcher(children), new ParallelSearcher(children) })
             {
                 Hits hits = s.Search(T("apple"), new DefaultScorer(), null, new ScoreSorter());
+                Assert.Equal(16, hits.Count);
                 Assert.Equal(16, hits.HitDocs.Select(h => s.SelectDoc(h).GetField("tag").Value + "/" + h.DocId).Distinct().Count());
             }
         }
@@ -102,7 +103,7 @@ namespace Zendarel.Tests.Search
             using (LRUExpiryCacher<int, int> expiring = new LRUExpiryCacher<int, int>(10) { Expiry = TimeSpan.FromMilliseconds(50) })
             {
                 Thread.Sleep(200);
-                lru.Add(1, 1); lru.Add(2, 2); lru.Add(3, 3); lru.Get(1); lru.Get(3);
+                lru.Add(2, 2); lru.Add(1, 1); lru.Add(3, 3); lru.Get(1); lru.Get(3);
                 expiring.Add(1, 1);
                 Thread.Sleep(31000);
                 Assert.Equal(new[] { 1, 3 }, lru.Keys.OrderBy(k => k));
