@@ -146,8 +146,8 @@ namespace Zendarel.Task
 		//停止工作
 		public virtual void Stop()
 		{
-			m_EventStoped.Set();
 			SetStatus(TaskManagerStatus.StopPending);
+			m_EventStoped.Set();
 		}
 
 

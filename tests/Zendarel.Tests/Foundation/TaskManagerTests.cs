@@ -37,7 +37,7 @@ namespace Zendarel.Tests.Foundation
                 manager.SetWorkItem("item" + i);
 
             manager.Start(4);
-            WaitFor(() => manager.Seen.Count == 20);
+            WaitFor(() => manager.Seen.Count == 20 && manager.Status == TaskManagerStatus.Running);
             Assert.Equal(TaskManagerStatus.Running, manager.Status);
             manager.Stop();
             WaitFor(() => manager.Status == TaskManagerStatus.Stopped);
