@@ -11,10 +11,8 @@ namespace Zendarel.IO
         string Path { get; }
         string[] FileNames { get; }
         int FileCount { get; }
-        int DirectoryCount { get; }
         string[] DirectoryNames { get; }
 
-        string[] SearchFiles(string searchPattern);
         string[] SearchDirectories(string searchPattern);
 
         Stream New(string filename);
@@ -25,17 +23,11 @@ namespace Zendarel.IO
         Stream Open(string filename, int bufferSize);
         IDirectory OpenDirectory(string dirname);
 
-        Stream OpenOrNew(string filename);
-        Stream OpenOrNew(string filename, int bufferSize);
-        IDirectory OpenOrNewDirectory(string dirname);
-
-        void Delete(string filename);
         void DeleteDirectory(string dirname);
         bool Exists(string filename);
         bool ExistsDirectory(string dirname);
 
         void Flush();
         void Close();
-        IDirectory Clone();
     }
 }
