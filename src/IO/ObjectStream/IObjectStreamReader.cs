@@ -1,16 +1,9 @@
 namespace Zendarel.IO.ObjectStream
 {
     /// <summary>
-    /// Reads length-prefixed object records one after another.
+    /// Reads length-prefixed object records one after another. Nothing calls a reader through it, so it names no members.
     /// </summary>
     internal interface IObjectStreamReader
     {
-        byte[] Buffer { get; }
-        int Length { get; }
-
-        bool Peek();
-        object Read();
-        object[] ReadToEnd();
-        void Close();
     }
 }

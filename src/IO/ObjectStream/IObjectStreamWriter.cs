@@ -1,16 +1,9 @@
 namespace Zendarel.IO.ObjectStream
 {
     /// <summary>
-    /// Appends length-prefixed object records.
+    /// Appends length-prefixed object records. Nothing calls a writer through it, so it names no members.
     /// </summary>
     internal interface IObjectStreamWriter
     {
-        byte[] Buffer { get; }
-        int Length { get; }
-
-        void Clear();
-        int Write(object value);
-        void Flush();
-        void Close();
     }
 }
