@@ -57,36 +57,20 @@ namespace Zendarel.Helpers
     }
 
     /// <summary>
-    /// CRC-32/IEEE，反射多项式 0xEDB88320。
+    /// CRC-32/IEEE，由 SharpZipLib 的 Crc32 计算。
     /// </summary>
     public class Crc32 : ICRC
     {
-        private static readonly uint[] Table = CreateTable();
-
-        private uint m_Value = 0xFFFFFFFF;
+        private readonly ICSharpCode.SharpZipLib.Checksum.Crc32 m_Crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 
         public long Value
         {
-            get { return m_Value ^ 0xFFFFFFFF; }
+            get { return m_Crc.Value; }
         }
 
         public void Crc(byte[] data, int offset, int length)
         {
-            for (int i = offset; i < offset + length; i++)
-                m_Value = Table[(m_Value ^ data[i]) & 0xFF] ^ (m_Value >> 8);
-        }
-
-        private static uint[] CreateTable()
-        {
-            uint[] table = new uint[256];
-            for (uint n = 0; n < 256; n++)
-            {
-                uint c = n;
-                for (int bit = 0; bit < 8; bit++)
-                    c = (c & 1) != 0 ? (c >> 1) ^ 0xEDB88320 : c >> 1;
-                table[n] = c;
-            }
-            return table;
+            m_Crc.Update(new System.ArraySegment<byte>(data, offset, length));
         }
     }
 }
