@@ -1031,7 +1031,6 @@ namespace Zendarel.Index
         {
             lock (this)
             {
-                SequenceDocInfo info;
                 foreach (IIndexAccessor accesser in _accessers)
                 {
                     if (accesser.MinDocId <= docId && accesser.MaxDocId > docId)
