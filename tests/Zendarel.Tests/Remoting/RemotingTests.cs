@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 using Zendarel.Remoting;
+using Zendarel.Tests.Foundation;
 
 namespace Zendarel.Tests.Remoting
 {
@@ -21,21 +22,12 @@ namespace Zendarel.Tests.Remoting
     [Collection("Remoting")]
     public class RemotingTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Theory]
         [InlineData(true, 2)]
         [InlineData(false, 1)]
         public void TcpServerServesEachModeAndStopClosesThePort(bool singleton, int second)
         {
-            int port = FreePort();
+            int port = PageServer.FreePort();
             string uri = "counter" + singleton;
             TcpServer.Register<Counter>(uri, singleton);
             TcpServer.Start(port, false);
@@ -55,7 +47,7 @@ namespace Zendarel.Tests.Remoting
         [Fact]
         public void TcpServerProSharesOneInstanceWithTwoClients()
         {
-            int port = FreePort();
+            int port = PageServer.FreePort();
             TcpServerPro.Marshal<Counter>("pro");
             TcpServerPro.Start(port, false);
             try
@@ -72,7 +64,7 @@ namespace Zendarel.Tests.Remoting
         [Fact]
         public void HttpServerAnswersAnHttpClient()
         {
-            int port = FreePort();
+            int port = PageServer.FreePort();
             HttpServer.Marshal<Counter>("http");
             HttpServer.Start(port, false);
             try
