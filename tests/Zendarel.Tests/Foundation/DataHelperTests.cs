@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using Xunit;
 using Zendarel.Helpers;
+using Zendarel.Tests.Storage;
 
 namespace Zendarel.Tests.Foundation
 {
@@ -34,13 +35,13 @@ namespace Zendarel.Tests.Foundation
             File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "hello");
             try
             {
-                foreach (string path in new[] { source, name })
-                {
-                    string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-                    DirectoryHelper.ByteToDirectory(DirectoryHelper.DirectoryToByte(path), target);
-                    Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "sub", "a.txt")));
-                    Directory.Delete(target, true);
-                }
+                using (TempFolder targets = new TempFolder())
+                    foreach (string path in new[] { source, name })
+                    {
+                        string target = targets.File(Guid.NewGuid().ToString("N"));
+                        DirectoryHelper.ByteToDirectory(DirectoryHelper.DirectoryToByte(path), target);
+                        Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "sub", "a.txt")));
+                    }
             }
             finally
             {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.IO;
 using Zendarel.Documents;
 using Zendarel.Index;
 using Zendarel.Index.Builders;
+using Zendarel.Tests.Storage;
 
 namespace Zendarel.Tests.Search
 {
@@ -16,7 +15,7 @@ namespace Zendarel.Tests.Search
     /// </summary>
     public sealed class SearchIndexes : IDisposable
     {
-        private readonly List<string> _dirs = new List<string>();
+        private readonly TempFolder _folder = new TempFolder();
         public readonly IndexManager Big, Small;
 
         public SearchIndexes()
@@ -27,8 +26,7 @@ namespace Zendarel.Tests.Search
 
         private IndexManager Build(string name, int count)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "zsearch-" + Guid.NewGuid().ToString("N"));
-            _dirs.Add(dir);
+            string dir = _folder.File(name);
             IndexManager index = IndexBuilder.Create(new Hashtable { { "apple", null }, { "apricot", null }, { "banana", null }, { "cherry", null } });
             index.OpenOrNew(dir);
             for (int i = 0; i < count; i++)
@@ -48,8 +46,7 @@ namespace Zendarel.Tests.Search
         {
             Big.Close();
             Small.Close();
-            foreach (string dir in _dirs)
-                Directory.Delete(dir, true);
+            _folder.Dispose();
         }
     }
 }

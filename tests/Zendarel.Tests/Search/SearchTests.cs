@@ -8,6 +8,7 @@ using Zendarel.Documents;
 using Zendarel.Search;
 using Zendarel.Search.Caches;
 using Zendarel.Search.Highlight;
+using Zendarel.Tests.Storage;
 
 namespace Zendarel.Tests.Search
 {
@@ -121,25 +122,26 @@ namespace Zendarel.Tests.Search
         [Fact]
         public void ReadmeExamplePrintsEachHitWithASnippet()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "zexample-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "fox.txt"), "The quick brown fox jumps over the lazy dog.");
-            File.WriteAllText(Path.Combine(dir, "cat.txt"), "A lazy cat.");
-            File.WriteAllText(Path.Combine(dir, "bird.txt"), "Birds sing.");
-            File.WriteAllText(Path.Combine(dir, "words.lst"), "lazy\nquick\nfox\n");
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SearchFiles.exe");
-            ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" \"{1}/words.lst\" Lazy", exe, dir)) { UseShellExecute = false, RedirectStandardOutput = true };
-            string output;
-            using (Process process = Process.Start(start))
+            using (TempFolder folder = new TempFolder())
             {
-                output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
+                string dir = folder.Path;
+                File.WriteAllText(Path.Combine(dir, "fox.txt"), "The quick brown fox jumps over the lazy dog.");
+                File.WriteAllText(Path.Combine(dir, "cat.txt"), "A lazy cat.");
+                File.WriteAllText(Path.Combine(dir, "bird.txt"), "Birds sing.");
+                File.WriteAllText(Path.Combine(dir, "words.lst"), "lazy\nquick\nfox\n");
+                string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SearchFiles.exe");
+                ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" \"{1}/words.lst\" Lazy", exe, dir)) { UseShellExecute = false, RedirectStandardOutput = true };
+                string output;
+                using (Process process = Process.Start(start))
+                {
+                    output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    Assert.Equal(0, process.ExitCode);
+                }
+                Assert.Contains("2 file(s) hold \"Lazy\"", output);
+                Assert.Contains(dir + "/fox.txt\n    uick brown fox jumps over the [lazy] dog.\n", output);
+                Assert.Contains(dir + "/cat.txt\n    A [lazy] cat.\n", output);
             }
-            Directory.Delete(dir, true);
-            Assert.Contains("2 file(s) hold \"Lazy\"", output);
-            Assert.Contains(dir + "/fox.txt\n    uick brown fox jumps over the [lazy] dog.\n", output);
-            Assert.Contains(dir + "/cat.txt\n    A [lazy] cat.\n", output);
         }
 
         [Fact]
