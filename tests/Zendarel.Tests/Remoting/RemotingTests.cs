@@ -45,7 +45,7 @@ namespace Zendarel.Tests.Remoting
         }
 
         [Fact]
-        public void TcpServerProSharesOneInstanceWithTwoClients()
+        public void TcpServerProSharesOneInstanceWithTwoClientsAndStopClosesThePort()
         {
             int port = PageServer.FreePort();
             TcpServerPro.Marshal<Counter>("pro");
@@ -59,6 +59,7 @@ namespace Zendarel.Tests.Remoting
             {
                 TcpServerPro.Stop();
             }
+            Assert.Throws<SocketException>(() => new System.Net.Sockets.TcpClient().Connect(IPAddress.Loopback, port));
         }
 
         [Fact]
