@@ -621,9 +621,9 @@ namespace Zendarel.Index
                 int i = 0;
                 for (; i < _accessers.Count; i++)
                 {
-                    // Uses the segment whose range [MinDocId, MaxDocId) covers docId. An id that no
-                    // segment covers is ignored and leaves _hasChanged untouched.
-                    if (_accessers[i].MinDocId <= docId && _accessers[i].MaxDocId > docId)
+                    // Uses the segment whose issued ids [MinDocId, Seed) cover docId. An id that no
+                    // segment has issued is ignored and leaves _hasChanged untouched.
+                    if (_accessers[i].MinDocId <= docId && _accessers[i].Seed > docId)
                     {
                         accessor = _accessers[i]; break;
                     }
@@ -949,8 +949,8 @@ namespace Zendarel.Index
                 List<SequenceDocInfo> temp;
                 for (int i = 0; i < _accessers.Count; i++)
                 {
-                    // length and asc apply within each segment. The combined result can hold up to
-                    // length entries per segment and is not re-sorted across segments.
+                    // Each segment gives up to length entries in the asked order; the combined
+                    // list is ordered again by value and cut to length.
                     temp = _accessers[i].SelectSequence(fieldname, min, max, asc, length);
                     for (int j = 0; j < temp.Count; j++)
                     {
@@ -960,50 +960,24 @@ namespace Zendarel.Index
                         }
                     }
                 }
-                return Unique(infos.ToArray());
+                infos = Unique(infos.ToArray());
+                infos.Sort();
+                if (!asc)
+                    infos.Reverse();
+                if (infos.Count > length)
+                    infos.RemoveRange(length, infos.Count - length);
+                return infos;
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<SequenceDocInfo> SelectSequence(string fieldname, object min, object max, bool asc)
         {
-            lock (this)
-            {
-                List<SequenceDocInfo> infos = new List<SequenceDocInfo>();
-                List<SequenceDocInfo> temp;
-                for (int i = 0; i < _accessers.Count; i++)
-                {
-                    temp = _accessers[i].SelectSequence(fieldname, min, max, asc);
-                    for (int j = 0; j < temp.Count; j++)
-                    {
-                        if (temp[j] != null)
-                        {
-                            infos.Add(temp[j]);
-                        }
-                    }
-                }
-                return Unique(infos.ToArray());
-            }
+            return SelectSequence(fieldname, min, max, asc, int.MaxValue);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<SequenceDocInfo> SelectSequence(string fieldname, object min, object max, int length)
         {
-            lock (this)
-            {
-                List<SequenceDocInfo> infos = new List<SequenceDocInfo>();
-                List<SequenceDocInfo> temp;
-                for (int i = 0; i < _accessers.Count; i++)
-                {
-                    temp = _accessers[i].SelectSequence(fieldname, min, max, length);
-                    for (int j = 0; j < temp.Count; j++)
-                    {
-                        if (temp[j] != null)
-                        {
-                            infos.Add(temp[j]);
-                        }
-                    }
-                }
-                return Unique(infos.ToArray());
-            }
+            return SelectSequence(fieldname, min, max, true, length);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public List<SequenceDocInfo> SelectSequence(string fieldname, params int[] docIds)

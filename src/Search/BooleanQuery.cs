@@ -55,7 +55,7 @@ namespace Zendarel.Search
 
         public override string ToString()
         {
-            return string.Format("{0}({1} {2} {3})", IsNOT ? "!" : "", _a, _op, _b);
+            return string.Format("{0}({1} {2} {3})^{4}", IsNOT ? "!" : "", _a, _op, _b, Boost);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Zendarel.Search
             lock (this)
             {
                 // The key joins the string forms of all five arguments, each with its settings
-                // (a query's with its NOT flag), then hashes them to a fixed-length MD5 string.
+                // (a query's with its NOT flag and boost), then hashes them to a fixed-length MD5 string.
                 string key = string.Format("{0}|{1}|{2}|{3}|{4}", query, scorer, filter, sorter, resultCount);
                 key = Md5Helper.GetMd5String(key);
 

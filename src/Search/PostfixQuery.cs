@@ -79,7 +79,7 @@ namespace Zendarel.Search
 		public override string ToString()
 		{
 			// Unlike the hash code, the text uses the field name and value.
-			return string.Format("{0}PostfixQuery_{1}_{2}", IsNOT ? "!" : "", _term.FieldName, _term.Value);
+			return string.Format("{0}PostfixQuery_{1}_{2}^{3}", IsNOT ? "!" : "", _term.FieldName, _term.Value, Boost);
 		}
 	}
 }

@@ -154,8 +154,8 @@ namespace Zendarel.Search
         public override string ToString()
         {
             // Only the minimum term's field name is printed, so the text shows a single field
-            // ranging from the minimum value to the maximum value, then the length and order.
-            return string.Format("{0}IN(\"{1}\" From \"{2}\" To \"{3}\" Length {4} Asc {5})", IsNOT ? "!" : "", _minTerm.FieldName, _minTerm.Value, _maxTerm.Value, _length, _asc);
+            // ranging from the minimum value to the maximum value, then the length, order and boost.
+            return string.Format("{0}IN(\"{1}\" From \"{2}\" To \"{3}\" Length {4} Asc {5})^{6}", IsNOT ? "!" : "", _minTerm.FieldName, _minTerm.Value, _maxTerm.Value, _length, _asc, Boost);
         }
     }
 }

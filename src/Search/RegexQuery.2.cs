@@ -80,7 +80,7 @@ namespace Zendarel.Search
 
 		public override string ToString()
 		{
-			return string.Format("{0}{1}:/{2}/{3}", IsNOT ? "!" : "", m_term.FieldName, m_term.Value, m_options);
+			return string.Format("{0}{1}:/{2}/{3}^{4}", IsNOT ? "!" : "", m_term.FieldName, m_term.Value, m_options, Boost);
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Zendarel.Search
 
 		public override string ToString()
 		{
-			return string.Format("{0}WildcardQuery_{1}_{2}", IsNOT ? "!" : "", _term.FieldName, _term.Value);
+			return string.Format("{0}WildcardQuery_{1}_{2}^{3}", IsNOT ? "!" : "", _term.FieldName, _term.Value, Boost);
 		}
 	}
 }

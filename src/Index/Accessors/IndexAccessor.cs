@@ -309,7 +309,9 @@ namespace Zendarel.Index.Accessors
             {
                 // The deleted DocIds must stay in ascending order, because every lookup against
                 // this list uses List.BinarySearch, which only gives correct answers on a sorted
-                // list. Insert at the position the helper returns, never append.
+                // list. Insert at the position the helper returns, never append, and only once.
+                if (deletes.BinarySearch(docId) >= 0)
+                    return;
                 int index = BinarySearchHelper.GetItemIndex(deletes, docId);
                 deletes.Insert(index, docId);
                 dirty = true;

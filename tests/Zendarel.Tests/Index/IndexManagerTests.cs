@@ -44,6 +44,9 @@ namespace Zendarel.Tests.Index
                 manager.Delete(10);
                 manager.Delete(3);
                 manager.Delete(2);
+                manager.Delete(2);
+                // 27 is not issued yet: no document is hidden, and the one that later gets it stays.
+                manager.Delete(27);
                 manager.Undelete(3);
                 Assert.Null(manager.SelectDoc(10));
                 Assert.NotNull(manager.SelectDoc(3));
@@ -61,6 +64,12 @@ namespace Zendarel.Tests.Index
                 Assert.DoesNotContain(10, manager.SelectIndex("body", "fruit").Select(info => info.DocId));
                 Assert.Equal(23, manager.SelectIndex("body", "fruit").Count);
                 Assert.DoesNotContain(10, manager.SelectSequence("rank", (object)0, 24).Select(info => info.DocId));
+                for (int i = 25; i < 28; i++)
+                {
+                    manager.Add(IndexFixture.Doc(i));
+                }
+                Assert.Equal(26, manager.DocCount);
+                Assert.Equal(27, manager.SelectDoc(27).GetField("rank").Value);
                 manager.Close();
             }
         }
@@ -76,8 +85,8 @@ namespace Zendarel.Tests.Index
 
                 Assert.Equal(new[] { "pear" }, index.SelectPostfixKeyword("ar"));
                 Assert.Equal(new[] { "green" }, index.SelectWildcardKeyword("ree"));
-                // The length applies within each of the segments [0-10) and [10-20).
-                Assert.Equal(new[] { 5, 6, 7, 10, 11, 12 }, index.SelectSequence("rank", 5, 14, true, 3).Select(info => (int)info.Value));
+                // The segments [0-10) and [10-20) are ordered and cut to the length as one list.
+                Assert.Equal(new[] { 14, 13, 12 }, index.SelectSequence("rank", 5, 14, false, 3).Select(info => (int)info.Value));
                 Assert.Equal(22, index.SelectSequence("rank", 22).Value);
                 Assert.Equal(22, manager.SelectSequence("rank", (object)22).Single().DocId);
                 Assert.Null(index.SelectSequence("body", 22));

@@ -28,6 +28,7 @@ namespace Zendarel.Tests.Index
                     accessor.Add(IndexFixture.Doc(i));
                 }
                 accessor.Delete(4);
+                accessor.Delete(4);
                 accessor.Close();
                 Assert.All(new[] { "seed.doclst", "documents.doclst", "0.seq", "0.ext.bhsidx" }, name => Assert.True(File.Exists(folder.File(name)), name));
 

@@ -86,6 +86,8 @@ namespace Zendarel.Tests.Search
             IndexSearcher s = new IndexSearcher(_ix.Big);
             using (CacheSearcher c = new CacheSearcher(_ix.Big) { QueryCacher = new LRUCacher<string, Hits>(), DocCacher = new LRUCacher<int, Document>(), FieldCacher = new LRUCacher<string, Field>() })
             {
+                // A query that differs only in an inner boost is not served from the cache.
+                c.Search(new TermQuery(new Term("body", "apple"), 3f) & T("banana"));
                 Assert.Equal(Marks(s.Search(T("apple") & T("banana"))), Marks(c.Search(T("apple") & T("banana"))));
                 Assert.Equal(Marks(s.Search(T("apple") | T("banana"))), Marks(c.Search(T("apple") | T("banana"))));
                 Assert.Equal(Ids(s.Search(T("apple"))), Ids(c.Search(T("apple"))));

@@ -412,7 +412,9 @@ namespace Zendarel.Index.Accessors.SQLite
             {
                 // delDocIds must stay in ascending order, because SelectDoc, HasDeleted and every
                 // RemoveDeletedObject test membership with List.BinarySearch. The id is therefore
-                // inserted at the index GetItemIndex returns, not appended.
+                // inserted at the index GetItemIndex returns, not appended, and only once.
+                if (delDocIds.BinarySearch(docId) >= 0)
+                    return;
                 int index = BinarySearchHelper.GetItemIndex(delDocIds, docId);
                 delDocIds.Insert(index, docId);
                 modified = true;
