@@ -169,22 +169,23 @@ namespace Zendarel.Task
 					m_Threads.Add(thread);
 				}
 			}
+			SetStatus(TaskManagerStatus.Running);   //线程主函数置位运行状态
 			//循环直到停止事件到达
 			while (true)
 			{
-				SetStatus(TaskManagerStatus.Running);   //线程主函数置位运行状态
 				if (m_EventStoped.WaitOne(100, true))
 				{
 					WaitHandle.WaitAll(((AutoResetEvent[])hWorkThreads.ToArray()));	//等待直到每个工作线程完成任务
 					break;
 				}
 				// WaitAny returns the index of the worker that signalled its done event, and that
-				// handle is dropped. A replacement worker starts only while items remain queued.
+				// handle is dropped. A replacement worker starts only while items remain queued and
+				// Stop has not been asked.
 				// WaitAny and WaitAll accept at most 64 handles, so maxThreadCount must not exceed
 				// 64.
 				int index = WaitHandle.WaitAny(((AutoResetEvent[])hWorkThreads.ToArray()));
 				hWorkThreads.RemoveAt(index);
-				if (WorkItemCount > 0)
+				if (WorkItemCount > 0 && !m_EventStoped.WaitOne(0, true))
 				{
 					AutoResetEvent doneEvent = new AutoResetEvent(false);
 					Thread thread = new Thread(new ParameterizedThreadStart(OnWorkerThread));

@@ -48,6 +48,19 @@ namespace Zendarel.Tests.Foundation
             Assert.Equal(TaskManagerStatus.Running, statuses[1]);
             Assert.Equal(TaskManagerStatus.Stopped, statuses.Last());
             Assert.DoesNotContain(true, statuses.Zip(statuses.Skip(1), (a, b) => a == b));
+
+            // Stop during a run: Running is set once, and no worker starts after Stop.
+            int started = 0;
+            manager.ThreadStarted += (s, e) => Interlocked.Increment(ref started);
+            statuses.Clear();
+            for (int i = 0; i < 40; i++)
+                manager.SetWorkItem("more" + i);
+            manager.Start(4);
+            WaitFor(() => manager.Seen.Count >= 28);
+            manager.Stop();
+            WaitFor(() => manager.Status == TaskManagerStatus.Stopped);
+            Assert.Equal("StartPending,Running,StopPending,Stopped", string.Join(",", statuses));
+            Assert.Equal(4, started);
             Assert.Throws<ArgumentOutOfRangeException>(() => manager.Start(65));
         }
     }
