@@ -42,6 +42,7 @@ namespace Zendarel.Helpers
         public static void UnCompressDirectory( string zipFileName, string targetDirectory )
         {
             FastZip fz = new FastZip();
+            fz.CreateEmptyDirectories = true;
             // An empty filter extracts every entry.
             fz.ExtractZip( zipFileName, targetDirectory, "" );
             fz = null;
@@ -154,6 +155,7 @@ namespace Zendarel.Helpers
             DirectoryHelper.WriteFile( data, filename );
 
             FastZip fz = new FastZip();
+            fz.CreateEmptyDirectories = true;
             FileInfo info = new FileInfo( path );
             fz.ExtractZip( filename, path, "" );
 

@@ -33,6 +33,7 @@ namespace Zendarel.Tests.Foundation
             string source = Path.GetFullPath(name);
             Directory.CreateDirectory(Path.Combine(source, "sub"));
             File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "hello");
+            Directory.CreateDirectory(Path.Combine(source, "empty"));
             try
             {
                 using (TempFolder targets = new TempFolder())
@@ -41,6 +42,10 @@ namespace Zendarel.Tests.Foundation
                         string target = targets.File(Guid.NewGuid().ToString("N"));
                         DirectoryHelper.ByteToDirectory(DirectoryHelper.DirectoryToByte(path), target);
                         Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "sub", "a.txt")));
+                        Assert.True(Directory.Exists(Path.Combine(target, "empty")));
+                        DirectoryHelper.CompressDirectory(target + ".zip", path);
+                        DirectoryHelper.UnCompressDirectory(target + ".zip", target + "z");
+                        Assert.True(Directory.Exists(Path.Combine(target + "z", "empty")));
                     }
             }
             finally
