@@ -42,51 +42,47 @@ namespace Zendarel.Collections.SQLite
 
         public SQLiteQueue(string fileName) : this(fileName, false) { }
 
-        /// <summary>
-        /// These members hide Queue's with new rather than overriding them. A caller holding a
-        /// plain Queue reference reaches the base's own empty storage, not the database.
-        /// </summary>
-        public new void Clear()
+        public override void Clear()
         {
             this.queue.Clear();
         }
 
-        public new bool Contains(object value)
+        public override bool Contains(object value)
         {
 
             return this.queue.Contains(value);
         }
 
-        public new void CopyTo(Array array, int index)
+        public override void CopyTo(Array array, int index)
         {
 
             this.queue.CopyTo(array, index);
         }
 
-        public new IEnumerator GetEnumerator()
+        public override IEnumerator GetEnumerator()
         {
 
             return this.queue.GetEnumerator();
         }
 
-        public new Object[] ToArray()
+        public override Object[] ToArray()
         {
 
             return this.queue.ToArray();
         }
 
-        public new object Dequeue()
+        public override object Dequeue()
         {
 
             return this.queue.Dequeue();
         }
 
-        public new void Enqueue(object value)
+        public override void Enqueue(object value)
         {
             this.queue.Enqueue(value);
         }
 
-        public new int Count
+        public override int Count
         {
             get
             {
@@ -94,7 +90,7 @@ namespace Zendarel.Collections.SQLite
             }
         }
 
-        public new object Peek()
+        public override object Peek()
         {
 
             return this.queue.Peek();

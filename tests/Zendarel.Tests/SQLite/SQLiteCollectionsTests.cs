@@ -78,12 +78,15 @@ namespace Zendarel.Tests.SQLite
                 }
                 Assert.Equal(1, queue.Dequeue());
                 Assert.Equal(3, stack.Pop());
+                ((Queue)queue).Enqueue(4);
+                Assert.Equal(new object[] { 2, 3, 4 }, (IEnumerable)queue);
+                Assert.Equal(3, ((ICollection)queue).Count);
                 queue.Close();
                 stack.Close();
 
                 queue = new SQLiteQueue(tmp.File("queue.slt"));
                 stack = new SQLiteStack(tmp.File("stack.slt"));
-                Assert.Equal(2, queue.Count);
+                Assert.Equal(3, queue.Count);
                 Assert.Equal(2, queue.Dequeue());
                 Assert.Equal(3, queue.Peek());
                 Assert.Equal(2, stack.Pop());
