@@ -305,7 +305,7 @@ namespace Zendarel.IO
                         return f.StartsWith("\\~");
                     });
 
-                    return _DirectoryNames.ToArray();
+                    return _DirectoryNames.ConvertAll(delegate(string f) { return f.Substring(2); }).ToArray();
 
                 }
             }

@@ -38,6 +38,7 @@ namespace Zendarel.Tests.Storage
                 IDirectory sub = dir.NewDirectory("sub");
                 Put(sub, "c.txt", Encoding.UTF8.GetBytes("gamma"));
                 sub.Close();
+                dir.NewDirectory("beta").Close();
                 dir.Close();
 
                 dir = new LogicDirectory(new FileStream(tmp.File("one.dat"), FileMode.Open));
@@ -45,6 +46,9 @@ namespace Zendarel.Tests.Storage
                 Assert.Equal("alpha", Encoding.UTF8.GetString(Get(dir, "a.txt")));
                 Assert.Equal(big, Get(dir, "big.bin"));
                 Assert.Equal("gamma", Encoding.UTF8.GetString(Get(dir.OpenDirectory("sub"), "c.txt")));
+                Assert.Equal(new[] { "beta", "sub" }, dir.DirectoryNames.OrderBy(n => n));
+                Assert.Equal(new[] { "beta" }, dir.SearchDirectories("^b"));
+                dir.OpenDirectory(dir.DirectoryNames.First()).Close();
                 dir.Close();
             }
         }
