@@ -74,12 +74,15 @@ namespace Zendarel.Tests.Spider
                     csv.Write("a", "标题");
                     csv.Write("b", "c", "d");
                 }
+                byte[] written = File.ReadAllBytes(path);
+                Assert.Equal(0xEF, written[0]);
                 using (var csv = new CSVFile(path))
                 {
                     Assert.Equal(new[] { "a", "标题" }, csv.Read());
                     Assert.Equal(new[] { "b", "c", "d" }, csv.Read());
                     Assert.Null(csv.Read());
                 }
+                Assert.Equal(written, File.ReadAllBytes(path));
             }
             finally
             {

@@ -32,8 +32,6 @@ namespace BRIDAVAN.Products.SpiderShell
 
         public void Close()
         {
-            // Closing the FileStream does not empty the writer's buffer, so flush first.
-            sw.Flush();
             filestream.Close();
         }
 
@@ -59,6 +57,7 @@ namespace BRIDAVAN.Products.SpiderShell
             // Drops the trailing comma. With no values, sb.Length is 0 and Substring throws
             // ArgumentOutOfRangeException.
             sw.WriteLine(sb.ToString().Substring(0, sb.Length - 1));
+            sw.Flush();
         }
         public void Dispose()
         {
