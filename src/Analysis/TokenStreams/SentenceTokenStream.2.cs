@@ -82,10 +82,13 @@ namespace Zendarel.Analysis.TokenStreams
                         completedTokenQueue.Enqueue(token);
                     }
 
-                    // If the chunk had no matches, this call reads on, so each run of chunks
-                    // without matches adds one level of recursion.
-                    ret = Next();
-                    return ret;
+                    // If the chunk had no matches, the loop reads on to the next chunk.
+                    if (completedTokenQueue.Count > 0)
+                    {
+                        currToken = completedTokenQueue.Dequeue();
+                        ret = true;
+                        return ret;
+                    }
                 }
                 ret = false;
             }
