@@ -12,7 +12,7 @@ namespace Zendarel.Analysis.WordPreprocessors
         /// Each alternative matches a single character: a letter in either case, a digit or comma,
         /// or one of . - / ' :.
         /// </summary>
-        private static Regex _regex = new Regex(@"[a-z]|(?![0-9])[\.\-/'\:]|[0-9\,]", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static Regex _regex = new Regex(@"(?:[a-z]|(?![0-9])[\.\-/'\:]|[0-9\,])+", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public LatinPreprocessor()
