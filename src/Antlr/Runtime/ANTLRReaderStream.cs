@@ -58,7 +58,7 @@ namespace Antlr.Runtime
 				    // Grow before each read so the next chunk always has room; with the defaults,
 				    // once the first 1024 chars are read the buffer doubles to 2048.
 				    if ((totalRead + readChunkSize) > data.Length) {
-					    char[] newData = new char[data.Length*2];
+					    char[] newData = new char[Math.Max(data.Length*2, totalRead + readChunkSize)];
 					    Array.Copy(data, 0, newData, 0, data.Length);
 					    data = newData;
 				    }
