@@ -57,7 +57,7 @@ namespace Antlr.StringTemplate.Language
                 list.Add(enumerator.Current);
 
             this.values = list;
-            this.nProtectedIndex = this.values.Count - 1;
+            this.nProtectedIndex = Math.Max(0, this.values.Count - 1);
         }
 
         #region Satisfy value equality
@@ -107,7 +107,8 @@ namespace Antlr.StringTemplate.Language
 
         public void CopyTo(Array array, int index)
         {
-            this.values.CopyTo(array, index);
+            foreach (object item in this)
+                array.SetValue(item, index++);
         }
 
         public object SyncRoot
