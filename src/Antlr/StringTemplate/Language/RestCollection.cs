@@ -109,7 +109,8 @@ namespace Antlr.StringTemplate.Language
 		#region Methods
 		public void CopyTo(Array array, int index)
 		{
-			collection.CopyTo(array, index);
+			foreach (object item in this)
+				array.SetValue(item, index++);
 		}
 
 		public object SyncRoot
