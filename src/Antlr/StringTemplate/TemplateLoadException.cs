@@ -42,7 +42,7 @@ namespace Antlr.StringTemplate
 		/// <param name="context">The StringTemplate context.</param>
 		/// <param name="message">The error message.</param>
         public TemplateLoadException(object context, string message)
-            : base(message)
+            : base(context, message, null)
 		{
 		}
 
