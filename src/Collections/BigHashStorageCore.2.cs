@@ -733,6 +733,25 @@ namespace Zendarel.Collections
 			
 					m_Count--;
 					m_Map[pos]=false;
+
+					// Entries after the freed slot in the same run are placed again, so a later
+					// probe does not stop early at the empty slot.
+					int next=(pos+1)%m_Size;
+					while(next!=pos)
+					{
+						byte[] _NextItem=ReadHashItem(next);
+						if(_NextItem[ENABLE_FLAG] != 1)
+							break;
+						string nextKey=GetKeyByPos(next);
+						_NextItem[ENABLE_FLAG]=(byte)0;
+						WriteHashItem(next,_NextItem);
+						m_Map[next]=false;
+						int newPos=GetHashtablePos(nextKey,"write");
+						_NextItem[ENABLE_FLAG]=(byte)1;
+						WriteHashItem(newPos,_NextItem);
+						m_Map[newPos]=true;
+						next=(next+1)%m_Size;
+					}
 					IsModified=true;
 				}
 				else
