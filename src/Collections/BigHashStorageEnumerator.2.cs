@@ -68,15 +68,19 @@ namespace Zendarel.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool MoveNext()
         {
-            // When the current sub-table is exhausted, moves on to the next one and tries its
-            // first entry.
+            // When the current sub-table is exhausted, moves on through the following ones until
+            // one yields an entry.
             if (!m_enum.MoveNext())
             {
                 m_pos++;
-                if (m_pos < m_ht.m_BHSList.Count)
+                while (m_pos < m_ht.m_BHSList.Count)
                 {
                     m_enum = (IDictionaryEnumerator)m_ht.m_BHSList[m_pos].GetEnumerator();
-                    return m_enum.MoveNext();
+                    if (m_enum.MoveNext())
+                    {
+                        return true;
+                    }
+                    m_pos++;
                 }
                 // Past the last sub-table the enumeration is finished.
                 return false;
