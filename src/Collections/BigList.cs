@@ -245,10 +245,14 @@ namespace Zendarel.Collections
 
 		public void Remove(object value)
 		{
-			// Remove runs on every chunk, not only the first one holding the value.
+			// Remove runs only on the first chunk holding the value.
 			foreach (IBigList list in this.m_listGroup)
 			{
-				list.Remove(value);
+				if (list.Contains(value))
+				{
+					list.Remove(value);
+					return;
+				}
 			}
 		}
 

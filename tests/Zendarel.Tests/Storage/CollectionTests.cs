@@ -55,6 +55,16 @@ namespace Zendarel.Tests.Storage
                     Assert.Equal(new string((char)('a' + i % 26), i * 30), list.Get(i, new BinaryFormatter()));
                 list.Close();
             }
+            using (TempFolder tmp = new TempFolder())
+            {
+                // With chunks of two, "a" stands in the first and the second chunk; Remove takes the first only.
+                BigList list = new BigList(new PhysicalDirectory(tmp.Path), new BinaryFormatter()) { SubSize = 2 };
+                foreach (string s in new[] { "a", "b", "a", "c" })
+                    list.Add(s);
+                list.Remove("a");
+                Assert.Equal(new object[] { "b", "a", "c" }, Enumerable.Range(0, list.Count).Select(i => list[i]));
+                list.Close();
+            }
         }
 
         [Fact]
