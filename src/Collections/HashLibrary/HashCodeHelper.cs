@@ -21,7 +21,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -60,7 +60,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -97,7 +97,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -128,7 +128,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -159,7 +159,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -190,7 +190,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -220,7 +220,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -253,7 +253,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
@@ -291,7 +291,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            bool ret = x.GetHashCode() == y.GetHashCode();
+            bool ret = x.Equals(y);
             return ret;
         }
 
