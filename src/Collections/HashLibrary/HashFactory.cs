@@ -24,7 +24,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -59,7 +59,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -93,7 +93,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -124,7 +124,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -154,7 +154,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -184,7 +184,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -213,7 +213,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -242,7 +242,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
@@ -279,7 +279,7 @@ namespace Zendarel.Collections.HashLibrary
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool IEqualityComparer.Equals(object x, object y)
         {
-            return x.GetHashCode() == y.GetHashCode();
+            return object.Equals(x, y);
         }
         [MethodImpl(MethodImplOptions.NoInlining)] int IEqualityComparer.GetHashCode(object obj) { return GetHashCode(obj); }
     }
