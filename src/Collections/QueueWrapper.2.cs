@@ -40,7 +40,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Clear()
+        public override void Clear()
         {
             m_List.Clear();
         }
@@ -53,7 +53,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool Contains(object value)
+        public override bool Contains(object value)
         {
             return m_List.Contains(value);
         }
@@ -66,7 +66,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void CopyTo(System.Array array, int index)
+        public override void CopyTo(System.Array array, int index)
         {
             m_List.CopyTo(array, index);
         }
@@ -78,7 +78,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public System.Collections.IEnumerator GetEnumerator()
+        public override System.Collections.IEnumerator GetEnumerator()
         {
             return m_List.GetEnumerator();
         }
@@ -90,7 +90,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object[] ToArray()
+        public override object[] ToArray()
         {
             object[] retArray = new object[m_List.Count];
             m_List.CopyTo(retArray, 0);
@@ -104,7 +104,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object Dequeue()
+        public override object Dequeue()
         {
             object ret = m_List[0];
             m_List.RemoveAt(0);
@@ -118,7 +118,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Enqueue(object value)
+        public override void Enqueue(object value)
         {
             m_List.Add(value);
         }
@@ -126,7 +126,7 @@ namespace Zendarel.Collections
         ///<summary>
         ///获取 Queue 中包含的元素数
         ///</summary>
-        public int Count
+        public override int Count
         {
             [System.Runtime.CompilerServices.MethodImpl(
                 System.Runtime.CompilerServices.MethodImplOptions.Synchronized
@@ -144,7 +144,7 @@ namespace Zendarel.Collections
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.Synchronized
             | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public object Peek()
+        public override object Peek()
         {
             return m_List[0];
         }
