@@ -322,7 +322,11 @@ using Zendarel.Helpers;
         private void RemoveInternal(object key)
         {
             string keymd5 = Zendarel.Helpers.Md5Helper.GetMd5String(key.ToString());
-            int index = m_Dict[keymd5];
+            int index;
+            if (!m_Dict.TryGetValue(keymd5, out index))
+            {
+                return;
+            }
             m_Dict.Remove(keymd5);
 
             SQLiteCommand cmd = m_Connection.CreateCommand();
@@ -373,6 +377,11 @@ using Zendarel.Helpers;
                 lock (this)
                 {
                     string keymd5 = Zendarel.Helpers.Md5Helper.GetMd5String(key.ToString());
+                    if (!m_Dict.ContainsKey(keymd5))
+                    {
+                        this.Add(key, value);
+                        return;
+                    }
                     int index = m_Dict[keymd5];
 
                     SQLiteCommand cmd = m_Connection.CreateCommand();
@@ -401,12 +410,12 @@ using Zendarel.Helpers;
                 if (reader.Read())
                 {
                     keydata = (byte[])reader.GetValue(0);
-                    valuedata = (byte[])reader.GetValue(1);
+                    valuedata = reader.GetValue(1) as byte[];
                 }
                 return new DictionaryEntry()
                 {
                     Key = Zendarel.Helpers.ObjectConverter.BytesToObject(keydata, m_Formatter),
-                    Value = Zendarel.Helpers.ObjectConverter.BytesToObject(valuedata, m_Formatter)
+                    Value = valuedata == null ? null : Zendarel.Helpers.ObjectConverter.BytesToObject(valuedata, m_Formatter)
                 };
             }
         }
@@ -417,9 +426,12 @@ using Zendarel.Helpers;
 
         public void CopyTo(Array array, int index)
         {
-            for (int i = 0; i < this.Count; i++)
+            int i = 0;
+            IDictionaryEnumerator e = this.GetEnumerator();
+            while (e.MoveNext())
             {
-                array.SetValue(this[i], index + i);
+                array.SetValue(e.Entry, index + i);
+                i++;
             }
         }
 
