@@ -46,7 +46,7 @@ namespace Zendarel.Collections.SQLite
                 {
                     if (!_IsUniqued)
                     {
-                        Command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS IsUniqued ON ValueLog (Md5);";
+                        Command.CommandText = "CREATE UNIQUE INDEX IF NOT EXISTS IsUniqued ON Value (Md5);";
                         Command.ExecuteNonQuery();
                     }
                 }
@@ -81,7 +81,7 @@ namespace Zendarel.Collections.SQLite
                     SQLiteCommand Command = Connection.CreateCommand();
                     Command.CommandText = "CREATE TABLE ValueLog (Id INTEGER PRIMARY KEY, ToId INT NOT NULL, Action TINYINT NOT NULL, Pos INTEGER NOT NULL, CONSTRAINT Key UNIQUE (Id));";
                     Command.ExecuteNonQuery();
-                    Command.CommandText = "CREATE UNIQUE INDEX Sort ON ValueLog (Pos);";
+                    Command.CommandText = "CREATE INDEX Sort ON ValueLog (Pos);";
                     Command.ExecuteNonQuery();
                     Command.CommandText = "CREATE TABLE Value (ToId INTEGER PRIMARY KEY NOT NULL, Value BLOB NOT NULL, Md5 TEXT NOT NULL);";
                     Command.ExecuteNonQuery();
@@ -157,7 +157,7 @@ namespace Zendarel.Collections.SQLite
             List = new List<int>();
             // Fill int list.
             SQLiteCommand Command = new SQLiteCommand(Connection);
-            Command.CommandText = "SELECT ToId FROM ValueLog ORDER BY Pos;";
+            Command.CommandText = "SELECT ToId FROM ValueLog WHERE Id < 0 ORDER BY Pos;";
             SQLiteDataReader Reader = Command.ExecuteReader();
             while (Reader.Read())
                 List.Add(Reader.GetInt32(0));
@@ -165,13 +165,13 @@ namespace Zendarel.Collections.SQLite
             // Cache max id.
             Command.CommandText = "SELECT Max(ToId) FROM ValueLog;";
             Reader = Command.ExecuteReader();
-            if (Reader.Read())
+            if (Reader.Read() && !Reader.IsDBNull(0))
                 MaxId = Reader.GetInt32(0);
             else
                 MaxId = MaxLogId = 0;
             Reader.Close();
 
-            Command.CommandText = "SELECT Id, ToId, Action, Pos FROM ValueLog ORDER BY Id;";
+            Command.CommandText = "SELECT Id, ToId, Action, Pos FROM ValueLog WHERE Id > 0 ORDER BY Id;";
             Reader = Command.ExecuteReader();
             while (Reader.Read())
             {
@@ -251,6 +251,13 @@ namespace Zendarel.Collections.SQLite
                     Command.CommandText = "UPDATE Value SET ToId = -@ToId WHERE ToId = @ToId;";
                     Command.Parameters.Add("@ToId", DbType.Int32).Value = List[Index];
                     Command.ExecuteNonQuery();
+                    SQLiteCommand Order = new SQLiteCommand(Connection);
+                    Order.CommandText = "INSERT INTO ValueLog (Id, ToId, Action, Pos) VALUES (@Id, @ToId, @Action, @Pos);";
+                    Order.Parameters.Add("@Id", DbType.Int32).Value = Index - List.Count;
+                    Order.Parameters.Add("@ToId", DbType.Int32).Value = List[Index];
+                    Order.Parameters.Add("@Action", DbType.Int32).Value = LogAction.Add;
+                    Order.Parameters.Add("@Pos", DbType.Int32).Value = Index - List.Count;
+                    Order.ExecuteNonQuery();
                 }
                 Command.CommandText = "UPDATE Value Set ToId = -ToId;";
                 Command.ExecuteNonQuery();
@@ -499,6 +506,7 @@ namespace Zendarel.Collections.SQLite
                     SQLiteDataReader Reader = Command.ExecuteReader();
                     if (Reader.Read())
                         bytes = (byte[])Reader.GetValue(0);
+                    Reader.Close();
                     return ObjectConverter.BytesToObject(bytes, Formatter);
                 }
             }
