@@ -69,7 +69,7 @@ namespace Zendarel.Collections
         {
             lock (this)
             {
-                return list.Equals(obj);
+                return ReferenceEquals(this, obj) || list.Equals(obj);
             }
         }
         /// <summary>
