@@ -67,14 +67,14 @@ namespace Zendarel.Collections
                 // UniqueField must name a public property of T, read by reflection on every Add.
                 PropertyInfo pi = typeof(T).GetProperty(this.UniqueField);
                 Object key = pi.GetValue(item, null);
-                if (_dict.ContainsKey(key))
+                if (_dict.ContainsKey(key) && this.Exists(x => Object.Equals(pi.GetValue(x, null), key)))
                 {
                     throw new ZendarelCollectionException();
                 }
                 else
                 {
                     base.Add(item);
-                    _dict.Add(key, null);
+                    _dict[key] = null;
                 }
             }
         }
