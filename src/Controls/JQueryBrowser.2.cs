@@ -242,10 +242,16 @@ namespace Zendarel.Controls
         {
             if (CaptureNewWindow)
             {
-                // CancelEventArgs carries no target URL. The separate window is cancelled and the
-                // URL is read from the href of the focused element instead.
+                // CancelEventArgs carries no target URL. When the focused element has an href, the
+                // separate window is cancelled and that URL is loaded here instead.
+                var active = this.Document == null ? null : this.Document.ActiveElement;
+                var url = active == null ? null : active.GetAttribute("href");
+                if (string.IsNullOrEmpty(url))
+                {
+                    base.OnNewWindow(e);
+                    return;
+                }
                 e.Cancel = true;
-                var url = this.Document.ActiveElement.GetAttribute("href");
                 Navigate(url);
             }
             else
@@ -395,7 +401,8 @@ namespace Zendarel.Controls
                 // if not available, return blank list
                 if (!Available) return Matches;
 
-                var coll = HtmlHelper.Select(Document, string.Format("{0}._live('{1}')", HtmlHelper.m_JQueryNoConflict, jQueryExpression));
+                var escaped = (jQueryExpression ?? "").Replace("'", "\\'");
+                var coll = HtmlHelper.Select(Document, string.Format("{0}._live('{1}')", HtmlHelper.m_JQueryNoConflict, escaped));
                 if (coll != null)
                 {
                     // The result is a script object, so Length and Item are read by late binding.
@@ -410,7 +417,7 @@ namespace Zendarel.Controls
                             // Each match keeps an indexed expression so JQueryContext can select
                             // that element again later. For example, the third match of "div.a"
                             // becomes "<alias>._live('div.a')[2]".
-                            var jquery = string.Format("{0}._live('{1}')[{2}]", HtmlHelper.m_JQueryNoConflict, jQueryExpression, i);
+                            var jquery = string.Format("{0}._live('{1}')[{2}]", HtmlHelper.m_JQueryNoConflict, escaped, i);
                             Matches.Add(new JQueryContext(Document, jquery, elem));
                         }
                     }
@@ -560,7 +567,8 @@ namespace Zendarel.Controls
         public bool Ready(string jQueryExpression, string regexString, double timeoutSeconds)
         {
             // Only the first element of each sub-expression is tested against the pattern.
-            return Ready(jQueryExpression, context => Regex.Match(context.Text(), regexString).Success, timeoutSeconds);
+            var regex = new Regex(regexString);
+            return Ready(jQueryExpression, context => regex.Match(context.Text()).Success, timeoutSeconds);
         }
 
         /// <summary>
@@ -580,6 +588,7 @@ namespace Zendarel.Controls
         {
             // Unlike Ready(double), this does not look at JDocumentReady, so it can succeed before
             // the page has finished loading.
+            if (jQueryExpression == null) throw new ArgumentNullException("jQueryExpression");
             DateTime start = DateTime.Now;
             // The timeout is checked only between full passes, so the total wait can exceed it by
             // one pass plus the pause.
