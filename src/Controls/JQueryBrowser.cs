@@ -186,14 +186,20 @@ namespace Zendarel.Controls
 		}
 
 		/// <summary>
-		/// Cancels the pop-up and loads the active element's href in this control instead.
+		/// When the active element has an href, cancels the pop-up and loads that href in this control instead.
 		/// </summary>
 		protected override void OnNewWindow(CancelEventArgs e)
 		{
 			if (CaptureNewWindow)
 			{
+				HtmlElement active = this.Document.ActiveElement;
+				string url = active == null ? null : active.GetAttribute("href");
+				if (string.IsNullOrEmpty(url))
+				{
+					base.OnNewWindow(e);
+					return;
+				}
 				e.Cancel = true;
-				string url = this.Document.ActiveElement.GetAttribute("href");
 				this.Navigate(url);
 			}
 			else
