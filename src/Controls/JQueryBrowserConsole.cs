@@ -182,9 +182,13 @@ namespace Zendarel.Controls
 		#region 事件处理函数
 		private void GoToolBarButton_Click(object sender, EventArgs e)
 		{
-			// The Uri constructor throws UriFormatException for text that is not an absolute URI,
-			// including an empty address bar.
-			this.jQueryBrowser.Url = new Uri(this.urlToolBarText.Text);
+			// Text that is not an absolute URI, including an empty address bar,
+			// does not navigate.
+			Uri uri;
+			if(Uri.TryCreate(this.urlToolBarText.Text, UriKind.Absolute, out uri))
+			{
+				this.jQueryBrowser.Url = uri;
+			}
 		}
 		
 		/// <summary>

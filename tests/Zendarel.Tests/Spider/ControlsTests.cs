@@ -80,6 +80,11 @@ namespace Zendarel.Tests.Spider
                 var browser = (JQueryBrowser)console.Controls.Find("jQueryBrowser", true)[0];
                 Assert.True(console.Visible && browser.Visible);
                 Assert.True(browser.HotTrackEnabled && browser.HighlightEnabled);
+
+                // Go with an empty address bar does not navigate.
+                var toolBar = (ToolStrip)console.Controls.Find("navigateToolBar", true)[0];
+                toolBar.Items["goToolBarButton"].PerformClick();
+                Assert.Null(browser.Url);
             }
         }
     }
