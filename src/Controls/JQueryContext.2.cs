@@ -144,8 +144,8 @@ namespace Zendarel.Controls
                         return;
                     }
 
-                    // attrName and value are placed between single quotes as given; no escaping is
-                    // done here.
+                    // attrName is placed between single quotes as given; value is escaped for the
+                    // script string.
                     var script = string.Format(
                         @"try
                           {{
@@ -153,7 +153,7 @@ namespace Zendarel.Controls
                           }}
                           catch(e)
                           {{
-                          }}", this.JQueryScript, attrName, value);
+                          }}", this.JQueryScript, attrName, EscapeScript(value));
 
                     HtmlHelper.Execute(Document, script);
                 }
@@ -215,7 +215,7 @@ namespace Zendarel.Controls
                           }} catch(e)
                           {{
 
-                          }}", this.JQueryScript, newText);
+                          }}", this.JQueryScript, EscapeScript(newText));
 
                     HtmlHelper.Select(Document, script).ToString();
                 }
@@ -304,7 +304,7 @@ namespace Zendarel.Controls
             }
             else
             {
-                var script = string.Format(@"$('{0}').html('{1}')", this.JQueryScript, newHtml);
+                var script = string.Format(@"$('{0}').html('{1}')", this.JQueryScript, EscapeScript(newHtml));
                 HtmlHelper.Select(Document, script).ToString();
             }
         }
@@ -397,7 +397,8 @@ namespace Zendarel.Controls
                     var node = selector.GetType().InvokeMember("get", BindingFlags.InvokeMethod, null, selector, new object[] { i });
                     // Each node keeps both the element itself, used as JSObject for direct reads,
                     // and an expression that reselects it by index.
-                    var nodeExpression = string.Format(@"$('{0}').next({1}).get({2})", this.JQueryScript, jQueryExpression, i);
+                    var filter = string.IsNullOrEmpty(jQueryExpression) ? "*" : HtmlHelper.Select(this.Document, jQueryExpression).ToString();
+                    var nodeExpression = string.Format(@"{0} + {1}:eq({2})", this.JQueryScript, filter, i);
                     nodeList.Add(new JQueryContext(Document, nodeExpression, node));
                 }
             }
@@ -412,7 +413,7 @@ namespace Zendarel.Controls
             // and may be empty. The method never returns null.
             try
             {
-                var selector = HtmlHelper.Select(Document, string.Format(@"$('{0}').find('{1}').get()", JQueryScript, jQueryExpression));
+                var selector = HtmlHelper.Select(Document, string.Format(@"$('{0}').find('{1}')", JQueryScript, jQueryExpression));
                 var length = selector.GetType().InvokeMember("length", BindingFlags.GetProperty, null, selector, new object[] { });
                 if (length != null)
                 {
@@ -420,7 +421,7 @@ namespace Zendarel.Controls
                     for (var i = 0; i < count; i++)
                     {
                         var node = selector.GetType().InvokeMember("get", BindingFlags.InvokeMethod, null, selector, new object[] { i });
-                        var nodeExpression = string.Format(@"$('{0}').find('{1}').get({2})", JQueryScript, jQueryExpression, i);
+                        var nodeExpression = string.Format(@"{0} {1}:eq({2})", JQueryScript, jQueryExpression, i);
                         nodeList.Add(new JQueryContext(Document, nodeExpression, node));
                     }
                 }
@@ -472,6 +473,16 @@ namespace Zendarel.Controls
         public bool IsEmpty()
         {
             return this.Document == null && string.IsNullOrEmpty(this.JQueryScript) && this.JSObject == null;
+        }
+
+        private static string EscapeScript(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            return value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
         }
 
         public static bool operator ==(JQueryContext a, JQueryContext b)
