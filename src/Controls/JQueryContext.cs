@@ -219,6 +219,7 @@ namespace Zendarel.Controls{
 
 		public List<JQueryContext> NextAll(string jQueryExpression) {
 			List<JQueryContext> contextList = new List<JQueryContext>();
+			if (this.Document == null) return contextList;
 			object jsObject = HtmlHelper.Select(this.Document , string.Format("{0}.nextAll('{1}');", this.JQueryScript, EscapeScript(jQueryExpression)));
 			object lengthValue = jsObject.GetType().InvokeMember("length", BindingFlags.GetProperty, null, jsObject , new object[] { });
 			if (lengthValue != null) {
