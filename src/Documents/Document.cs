@@ -150,7 +150,7 @@ namespace Zendarel.Documents
                 }
                 else
                 {
-                    dr[f.Name] = f.Value.ToString();
+                    dr[f.Name] = f.Value == null ? string.Empty : f.Value.ToString();
                 }
             }
             dt.Rows.Add(dr);
@@ -244,7 +244,10 @@ namespace Zendarel.Documents
                 XmlDocument xmlDoc = new XmlDocument();
                 // No external DTDs or entities are resolved.
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(xml);
+                if (xml.ToLower().EndsWith(".xml"))
+                    xmlDoc.Load(xml);
+                else
+                    xmlDoc.LoadXml(xml);
                 XmlNode xmlRoot = xmlDoc.DocumentElement;
                 Document document;
 
@@ -255,8 +258,8 @@ namespace Zendarel.Documents
                     document = new Document();
                     foreach (XmlNode fieldNode in documentNode.ChildNodes)
                     {
-                        attribute = fieldNode.SelectSingleNode(Properties.Resources.DocumentFieldAttribute).Value;
-                        valuetype = fieldNode.SelectSingleNode(Properties.Resources.DocumentFieldValueType).Value; 
+                        attribute = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldAttribute).Value;
+                        valuetype = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldValueType).Value; 
                         string valueString = fieldNode.InnerText;
                         value = ParseFieldValue(valuetype, valueString);
                         field = new Field(attribute, value);
@@ -333,27 +336,27 @@ namespace Zendarel.Documents
         {
             if (value == "")
                 return "";
-            else if (type == "IPAddress")
+            else if (string.Equals(type, "IPAddress", StringComparison.OrdinalIgnoreCase))
             {
                 return IPAddress.Parse(value);
             }
-            else if (type == "Int32")
+            else if (string.Equals(type, "Int32", StringComparison.OrdinalIgnoreCase))
             {
                 return Int32.Parse(value);
             }
-            else if (type == "Single")
+            else if (string.Equals(type, "Single", StringComparison.OrdinalIgnoreCase))
             {
                 return Single.Parse(value);
             }
-            else if (type == "Double")
+            else if (string.Equals(type, "Double", StringComparison.OrdinalIgnoreCase))
             {
                 return Double.Parse(value);
             }
-            else if (type == "DateTime")
+            else if (string.Equals(type, "DateTime", StringComparison.OrdinalIgnoreCase))
             {
                 return DateTime.Parse(value);
             }
-            else if(type == "Uri")
+            else if(string.Equals(type, "Uri", StringComparison.OrdinalIgnoreCase))
             {
                 return new Uri(value);
             }
