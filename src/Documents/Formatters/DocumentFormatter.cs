@@ -17,6 +17,18 @@ namespace Zendarel.Documents.Formatters
 
         public DocumentFormatter() { }
 
+        private static void ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int _Offset = 0;
+            while (_Offset < count)
+            {
+                int _Read = stream.Read(buffer, _Offset, count - _Offset);
+                if (_Read <= 0)
+                    break;
+                _Offset += _Read;
+            }
+        }
+
 
         #region IFormatter 成员
 
@@ -66,24 +78,24 @@ namespace Zendarel.Documents.Formatters
                 byte _Info = (byte)_ByteValue;
 
                 //Name
-                _Stream.Read(_Size, 0, 4);
+                ReadFully(_Stream, _Size, 4);
                 int _Length = BitConverter.ToInt32(_Size, 0);
 
                 byte[] _Buffer = new byte[_Length];
-                _Stream.Read(_Buffer, 0, _Buffer.Length);
+                ReadFully(_Stream, _Buffer, _Buffer.Length);
                 string _Name = Encoding.UTF8.GetString(_Buffer);
 
 
                 //Value
 
-                _Stream.Read(_Size, 0, 4);
+                ReadFully(_Stream, _Size, 4);
                 _Length = BitConverter.ToInt32(_Size, 0);
                 object _Value = null;
 
                 if (_Length > 0)
                 {
                     byte[] _Data = new byte[_Length];
-                    _Stream.Read(_Data, 0, _Data.Length);
+                    ReadFully(_Stream, _Data, _Data.Length);
 
                     if ((_Info & ((byte)FieldAttributes.Compress)) == ((byte)FieldAttributes.Compress))
                     {
