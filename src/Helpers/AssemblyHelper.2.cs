@@ -39,7 +39,7 @@ namespace Zendarel.Helpers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetText(string filename)
         {
-            string key = string.Format("{0}", filename);
+            string key = string.Format("file-text:{0}", filename);
             if (!m_TextCache.ContainsKey(key))
             {
                 System.Text.StringBuilder buf = new System.Text.StringBuilder();
@@ -79,7 +79,7 @@ namespace Zendarel.Helpers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized | System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string GetText(System.Type type, string name, System.Text.Encoding encoding)
         {
-            string key = string.Format("{0},{1}", type, name);
+            string key = string.Format("type-text:{0},{1}", type, name);
             if (!m_TextCache.ContainsKey(key))
             {
                 System.Text.StringBuilder buf = new System.Text.StringBuilder();
