@@ -128,7 +128,7 @@ namespace Zendarel.Helpers
 
                 //向前查找相等元素的起点
                 int start = position - 1;
-                for (; start >= 0; start--)
+                for (; start >= index; start--)
                 {
                     if (comparer.Compare(list[start], value) != 0)
                         break;
@@ -136,7 +136,7 @@ namespace Zendarel.Helpers
 
                 //向后查找相等元素的终点
                 int end = position;
-                for (; end < list.Count; end++)
+                for (; end < index + length; end++)
                 {
                     if (comparer.Compare(list[end], value) != 0)
                         break;
