@@ -40,7 +40,7 @@ namespace Zendarel.Helpers
 
             if (pkFields != null && pkFields.Length > 0)
             {
-                sb.Append(" PRIMARY KEY (");
+                sb.Append(" UNIQUE (");
                 foreach (string pkf in pkFields)
                 {
                     sb.Append(string.Format(" [{0}],", pkf));
@@ -48,6 +48,10 @@ namespace Zendarel.Helpers
                 // Drops the comma after the last key field.
                 sb.Remove(sb.Length - 1, 1);
                 sb.AppendLine(" ) ");
+            }
+            else
+            {
+                sb.Remove(sb.ToString().LastIndexOf(','), 1);
             }
             sb.AppendLine(" );");
             cmd.CommandText = sb.ToString();
@@ -72,7 +76,8 @@ namespace Zendarel.Helpers
             foreach (Document doc in docs)
             {
                 StringBuilder sb = new StringBuilder();
-                sb.AppendLine(string.Format("INSERT INTO [{0}] ( ", table));
+                sb.AppendLine(string.Format("INSERT INTO [{0}] ( {1} ) VALUES ( ", table,
+                    string.Join(",", doc.Fields.Cast<Field>().Select(f => "[" + f.Name + "]").ToArray())));
                 cmd.Parameters.Clear();
                 int index = 0;
                 foreach (Field fld in doc.Fields)
