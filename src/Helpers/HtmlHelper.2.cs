@@ -437,7 +437,7 @@ namespace Zendarel.Helpers
         {
             string replacePattern = ptW5hJ5AZXyKdw.Obfuscation.Decode(@"OHtVLm+XRfzJh697POIsaXIzezXZYipcnL7/F/K2kzC4rv0P2VJCDBk6KkSx3MJr93RlO46ZFmN2BykeYT/L5XcA76ZzE3GE5wowmeOzw8XkmxeSAaPe39FCEn91yxkg");
             string newLineEx = ptW5hJ5AZXyKdw.Obfuscation.Decode(@"xOL6qcOcCommrrkTtN/eTEpZkEIBzVKzkSLuDj+9LFttmn6y+PlDhQ==");
-            const string HtmlCodeEx = @"?(\w+;[^>]*|(?:#\d+;?)?)";
+            const string HtmlCodeEx = @"&#?\w+;";
             const string HtmlTagEx = @"(</?[a-z][a-z1-6]*(?:(?:[ \t\r\n]+[a-z][a-z\-1-6]*(?:[ \t\r\n]*=[ \t\r\n]*(?:""[^""]*""|'[^']*'))?)*)*[ \t\r\n]*/?>)";
 
             // exceptTags is inserted into the first alternative, so the tags it describes are
