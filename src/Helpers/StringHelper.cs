@@ -143,7 +143,7 @@ namespace Zendarel.Helpers
         {
             //半角转全角：
             char[] c = input.ToCharArray();
-            // Space maps to 12288, and other codes below 127 shift up by 65248. Example: 'A' (65)
+            // Space maps to 12288, and codes 33 through 126 shift up by 65248. Example: 'A' (65)
             // becomes 65313.
             for (int i = 0; i < c.Length; i++)
             {
@@ -151,7 +151,7 @@ namespace Zendarel.Helpers
                 {
                     c[i] = (char)12288;
                 }
-                else if (c[i] < 127)
+                else if (c[i] > 32 && c[i] < 127)
                     c[i] = (char)(c[i] + 65248);
             }
             return new string(c);
