@@ -179,7 +179,7 @@ namespace Zendarel.Helpers
 						if (encoding != Encoding.UTF8)
 						{
 							temp = Encoding.Convert(encoding, Encoding.UTF8, buffer, 0, len);
-							len = temp.Length < len ? temp.Length : len;
+							len = temp.Length;
 						}
 						else
 						{
