@@ -497,7 +497,7 @@ namespace Zendarel.IO {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsFileNameValid(string filename) {
-            bool retVal = !Regex.Match(filename, @"^[\w|\.|\-]+[^\/]$").Success;
+            bool retVal = Regex.Match(filename, @"^[\w|\.|\-]+[^\/]$").Success;
             return retVal;
         }
 
