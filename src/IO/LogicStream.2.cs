@@ -230,6 +230,7 @@ namespace Zendarel.IO
                     // Growing must not move the caller's read/write point, so it is restored after
                     // the filler writes.
                     long originalPosition = this.position;
+                    this.position = this.logicStreamInfo.Length;
 
                     // Filler is written in buffer-sized chunks. For example, growing by 70000
                     // bytes takes writes of 32768, 32768 and 4464.
@@ -271,7 +272,7 @@ namespace Zendarel.IO
                             byte[] data = block.GetData(0, (int)difference);
                             block.SetData(data);
                             this.logicStreamInfo.Length = value;
-                            return;
+                            difference = 0;
                         }
                         else
                         {
