@@ -145,6 +145,8 @@ namespace Zendarel.IO.ObjectStream
 		/// </summary>
 		public void Close()
 		{
+			if( _position == -1 )
+				return;
 			Flush();
 			_position = -1;
 			_length = -1;

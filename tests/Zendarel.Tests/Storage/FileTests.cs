@@ -55,6 +55,8 @@ namespace Zendarel.Tests.Storage
             sw.Write(7L);
             sw.Write(new uint[] { 1, 4000000000 });
             sw.Close();
+            sw.Dispose();
+            Assert.Equal(2, new SpaceBlockObjectStreamReader(block, f).Length);
             object[] back = new SpaceBlockObjectStreamReader(block, f).ReadToEnd();
             Assert.Equal(7L, back[0]);
             Assert.Equal(new uint[] { 1, 4000000000 }, back[1]);
