@@ -218,6 +218,8 @@ namespace Zendarel.Index.Accessors
 		/// <param name="blocks">包括空间头信息</param>
 		public void AppendData(string fieldname, string keyword, List<SpaceManagement.ISpaceBlock> blocks)
 		{
+			lock(this)
+			{
 			// The blocks are copied with their contents as they are, so the new space may hold
 			// several length-prefixed records back to back. SelectIndex reads each block in a loop
 			// for this reason.
@@ -269,6 +271,7 @@ namespace Zendarel.Index.Accessors
 
 			System.Diagnostics.Debug.Assert(space.Header.Size == space.Header.Capacity, "未正确写入", 
 				string.Format("Size={0}; Capacity={1}", space.Header.Size, space.Header.Capacity));
+			}
 		}
 		/// <summary>
 		/// 删除索引
@@ -676,16 +679,20 @@ namespace Zendarel.Index.Accessors
 				int totalsize = 0;
 			
 				//依次选择需要处理的记录
-				foreach(long i in items)
+				for(int k=0; k<items.Length; k++)
 				{
 					//根据位置记录集合选择要处理的空间
-					SpaceManagement.ISpaceBlock sp = this._spaceManager.GetBlock(i);
-					// Only the first length-prefixed record of each block is read and rewritten.
+					SpaceManagement.ISpaceBlock sp = this._spaceManager.GetBlock(items[k]);
+					// Every length-prefixed record of each block is read; a changed block is written to a new space.
 					byte[] ib = sp.GetData();
 					//依次展开索引记录，找到被删除的文档编号
 					byte[] tmp = new byte[4];
+					List<byte> outb = new List<byte>();
+					bool changed = false;
 					using(MemoryStream ms = new MemoryStream(ib))
 					{
+						while(ms.Position < ib.Length && ms.Position < sp.Header.Size)
+						{
 						ms.Read(tmp, 0, tmp.Length);
 						int size = BitConverter.ToInt32(tmp, 0);
 						byte[] tmp2 = new byte[size];
@@ -698,6 +705,7 @@ namespace Zendarel.Index.Accessors
 						for(int j=0; j<recordlist.Count; j++)
 							if(recordlist[j].DocId == docId)
 						{
+							changed = true;
 							recordlist.RemoveAt(j);
 							break;
 						}
@@ -706,13 +714,22 @@ namespace Zendarel.Index.Accessors
 						tmp2 = CompressionHelper.Compress(tmp2);
 						size = tmp2.Length;
 						tmp = BitConverter.GetBytes(size);
-						sp.SetData(tmp, 0);
-						sp.SetData(tmp2, 4);
+						outb.AddRange(tmp);
+						outb.AddRange(tmp2);
+						}
+					}
+					if(changed)
+					{
+						sp = this._spaceManager.Allocate(outb.Count);
+						sp.SetData(outb.ToArray(), 0);
+						this._spaceManager.Release(items[k]);
+						items[k] = sp.Position;
 					}
 					
 					//累加记录以保证记录全部被删除
 					totalsize += sp.Header.Size;
 				}
+				storage[keyword] = items;
 
 				//占用的记录变为0
 				if(totalsize == 0)
