@@ -272,8 +272,11 @@ namespace Zendarel.Index.Accessors
         /// 搜索文档位置
         int index = BinarySearchHelper.Search(documentData, doc);
         /// 开始删除文档
-        documentData.RemoveAt(index);
-        update = true;
+        if (index >= 0)
+        {
+          documentData.RemoveAt(index);
+          update = true;
+        }
       }
     }
     /// <summary>
