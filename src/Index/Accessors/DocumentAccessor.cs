@@ -284,7 +284,7 @@ namespace Zendarel.Index.Accessors
                 if (m_isModified)
                 {
                     //Seed.doc
-                    using (Stream stream1 = m_Directory.New("Seed.doclst", true))
+                    using (Stream stream1 = m_Directory.New(cSeed_FileName, true))
                     {
                         using (StreamWriter writer = new StreamWriter(stream1, Encoding.UTF8))
                         {
