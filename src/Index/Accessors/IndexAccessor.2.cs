@@ -729,7 +729,7 @@ namespace Zendarel.Index.Accessors
 				// shorter than length. Unlike the two-argument overload, the merged list is not
 				// sorted.
 				if (listA!=null && listA.Count==length)
-					return listA;
+					return RemoveDeletedDocs(new System.Collections.Generic.List<IndexDocInfo>(listA));
 
 				//  Выборка всех документов из обратного индекса
 				if (listA!=null)
