@@ -137,25 +137,28 @@ namespace Zendarel.Index.Accessors
 
 		public List<string> SelectPrefix(string prefix)
 		{
-			if (!isSorted)
+			lock (this)
 			{
-				keywords.Sort();
-				reversedKeywords.Sort();
-				isSorted = true;
+				if (!isSorted)
+				{
+					keywords.Sort();
+					reversedKeywords.Sort();
+					isSorted = true;
+				}
+
+				var startIndex = Helpers.BinarySearchHelper.GetItemIndex(keywords, prefix);
+				var result = new List<string>();
+
+				// Matches sit together in sorted order, so the scan stops at the first keyword that
+				// lacks the prefix. For example, with "ab", the list "abc", "abd", "b" stops at "b".
+				for (var i = startIndex; i < keywords.Count; i++)
+					if (keywords[i].StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))
+						result.Add(keywords[i]);
+					else
+						break;
+
+				return result;
 			}
-
-			var startIndex = Helpers.BinarySearchHelper.GetItemIndex(keywords, prefix);
-			var result = new List<string>();
-
-			// Matches sit together in sorted order, so the scan stops at the first keyword that
-			// lacks the prefix. For example, with "ab", the list "abc", "abd", "b" stops at "b".
-			for (var i = startIndex; i < keywords.Count; i++)
-				if (keywords[i].StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))
-					result.Add(keywords[i]);
-				else
-					break;
-
-			return result;
 		}
 
 		public List<string> SelectPostfix(string postfix)
