@@ -280,6 +280,8 @@ namespace Zendarel.Index.Accessors
 		/// <returns>匹配的关键词列表</returns>
 		public List<string> SelectPrefix(string prefix)
 		{
+			lock(this)
+			{
 			// 先排序
 			if(!sorted)
 			{
@@ -307,6 +309,7 @@ namespace Zendarel.Index.Accessors
 			}
 
 			return results;
+			}
 		}
 
 		/// <summary>
