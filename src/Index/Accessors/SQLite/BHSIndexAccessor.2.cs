@@ -196,6 +196,8 @@ namespace Zendarel.Index.Accessors.SQLite
         /// <param name="blocks">文档块列表</param>
         public void AppendData(string fieldname, string keyword, List<ISpaceBlock> blocks)
         {
+            lock (this)
+            {
             IsFieldIndexChanged = true;
 
             // The target block is sized to the exact sum of the source blocks' used bytes, so the
@@ -239,6 +241,7 @@ namespace Zendarel.Index.Accessors.SQLite
 
             System.Diagnostics.Debug.Assert(saveBlock.Header.Size == saveBlock.Header.Capacity, "索引块未写满！", 
                 string.Format("size:{0},capacity:{1}", saveBlock.Header.Size, saveBlock.Header.Capacity));
+            }
         }
 
         /// <summary>
@@ -676,18 +679,23 @@ namespace Zendarel.Index.Accessors.SQLite
                     byte[] data = block.GetData();
                     
                     byte[] b1 = new byte[4];
-                    // Each block is rewritten in place from offset 0 with a new length prefix. At
-                    // most the first entry with the matching id is removed from each block.
+                    // All records of each block are read and rewritten in place as one record; the
+                    // block's size ends with it. At most the first entry with the matching id is
+                    // removed from each block.
                     using (MemoryStream ms = new MemoryStream(data))
                     {
-                        ms.Read(b1, 0, 4);
-                        int length = BitConverter.ToInt32(b1, 0);
+                        List<IndexDocInfo> docList = new List<IndexDocInfo>();
+                        while (ms.Position < block.Header.Size)
+                        {
+                            ms.Read(b1, 0, 4);
+                            int length = BitConverter.ToInt32(b1, 0);
 
-                        byte[] buffer = new byte[length];
-                        ms.Read(buffer, 0, buffer.Length);
-                        buffer = CompressionHelper.Decompress(buffer);
+                            byte[] buffer = new byte[length];
+                            ms.Read(buffer, 0, buffer.Length);
+                            buffer = CompressionHelper.Decompress(buffer);
 
-                        List<IndexDocInfo> docList = ObjectConverter.BytesToDocList(buffer, format);
+                            docList.AddRange(ObjectConverter.BytesToDocList(buffer, format));
+                        }
 
                         for (int i = 0; i < docList.Count; i++)
                         {
