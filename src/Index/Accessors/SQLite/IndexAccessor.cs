@@ -610,7 +610,7 @@ namespace Zendarel.Index.Accessors.SQLite
             if (docs1 != null && docs1.Count == length)
             {
                 //全部找到
-                return docs1;
+                return this.CompressList(new List<IndexDocInfo>(docs1));
             }
             else
             {
