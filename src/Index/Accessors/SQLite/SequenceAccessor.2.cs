@@ -95,8 +95,9 @@ namespace Zendarel.Index.Accessors.SQLite
 				// A field's position in this list is the number of its list file, so the order
 				// read here must be kept.
 				fieldNames = ReadFieldNames();
-				// Replaces the map only if the saved file reads completely. Otherwise the current
-				// map and stale flag stay as they were.
+				// Replaces the map only if the saved file reads completely. Otherwise the map is
+				// left stale and is rebuilt on the next lookup.
+				positionsStale = true;
 				LoadPositions();
 			}
 		}
@@ -173,15 +174,15 @@ namespace Zendarel.Index.Accessors.SQLite
 					List<SequenceDocInfo> list = new List<SequenceDocInfo>();
 					if (num2 > num) {
 						if (asc) {
-							// The count check runs before each add, so up to length + 1 entries
-							// can be returned. For example, length 10 can give 11 entries.
-							for (int i = num; i <= num2 && i < bigList.Count && list.Count <= length; i++) {
+							// The count check runs before each add, so at most length entries
+							// are returned.
+							for (int i = num; i <= num2 && i < bigList.Count && list.Count < length; i++) {
 								list.Add(bigList[i] as SequenceDocInfo);
 							}
 						}
 						else {
 							int num3;
-							for (num3 = num2; num3 >= num && num3 >= 0 && list.Count <= length; num3--) {
+							for (num3 = num2; num3 >= num && num3 >= 0 && list.Count < length; num3--) {
 								list.Add(bigList[num3] as SequenceDocInfo);
 							}
 						}
@@ -434,11 +435,13 @@ namespace Zendarel.Index.Accessors.SQLite
 						while (enumerator.MoveNext()) {
 							string current = enumerator.Current;
 							Zendarel.Collections.IBigList bigList = GetList(current);
-							// One slot per entry, so the field's ids must fall in MinDocId to
-							// MinDocId + Count - 1. An id outside that range makes the List
-							// indexer throw ArgumentOutOfRangeException.
-							docPositions.Add(current, new List<int>(bigList.Count));
-							for (int i = 0; i < bigList.Count; i++) {
+							// One slot per id from MinDocId up to the highest id in the list.
+							int slotCount = 0;
+							for (int k = 0; k < bigList.Count; k++) {
+								slotCount = Math.Max(slotCount, (bigList[k] as SequenceDocInfo).DocId - OwnerIndexAccessor.MinDocId + 1);
+							}
+							docPositions.Add(current, new List<int>(slotCount));
+							for (int i = 0; i < slotCount; i++) {
 								docPositions[current].Add(-1);
 							}
 							for (int j = 0; j < bigList.Count; j++) {
