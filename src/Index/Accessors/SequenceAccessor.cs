@@ -164,8 +164,9 @@ namespace Zendarel.Index.Accessors
             // A field's id is its position in this list and names that field's directory, so the
             // order read here must match the order written.
             this.fieldNames = this.ReadFields();
-            // Leaves the rebuild flag as it was when the file is missing or its header differs;
+            // Marks the reverse index as stale when the file is missing or its header differs;
             // only a matching header marks the loaded index as current.
+            this.rebuildReverseIndex = true;
             this.LoadReverseList();
         }
 
@@ -266,14 +267,14 @@ namespace Zendarel.Index.Accessors
                     {
                         // With DEFAULT_LENGTH the count check never stops the loop. The Count
                         // bound keeps reads inside the list.
-                        for (int i = left; i <= right && i < sequenceList.Count && results.Count <= length; i++)
+                        for (int i = left; i <= right && i < sequenceList.Count && results.Count < length; i++)
                         {
                             results.Add(sequenceList[i] as SequenceDocInfo);
                         }
                     }
                     else
                     {
-                        for (int i = right; i >= left && i >= 0 && results.Count <= length; i--)
+                        for (int i = right; i >= left && i >= 0 && results.Count < length; i--)
                         {
                             results.Add(sequenceList[i] as SequenceDocInfo);
                         }
@@ -618,8 +619,8 @@ namespace Zendarel.Index.Accessors
         private void RecreateReverseIndex()
         {
             // Per field, this builds a list whose slot docId - MinDocId holds that document's
-            // position in the sorted list. Each field must hold one entry per document, with ids
-            // running contiguously from MinDocId. An id at or past MinDocId + count throws
+            // position in the sorted list. Slots run from MinDocId up to the largest DocId in the
+            // field. An id below MinDocId throws
             // ArgumentOutOfRangeException. Example: MinDocId 100 and sorted DocIds 102, 100, 101
             // give slots 1, 2, 0.
             if (this.rebuildReverseIndex)
@@ -629,7 +630,12 @@ namespace Zendarel.Index.Accessors
                 {
                     IBigList seqs = this.GetSequenceList(field);
                     this.reverseIndexes.Add(field, new List<int>(seqs.Count));
+                    int slots = seqs.Count;
                     for (int i = 0; i < seqs.Count; i++)
+                    {
+                        slots = Math.Max(slots, (seqs[i] as SequenceDocInfo).DocId - this.OwnerIndexAccessor.MinDocId + 1);
+                    }
+                    for (int i = 0; i < slots; i++)
                     {
                         // Slots that no document fills keep -1.
                         this.reverseIndexes[field].Add(-1);
