@@ -479,7 +479,7 @@ namespace Zendarel.Index {
                 (i < indexAccessors.Count); 
                 ++i) {
                     if (((indexAccessors[i].MinDocId > docId) 
-                                || (indexAccessors[i].MaxDocId < docId))) {
+                                || (indexAccessors[i].MaxDocId <= docId))) {
                     }
                     else {
                         delAccessor = indexAccessors[i];
@@ -690,12 +690,11 @@ namespace Zendarel.Index {
                 List<SequenceDocInfo> infos = new List<SequenceDocInfo>();
                 foreach (IIndexAccessor indexAccesser in indexAccessors)
                 {
-                    // The search stops at the first segment that returns a non-null list, even an
-                    // empty one. These results are not deduplicated.
+                    // Results from every segment that returns a non-null list are combined.
+                    // These results are not deduplicated.
                     List<SequenceDocInfo> foundinfos = indexAccesser.SelectSequence(fieldname, value);
                     if ((foundinfos != null)) {
                         infos.AddRange(foundinfos);
-                        break;
                     }
                 }
                 return infos;
