@@ -65,7 +65,7 @@ namespace Zendarel.Index.Mergers
 					// Any other access leaves the formatter null.
 					if (accesserType == AccessType.File)
 					{
-						if (configInfo.ContainsInfo("format"))
+						if (configInfo.ContainsAttribute("format"))
 						{
 							string format = (string)configInfo.GetAttribute("format");
 							// The format value is used both as the assembly name and as the type
