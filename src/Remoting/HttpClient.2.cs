@@ -23,11 +23,11 @@ namespace Zendarel.Remoting
 
             System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider serverProv = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
             System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider clientProv = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
-            serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
             System.Collections.IDictionary properties = new System.Collections.Hashtable();
             properties["priority"] = 0;
-            properties["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            properties["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
             properties["timeout"] = timeout;
             System.Runtime.Remoting.Channels.IChannel channel = System.Runtime.Remoting.Channels.ChannelServices.GetChannel("http");
             if (channel == null)
@@ -53,11 +53,11 @@ namespace Zendarel.Remoting
 
             System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider serverProv = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
             System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider clientProv = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
-            serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
             System.Collections.IDictionary properties = new System.Collections.Hashtable();
             properties["priority"] = 0;
-            properties["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            properties["typeFilterLevel"] = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
             properties["timeout"] = timeout;
             System.Runtime.Remoting.Channels.IChannel channel = System.Runtime.Remoting.Channels.ChannelServices.GetChannel("http");
             if (channel == null)
