@@ -19,11 +19,11 @@ namespace Zendarel.Remoting
             BinaryClientFormatterSinkProvider ClientProv = new BinaryClientFormatterSinkProvider();
 
             //设置服务器端格式化器将如何将参数传递给反序列化的方法――级别分为【Full、Low】
-            ServerProv.TypeFilterLevel = TypeFilterLevel.Full;//不进行类型限制，方便将来客户端可以传递自定义的类型到服务器端去执行
+            ServerProv.TypeFilterLevel = TypeFilterLevel.Low;//限制可反序列化的类型
 
             System.Collections.IDictionary Props = new Hashtable();
             Props["port"] = 0;//此属性为零时表示操作系统自动为此通道分配可用的端口号
-            Props["typeFilterLevel"] = TypeFilterLevel.Full;
+            Props["typeFilterLevel"] = TypeFilterLevel.Low;
             Props["timeout"] = timeout;
 
             IChannel channel = ChannelServices.GetChannel("tcp");
@@ -44,11 +44,11 @@ namespace Zendarel.Remoting
             BinaryClientFormatterSinkProvider ClientProv = new BinaryClientFormatterSinkProvider();
 
             //设置服务器端格式化器将如何将参数传递给反序列化的方法――级别分为【Full、Low】
-            ServerProv.TypeFilterLevel = TypeFilterLevel.Full;//不进行类型限制，方便将来客户端可以传递自定义的类型到服务器端去执行
+            ServerProv.TypeFilterLevel = TypeFilterLevel.Low;//限制可反序列化的类型
 
             System.Collections.IDictionary Props = new Hashtable();
             Props["port"] = 0;//此属性为零时表示操作系统自动为此通道分配可用的端口号
-            Props["typeFilterLevel"] = TypeFilterLevel.Full;
+            Props["typeFilterLevel"] = TypeFilterLevel.Low;
             Props["timeout"] = timeout;
 
             IChannel channel = ChannelServices.GetChannel("tcp");
