@@ -38,7 +38,7 @@ namespace Zendarel.Search
 				Field f = doc.GetField( _field );
 				// Both bounds are inclusive. A value equal to minValue or maxValue is kept.
 				// Strings compare by the current culture.
-				if( comp.Compare( f.Value, _minValue ) < 0 || comp.Compare( f.Value, _maxValue ) > 0 )
+				if( f == null || comp.Compare( f.Value, _minValue ) < 0 || comp.Compare( f.Value, _maxValue ) > 0 )
 				{
 					hits.HitDocs.RemoveAt( i );
 					i--;

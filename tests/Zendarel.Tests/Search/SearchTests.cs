@@ -55,6 +55,8 @@ namespace Zendarel.Tests.Search
             Assert.Equal(all.HitDocs.Take(5), page1.HitDocs);
             Assert.Equal(all.HitDocs.Skip(5).Take(5), page2.HitDocs);
             Assert.Equal(new[] { 4, 6, 8 }, Ids(s.Search(T("apple"), new DefaultScorer(), new FieldFilter("n", 3, 9))));
+            // A hit without the filtered field is filtered out.
+            Assert.Empty(s.Search(T("apple"), new DefaultScorer(), new FieldFilter("none", 3, 9)).HitDocs);
             Assert.Equal(2, s.Search(T("apple"), new DefaultScorer(), new UniqueFilter("tag")).Count);
         }
 
