@@ -627,10 +627,10 @@ namespace Zendarel.Search
             a.HitDocs.Sort();
             Hits resultHits = new Hits();
             
-            // Candidate ids run from 0 to MaxDocId - 1, so MaxDocId 5 tries 0 through 4. Each id
+            // Candidate ids run from MinDocId to Seed - 1 (Seed is the next id). Each id
             // absent from a is added with score 1, and the loop stops once resultCount docs are
             // collected.
-            for (int i = 0; (i < this._indexer.MaxDocId) && (resultHits.HitDocs.Count < resultCount); i++)
+            for (int i = this._indexer.MinDocId; (i < this._indexer.Seed) && (resultHits.HitDocs.Count < resultCount); i++)
             {
                 HitDoc doc = new HitDoc(i, 1f, this);
                 if (a.HitDocs.BinarySearch(doc) < 0)
@@ -743,6 +743,8 @@ namespace Zendarel.Search
         {
             // The sequence store used by range queries is tried first. The whole document is
             // loaded only when it has no entry for this field.
+            lock (this)
+            {
             SequenceDocInfo dseq = _indexer.SelectSequence(fieldname, docId);
 
             if (dseq == null)
@@ -753,6 +755,7 @@ namespace Zendarel.Search
             else
             {
                 return new Field(fieldname, dseq.Value); 
+            }
             }
         }
         #endregion
