@@ -1049,16 +1049,19 @@ namespace Zendarel.Search
         {
             // If a sequence entry exists for this field and document, the field is built from its
             // stored value. Otherwise the whole document is loaded and the field taken from it.
-            SequenceDocInfo info = _indexer.SelectSequence(fieldname, docId) as SequenceDocInfo;
-
-            if (info == null)
+            lock (this)
             {
-                Document doc = _indexer.SelectDoc(docId);
-                return doc.GetField(fieldname);
-            }
+                SequenceDocInfo info = _indexer.SelectSequence(fieldname, docId) as SequenceDocInfo;
 
-            Field ret = new Field(fieldname, info.Value);
-            return ret;
+                if (info == null)
+                {
+                    Document doc = _indexer.SelectDoc(docId);
+                    return doc.GetField(fieldname);
+                }
+
+                Field ret = new Field(fieldname, info.Value);
+                return ret;
+            }
         }
 
         public virtual List<Field> SelectField(int[] docIds, string fieldname)
