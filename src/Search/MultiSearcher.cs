@@ -261,9 +261,8 @@ namespace Zendarel.Search
         }
 
         public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, int resultCount) {
-            // The sorter is null on this path, so hits are cut in merge order, unlike the Query
-            // overloads that default to ScoreSorter.
-            return Search(queryString, analyzer, scorer, filter, null, resultCount);
+            // Like the Query overloads, this path defaults to ScoreSorter before the cut.
+            return Search(queryString, analyzer, scorer, filter, new ScoreSorter(), resultCount);
         }
         public Hits Search(string queryString, IAnalyzer analyzer, IHitsScorer scorer, IHitsFilter filter, IHitsSorter sorter) {
             // int.MaxValue leaves every hit in place, the same as -1.
