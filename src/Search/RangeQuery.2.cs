@@ -74,7 +74,7 @@ namespace Zendarel.Search
 		{
 			// Equality ignores Boost. The single & is non-short-circuit, so all four comparisons
 			// always run, and a null _mintm or _maxtm throws here.
-			return new RangeQuery(this.MinTerm, this.MaxTerm, this.Boost);
+			return new RangeQuery(this.MinTerm, this.MaxTerm, this.Length, this.Asc, this.Boost);
 		}
 		
 		public override bool Equals(object obj)
