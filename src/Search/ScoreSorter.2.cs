@@ -75,7 +75,8 @@ namespace Zendarel.Search
         /// <returns>比較結果</returns>
         public override bool Equals(object obj)
         {
-            bool result = true;
+            ScoreSorter other = obj as ScoreSorter;
+            bool result = other != null && other.m_ascending == m_ascending;
 
             return result;
         }
