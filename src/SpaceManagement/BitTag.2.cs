@@ -73,7 +73,7 @@ namespace Zendarel.SpaceManagement
                 foreach (int tag in tags)
                 {
                     bits[tag] = true; //dirty bit 
-                    BitPage cur = new BitPage(tag, innerStream);
+                    BitPage cur = new BitPage((long)tag * PageCapacity, innerStream);
                     cur.IsUsed = true;
                     cur.Size = 0;
                     if (next == null)
@@ -88,6 +88,7 @@ namespace Zendarel.SpaceManagement
                     }
                     next = cur;
                 }
+                next.Next = -1;
                 return new BitTagBlock(current);
             }
             else //must init table again
@@ -135,7 +136,7 @@ namespace Zendarel.SpaceManagement
                 // Next value.
                 position = page.Next;
                 page.Release();
-                if (page.Next < 0)
+                if (position < 0)
                 {
                     break;
                 }
