@@ -80,7 +80,7 @@ namespace Zendarel.SpaceManagement
                 }
                 else
                 {
-                    if (offset + page.Size <= length)
+                    if (offset + page.Size - index <= length)
                     {
                         page.GetData(index).CopyTo(buffer, offset);
                         offset += (page.Size - index);
@@ -88,7 +88,7 @@ namespace Zendarel.SpaceManagement
                     }
                     else
                     {
-                        page.GetData(0, length - offset).CopyTo(buffer, offset);
+                        page.GetData(index, length - offset).CopyTo(buffer, offset);
                         offset = length;
                     }
                 }
