@@ -54,9 +54,13 @@ namespace Zendarel.Analysis.TokenStreams
                         this.pending.Enqueue(t);
                     }
 
-                    // After one source token is queued, this call either returns its first window
-                    // or, if it gave none, reads the next token.
-                    return Next();
+                    // After one source token is queued, its first window is returned; a token that
+                    // gave none lets the loop read the next token.
+                    if (this.pending.Count > 0)
+                    {
+                        this.current = this.pending.Dequeue();
+                        return true;
+                    }
                 }
                 return false;
             }
