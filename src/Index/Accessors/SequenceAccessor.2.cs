@@ -105,6 +105,7 @@ namespace Zendarel.Index.Accessors
                 this.fieldnames = this.ReadFieldNames();
                 // Runs after the names are read. If the file is missing or fails to read, revStale
                 // stays true and the map is rebuilt from the lists on first use.
+                this.revStale = true;
                 this.OpenSequenceRev();
             }
         }

@@ -100,6 +100,7 @@ namespace Zendarel.Index.Accessors.SQLite
             // Field names must be loaded before any list is opened, because each list's file name
             // comes from the field's position in this list.
             fieldNames = GetFieldNames();
+            modifiedRevIndexer = true;
             DeserializeRevIndexer();
         } }
 
@@ -471,8 +472,8 @@ namespace Zendarel.Index.Accessors.SQLite
                                 result[fieldname] = positions;
                             }
                             // The map is replaced only after the whole file is read. A truncated
-                            // file raises EndOfStreamException, an IOException, so the previous
-                            // map and flag are kept.
+                            // file raises EndOfStreamException, an IOException, so the map is
+                            // left flagged for rebuild.
                             sequenceReverse = result;
                             modifiedRevIndexer = false;
                         }
