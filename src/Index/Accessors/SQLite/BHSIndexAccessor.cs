@@ -159,6 +159,8 @@ namespace Zendarel.Index.Accessors.SQLite
         /// </summary>
         public void AppendData( string fieldname, string keyword, List<ISpaceBlock> blocks )
         {
+            lock (this)
+            {
             m_neverFlushed = true;
             int size = 0;
             foreach( ISpaceBlock item in blocks )
@@ -199,6 +201,7 @@ namespace Zendarel.Index.Accessors.SQLite
             System.Diagnostics.Debug.Assert( newBlock.Header.Size == newBlock.Header.Capacity,
                 "块写入不完整。",
                 string.Format( "写入{0}字节，实际应写入:{1}字节。", newBlock.Header.Size, newBlock.Header.Capacity ) );
+            }
         }
 
         public void Delete( string fieldname, string keyword )
@@ -536,8 +539,8 @@ namespace Zendarel.Index.Accessors.SQLite
         }
 
         /// <summary>
-        /// For each block, only the first length-prefixed record is decoded. The first entry with
-        /// docid is removed and the record is re-encoded in place. The keyword is dropped only when
+        /// For each block, every length-prefixed record is decoded. The first entry with docid is
+        /// removed and the entries are re-encoded in place as one record. The keyword is dropped only when
         /// the summed Header.Size of its blocks is zero.
         /// </summary>
         private void DeleteKeywordDocIndex( IBHS ibhs, string keyword, int docid )
@@ -558,14 +561,18 @@ namespace Zendarel.Index.Accessors.SQLite
 
                         using ( MemoryStream memoryStream = new MemoryStream( datas ) )
                         {
-                            memoryStream.Read( sizeInfo, 0, 4 );
-                            int size = BitConverter.ToInt32( sizeInfo, 0 );
-                            byte[] docListInfo = new byte[size];
-                            memoryStream.Read( docListInfo, 0, docListInfo.Length );
+                            List<IndexDocInfo> docInfoList = new List<IndexDocInfo>();
+                            while( memoryStream.Position < block.Header.Size )
+                            {
+                                memoryStream.Read( sizeInfo, 0, 4 );
+                                int size = BitConverter.ToInt32( sizeInfo, 0 );
+                                byte[] docListInfo = new byte[size];
+                                memoryStream.Read( docListInfo, 0, docListInfo.Length );
 
-                            docListInfo = CompressionHelper.Decompress( docListInfo );
+                                docListInfo = CompressionHelper.Decompress( docListInfo );
 
-                            List<IndexDocInfo> docInfoList = ObjectConverter.BytesToDocList( docListInfo, m_Formatter );
+                                docInfoList.AddRange( ObjectConverter.BytesToDocList( docListInfo, m_Formatter ) );
+                            }
                             for( int i = 0; i < docInfoList.Count; i++ )
                             {
                                 if( docInfoList[i].DocId == docid )
