@@ -179,6 +179,8 @@ namespace Zendarel.Index.Accessors
         /// <param name="blocks">存储关键词的存储块数组。</param>
         public void AppendData(string fieldname, string keyword, List<ISpaceBlock> blocks)
         {
+            lock (this)
+            {
             _isDirty = true;
             // The target block is sized to the exact total of the source blocks' used bytes, so
             // the copied data fills it completely, as the assertion below checks.
@@ -216,6 +218,7 @@ namespace Zendarel.Index.Accessors
                 }
             }
             System.Diagnostics.Debug.Assert(block.Header.Size == block.Header.Capacity, "block.Header.Size != block.Header.Capacity", string.Format("{0} != {1}", block.Header.Size, block.Header.Capacity));
+            }
         }
 
         /// <summary>
