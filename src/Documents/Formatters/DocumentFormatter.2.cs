@@ -57,7 +57,7 @@ namespace Zendarel.Documents.Formatters
             {
                 byte attribute = (byte)b;
 
-                serializationStream.Read(intBuffer, 0, 4);
+                intBuffer = ReadBytes(serializationStream, 4);
 
                 int length = BitConverter.ToInt32(intBuffer, 0);
 
@@ -65,7 +65,7 @@ namespace Zendarel.Documents.Formatters
 
                 string name = Encoding.UTF8.GetString(stringBuffer);
 
-                serializationStream.Read(intBuffer, 0, 4);
+                intBuffer = ReadBytes(serializationStream, 4);
 
                 length = BitConverter.ToInt32(intBuffer, 0);
 
@@ -111,7 +111,7 @@ namespace Zendarel.Documents.Formatters
                 {
                     int read = stream.Read(chunk, 0, Math.Min(remaining, chunk.Length));
 
-                    // Unlike the fixed 4-byte reads, this loop does not accept a short read.
+                    // Unlike the fixed 4-byte header reads, this loop does not accept a short read.
                     if (read <= 0)
                     {
                         throw new SerializationException("Unexpected end of stream.");

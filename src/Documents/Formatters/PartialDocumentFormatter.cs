@@ -35,6 +35,14 @@ namespace Zendarel.Documents.Formatters
             _fields = new List<string>(fieldnames);
         }
 
+        private static void ReadFully(Stream stream, byte[] buffer)
+        {
+            int offset = 0;
+            int read;
+            while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                offset += read;
+        }
+
         #region IFormatter メンバ
 
         public SerializationBinder Binder
@@ -82,10 +90,10 @@ namespace Zendarel.Documents.Formatters
                 FieldAttributes attr = (FieldAttributes)(byte)read;
 
                 //FieldName
-                srz.Read(buff, 0, 4);
+                ReadFully(srz, buff);
                 int size = BitConverter.ToInt32(buff, 0);
                 byte[] name = new byte[size];
-                srz.Read(name, 0, name.Length);
+                ReadFully(srz, name);
                 string fname = Encoding.UTF8.GetString(name);
 
                 //Value
@@ -94,13 +102,13 @@ namespace Zendarel.Documents.Formatters
                 // value, so their names and attributes remain visible.
                 if (_fields.Contains(fname))
                 {
-                    srz.Read(buff, 0, 4);
+                    ReadFully(srz, buff);
                     size = BitConverter.ToInt32(buff, 0);
                     // A length of zero, as written for UnStore fields, leaves the value null.
                     if (size > 0)
                     {
                         byte[] bytes = new byte[size];
-                        srz.Read(bytes, 0, bytes.Length);
+                        ReadFully(srz, bytes);
                         // Decompression comes before conversion, the reverse of the order
                         // Serialize uses.
                         if ((attr & FieldAttributes.Compress) == FieldAttributes.Compress)
@@ -110,7 +118,7 @@ namespace Zendarel.Documents.Formatters
                 }
                 else //skip value
                 {
-                    srz.Read(buff, 0, 4);
+                    ReadFully(srz, buff);
                     size = BitConverter.ToInt32(buff, 0);
                     // Skipping uses Seek, so the stream must be seekable.
                     srz.Seek(size, SeekOrigin.Current);
