@@ -92,6 +92,8 @@ namespace Zendarel.IO.ObjectStream
         }
         public void Close()
         {
+            if (this._position == -1)
+                return;
             this.Flush();
             // -1 marks the writer closed; Close flushes first so the header is current.
             this._position = this._capacity = this._bufferLen = -1;
