@@ -285,8 +285,11 @@ namespace Zendarel.Index.Accessors.SQLite
                 // caller-chosen ids, so appended documents must also arrive in ascending order.
                 int pos = BinarySearchHelper.Search(m_SQLiteList, doc);
 
-                m_SQLiteList.RemoveAt(pos);
-                m_IsDirty = true;
+                if (pos >= 0)
+                {
+                    m_SQLiteList.RemoveAt(pos);
+                    m_IsDirty = true;
+                }
             }
         }
 
