@@ -187,7 +187,7 @@ namespace Zendarel.Index.Accessors
             int length = 0;
             foreach (ISpaceBlock b in blocks)
             {
-                ISpaceBlock temp = b as ISpaceBlock;
+                ISpaceBlock temp = b;
                 length += temp.Header.Size;
             }
             IBHS bhs = GetBHS(fieldname);
@@ -206,7 +206,7 @@ namespace Zendarel.Index.Accessors
             }
             foreach (ISpaceBlock b in blocks)
             {
-                ISpaceBlock temp = b as ISpaceBlock;
+                ISpaceBlock temp = b;
                 int index = 0;
                 while (index < temp.Header.Size)
                 {

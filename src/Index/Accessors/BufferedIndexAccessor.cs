@@ -84,7 +84,7 @@ namespace Zendarel.Index.Accessors
       lock (this)
       {
         this._indexDir = dir;
-        this._indexBuffer = (IDictionary<string, IDictionary<string, List<IndexDocInfo>>>) new Dictionary<string, IDictionary<string, List<IndexDocInfo>>>();
+        this._indexBuffer = new Dictionary<string, IDictionary<string, List<IndexDocInfo>>>();
         this._fieldNames = new List<string>();
         // Marks the new index modified so the first Flush writes fields.bufidx even if no
         // documents were added.
@@ -98,7 +98,7 @@ namespace Zendarel.Index.Accessors
       lock (this)
       {
         this._indexDir = dir;
-        this._indexBuffer = (IDictionary<string, IDictionary<string, List<IndexDocInfo>>>) new Dictionary<string, IDictionary<string, List<IndexDocInfo>>>();
+        this._indexBuffer = new Dictionary<string, IDictionary<string, List<IndexDocInfo>>>();
         this._fieldNames = this.LoadFieldNames();
       }
     }
@@ -175,7 +175,7 @@ namespace Zendarel.Index.Accessors
               {
                 List<IndexDocInfo> list = fieldIndex[key];
                 // An empty list, which AppendData can store, gets a fresh entry for this document.
-                IndexDocInfo indexDocInfo = list.Count > 0 ? list[list.Count - 1] : (IndexDocInfo) null;
+                IndexDocInfo indexDocInfo = list.Count > 0 ? list[list.Count - 1] : null;
                 if (indexDocInfo == null || indexDocInfo.DocId != doc.Id)
                 {
                   indexDocInfo = new IndexDocInfo(doc.Id, doc.Boost);
@@ -221,7 +221,7 @@ namespace Zendarel.Index.Accessors
                 // Only keywords missing from the index are added. Keywords already present keep
                 // their stored entries and positions. New keywords are collected here and merged
                 // once the stream ends. Non-analysed fields are not touched by this method.
-                IDictionary<string, List<IndexDocInfo>> newEntries = (IDictionary<string, List<IndexDocInfo>>) new Dictionary<string, List<IndexDocInfo>>();
+                IDictionary<string, List<IndexDocInfo>> newEntries = new Dictionary<string, List<IndexDocInfo>>();
                 while (tokenStream != null && tokenStream.Next())
                 {
                   if (!fieldIndex.ContainsKey(tokenStream.Current.Keyword))
@@ -324,8 +324,8 @@ namespace Zendarel.Index.Accessors
       {
         IDictionary<string, List<IndexDocInfo>> dictionary = this.GetIndex(fieldname);
         if (dictionary != null)
-          return dictionary.ContainsKey(keyword) ? dictionary[keyword] : (List<IndexDocInfo>) null;
-        return (List<IndexDocInfo>) null;
+          return dictionary.ContainsKey(keyword) ? dictionary[keyword] : null;
+        return null;
       }
     }
 
@@ -338,13 +338,13 @@ namespace Zendarel.Index.Accessors
         if (dictionary != null)
         {
           if (!dictionary.ContainsKey(keyword))
-            return (List<IndexDocInfo>) null;
+            return null;
           List<IndexDocInfo> source = dictionary[keyword];
           // A capped result is a shallow copy from GetRange. An uncapped result is the stored list
           // itself.
           return source.Count > length ? source.GetRange(0, length) : source;
         }
-        return (List<IndexDocInfo>) null;
+        return null;
       }
     }
 
@@ -364,7 +364,7 @@ namespace Zendarel.Index.Accessors
         foreach (KeyValuePair<string, IDictionary<string, List<IndexDocInfo>>> keyValuePair in (IEnumerable<KeyValuePair<string, IDictionary<string, List<IndexDocInfo>>>>) this._indexBuffer)
         {
           int fieldPart = this.GetFieldPart(keyValuePair.Key);
-          Stream stream = this._indexDir.New(string.Format("{0}.{1}", (object) fieldPart, (object) "bufidx"), true);
+          Stream stream = this._indexDir.New(string.Format("{0}.{1}", fieldPart, "bufidx"), true);
           try
           {
             this.WriteToStream(keyValuePair.Value, stream);
@@ -402,7 +402,7 @@ namespace Zendarel.Index.Accessors
         {
           // Loads the field into _indexBuffer so the indexer on the next line finds it.
           this.GetIndex(fieldName);
-          ConsoleHelper.WriteKeyValue("This field keyword count", (object) string.Format("{0}:{1}", (object) fieldName, (object) this._indexBuffer[fieldName].Count));
+          ConsoleHelper.WriteKeyValue("This field keyword count", string.Format("{0}:{1}", fieldName, this._indexBuffer[fieldName].Count));
         }
         ConsoleHelper.WriteLine();
       }
@@ -436,7 +436,7 @@ namespace Zendarel.Index.Accessors
       {
         IDictionary<string, List<IndexDocInfo>> dictionary = this.GetIndex(fieldname);
         // Returns the stored key collection, or an empty array for an unknown field.
-        return dictionary != null ? dictionary.Keys : (ICollection<string>) new string[0];
+        return dictionary != null ? dictionary.Keys : new string[0];
       }
     }
 
@@ -447,7 +447,7 @@ namespace Zendarel.Index.Accessors
       {
         IDictionary<string, List<IndexDocInfo>> dictionary = this.LoadIndex(fieldname);
         if (dictionary.ContainsKey(keyword))
-          dictionary[keyword].AddRange((IEnumerable<IndexDocInfo>) docList);
+          dictionary[keyword].AddRange(docList);
         else
           dictionary.Add(keyword, docList);
         this._indexModified = true;
@@ -492,7 +492,7 @@ namespace Zendarel.Index.Accessors
       {
         try
         {
-          IDictionary<string, List<IndexDocInfo>> dictionary = (IDictionary<string, List<IndexDocInfo>>) new Dictionary<string, List<IndexDocInfo>>();
+          IDictionary<string, List<IndexDocInfo>> dictionary = new Dictionary<string, List<IndexDocInfo>>();
           byte[] lengthBuffer = new byte[4];
           // Reads records in the layout WriteToStream produces and stops when reading the next
           // length prefix returns 0 bytes.
@@ -533,13 +533,13 @@ namespace Zendarel.Index.Accessors
         int fieldPart = this.GetFieldPart(fieldname);
         if (fieldPart >= 0)
         {
-          Stream s = this._indexDir.Open(string.Format("{0}.{1}", (object) fieldPart, (object) "bufidx"));
+          Stream s = this._indexDir.Open(string.Format("{0}.{1}", fieldPart, "bufidx"));
           IDictionary<string, List<IndexDocInfo>> fromStream = this.ReadFromStream(s);
           // Cached, so a field's file is read at most once until Close clears the buffer.
           this._indexBuffer.Add(fieldname, fromStream);
           return fromStream;
         }
-        IDictionary<string, List<IndexDocInfo>> dictionary = (IDictionary<string, List<IndexDocInfo>>) new Dictionary<string, List<IndexDocInfo>>();
+        IDictionary<string, List<IndexDocInfo>> dictionary = new Dictionary<string, List<IndexDocInfo>>();
         this._fieldNames.Add(fieldname);
         this._indexBuffer.Add(fieldname, dictionary);
         return dictionary;
@@ -557,8 +557,8 @@ namespace Zendarel.Index.Accessors
           return this._indexBuffer[fieldname];
         int fieldPart = this.GetFieldPart(fieldname);
         if (fieldPart < 0)
-          return (IDictionary<string, List<IndexDocInfo>>) null;
-        Stream s = this._indexDir.Open(string.Format("{0}.{1}", (object) fieldPart, (object) "bufidx"));
+          return null;
+        Stream s = this._indexDir.Open(string.Format("{0}.{1}", fieldPart, "bufidx"));
         IDictionary<string, List<IndexDocInfo>> fromStream = this.ReadFromStream(s);
         this._indexBuffer.Add(fieldname, fromStream);
         return fromStream;
