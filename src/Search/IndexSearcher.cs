@@ -1051,7 +1051,7 @@ namespace Zendarel.Search
             // stored value. Otherwise the whole document is loaded and the field taken from it.
             lock (this)
             {
-                SequenceDocInfo info = _indexer.SelectSequence(fieldname, docId) as SequenceDocInfo;
+                SequenceDocInfo info = _indexer.SelectSequence(fieldname, docId);
 
                 if (info == null)
                 {

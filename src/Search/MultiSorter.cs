@@ -24,7 +24,7 @@ namespace Zendarel.Search
         {
             // Sorts the list in place. List.Sort is not stable, so Compare must never report ties
             // between distinct documents.
-            hits.HitDocs.Sort((IComparer<HitDoc>)this);
+            hits.HitDocs.Sort(this);
         }
         #endregion
 
