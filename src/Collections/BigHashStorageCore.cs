@@ -663,7 +663,7 @@ namespace Zendarel.Collections
 			lock(this) 
 			{
 				byte[] buf = new byte[(int)m_keySpaceIndex.Length];
-				m_keySpaceIndex.Read(buf, 0, (int)buf.Length);
+				m_keySpaceIndex.Read(buf, 0, buf.Length);
 				string xml = System.Text.Encoding.UTF8.GetString(buf);
 
 				XmlDocument doc = new XmlDocument();

@@ -600,7 +600,7 @@ namespace Zendarel.IO
                     _Block.SetData(_DirInfoData);
                     _DirInfoData = null;
 
-                    _Key = BitConverter.GetBytes((long)_Block.Position);
+                    _Key = BitConverter.GetBytes(_Block.Position);
                     m_DirInfoBlock.SetData(_Key, 0);
 
                     _Block.Flush();
