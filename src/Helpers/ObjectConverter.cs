@@ -300,7 +300,7 @@ namespace Zendarel.Helpers
                         float[] floats = new float[buffer.Length / 4];
                         for (int i = 0; i < floats.Length; i++)
                         {
-                            floats[i] = (float)BitConverter.ToSingle(buffer, i * 4);
+                            floats[i] = BitConverter.ToSingle(buffer, i * 4);
                         }
                         value = floats;
                         break;
