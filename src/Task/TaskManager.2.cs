@@ -175,7 +175,7 @@ namespace Zendarel.Task
 			{
 				if (m_EventStoped.WaitOne(100, true))
 				{
-					WaitHandle.WaitAll(((AutoResetEvent[])hWorkThreads.ToArray()));	//等待直到每个工作线程完成任务
+					WaitHandle.WaitAll(hWorkThreads.ToArray());	//等待直到每个工作线程完成任务
 					break;
 				}
 				// WaitAny returns the index of the worker that signalled its done event, and that
@@ -183,7 +183,7 @@ namespace Zendarel.Task
 				// Stop has not been asked.
 				// WaitAny and WaitAll accept at most 64 handles, so maxThreadCount must not exceed
 				// 64.
-				int index = WaitHandle.WaitAny(((AutoResetEvent[])hWorkThreads.ToArray()));
+				int index = WaitHandle.WaitAny(hWorkThreads.ToArray());
 				hWorkThreads.RemoveAt(index);
 				if (WorkItemCount > 0 && !m_EventStoped.WaitOne(0, true))
 				{
