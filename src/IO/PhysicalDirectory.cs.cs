@@ -24,8 +24,7 @@ namespace Zendarel.IO
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                string r = this.directory.FullName;
-                return r;
+                return this.directory.FullName;
             }
         }
         /// <summary>
@@ -41,8 +40,7 @@ namespace Zendarel.IO
                 {
                     r.Add(file.Name);
                 }
-                string[] names = r.ToArray();
-                return names;
+                return r.ToArray();
             }
         }
         /// <summary>
@@ -53,8 +51,7 @@ namespace Zendarel.IO
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                int r = this.FileNames.Length;
-                return r;
+                return this.FileNames.Length;
             }
         }
         public int DirectoryCount
@@ -62,8 +59,7 @@ namespace Zendarel.IO
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                int r = this.DirectoryNames.Length;
-                return r;
+                return this.DirectoryNames.Length;
             }
         }
         public string[] DirectoryNames
@@ -76,8 +72,7 @@ namespace Zendarel.IO
                 {
                     r.Add(subdirectory.Name);
                 }
-                string[] names = r.ToArray();
-                return names;
+                return r.ToArray();
             }
         }
         /// <summary>
@@ -92,8 +87,7 @@ namespace Zendarel.IO
             {
                 r.Add(file.Name);
             }
-            string[] names = r.ToArray();
-            return names;
+            return r.ToArray();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string[] SearchDirectories(string searchPattern)
@@ -103,8 +97,7 @@ namespace Zendarel.IO
             {
                 r.Add(subdirectory.Name);
             }
-            string[] names = r.ToArray();
-            return names;
+            return r.ToArray();
         }
         /// <summary>
         /// Shorthand for New with overwrite, which truncates any existing file.
@@ -112,8 +105,7 @@ namespace Zendarel.IO
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream New(string filename)
         {
-            System.IO.Stream r = this.New(filename, true);
-            return r;
+            return this.New(filename, true);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream New(string filename, bool overwrite)
@@ -130,13 +122,11 @@ namespace Zendarel.IO
             // already exists.
             if (overwrite)
             {
-                System.IO.Stream stream = new System.IO.FileStream(fullPath, System.IO.FileMode.Create);
-                return stream;
+                return new System.IO.FileStream(fullPath, System.IO.FileMode.Create);
             }
             else
             {
-                System.IO.Stream stream = new System.IO.FileStream(fullPath, System.IO.FileMode.CreateNew);
-                return stream;
+                return new System.IO.FileStream(fullPath, System.IO.FileMode.CreateNew);
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -145,15 +135,13 @@ namespace Zendarel.IO
             // An existing subfolder is not an error. The caller gets an IDirectory for it either
             // way.
             System.IO.DirectoryInfo subdirectory = this.directory.CreateSubdirectory(dirname);
-            Zendarel.IO.IDirectory r = new Zendarel.IO.PhysicalDirectory(subdirectory);
-            return r;
+            return new Zendarel.IO.PhysicalDirectory(subdirectory);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream Open(string filename)
         {
             // Default buffer is 32768 bytes.
-            System.IO.Stream r = this.Open(filename, 32768);
-            return r;
+            return this.Open(filename, 32768);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream Open(string filename, int bufferSize)
@@ -161,8 +149,7 @@ namespace Zendarel.IO
             string fullPath = this.directory.FullName + System.IO.Path.DirectorySeparatorChar + filename;
             // The file must exist. It opens read-write with FileShare.None, so any second open
             // fails with IOException until this stream is closed.
-            System.IO.Stream r = new System.IO.FileStream(fullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None, bufferSize);
-            return r;
+            return new System.IO.FileStream(fullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None, bufferSize);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Zendarel.IO.IDirectory OpenDirectory(string dirname)
@@ -170,14 +157,12 @@ namespace Zendarel.IO
             string fullPath = this.directory.FullName + System.IO.Path.DirectorySeparatorChar + dirname;
             // Neither checks nor creates the folder. A missing one only fails when it is later
             // used.
-            Zendarel.IO.IDirectory r = new Zendarel.IO.PhysicalDirectory(fullPath);
-            return r;
+            return new Zendarel.IO.PhysicalDirectory(fullPath);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream OpenOrNew(string filename)
         {
-            System.IO.Stream r = this.OpenOrNew(filename, 32768);
-            return r;
+            return this.OpenOrNew(filename, 32768);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.IO.Stream OpenOrNew(string filename, int bufferSize)
@@ -230,15 +215,13 @@ namespace Zendarel.IO
         public bool Exists(string filename)
         {
             string fullPath = this.directory.FullName + System.IO.Path.DirectorySeparatorChar + filename;
-            bool r = System.IO.File.Exists(fullPath);
-            return r;
+            return System.IO.File.Exists(fullPath);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool ExistsDirectory(string dirname)
         {
             string fullPath = this.directory.FullName + System.IO.Path.DirectorySeparatorChar + dirname;
-            bool r = System.IO.Directory.Exists(fullPath);
-            return r;
+            return System.IO.Directory.Exists(fullPath);
         }
         /// <summary>
         /// Only a DirectoryInfo is held and streams belong to their callers, so there is nothing to
@@ -258,8 +241,7 @@ namespace Zendarel.IO
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Zendarel.IO.IDirectory Clone()
         {
-            Zendarel.IO.IDirectory r = null;
-            return r;
+            return null;
         }
     }
 }
