@@ -19,8 +19,7 @@ namespace Zendarel.Index.Accessors {
             // SQLite here resolves to the Zendarel.Index.Accessors.SQLite namespace, since this
             // class sits in Zendarel.Index.Accessors. Every method builds a new accessor on each
             // call, and nothing is cached or shared.
-            IBHSIndexAccessor ret = new SQLite.BHSIndexAccessor(analyzer, formatter);
-            return ret;
+            return new SQLite.BHSIndexAccessor(analyzer, formatter);
         }
 
         /// <summary>
@@ -30,8 +29,7 @@ namespace Zendarel.Index.Accessors {
         /// <param name="formatter">序列化特征</param>
         /// <returns>新的实时索引数据文件存取器</returns>
         public override IBufferedIndexAccessor CreateBufferedIndexAccesser(IAnalyzer analyzer, System.Runtime.Serialization.IFormatter formatter) {
-            IBufferedIndexAccessor ret = new SQLite.BufferedIndexAccessor(analyzer, formatter);
-            return ret;
+            return new SQLite.BufferedIndexAccessor(analyzer, formatter);
         }
 
         /// <summary>
@@ -42,8 +40,7 @@ namespace Zendarel.Index.Accessors {
         public override IDocumentAccessor CreateDocumentAccesser(IFormatter formatter) {
             // The constructor only stores the formatter. New or Open must run before the other
             // members, because they go through the SQLite helper that those methods create.
-            IDocumentAccessor ret = new SQLite.DocumentAccessor(formatter);
-            return ret;
+            return new SQLite.DocumentAccessor(formatter);
         }
        
         /// <summary>
@@ -58,8 +55,7 @@ namespace Zendarel.Index.Accessors {
             IAnalyzer analyzer,
             IFormatter docFormatter,
             IFormatter indexDocInfoFormatter, IFormatter sequenceDocInfoFormatter) {
-            IIndexAccessor ret = new SQLite.IndexAccessor(analyzer, docFormatter, indexDocInfoFormatter, sequenceDocInfoFormatter);
-            return ret;
+            return new SQLite.IndexAccessor(analyzer, docFormatter, indexDocInfoFormatter, sequenceDocInfoFormatter);
         }
 
         /// <summary>
@@ -70,8 +66,7 @@ namespace Zendarel.Index.Accessors {
         public override IIndexAccessor CreateIndexAccesser(
             IAnalyzer analyzer) {
             // Unlike the overload above, no formatters are passed here.
-            IIndexAccessor ret = new SQLite.IndexAccessor(analyzer);
-            return ret;
+            return new SQLite.IndexAccessor(analyzer);
         }
 
         /// <summary>
@@ -79,8 +74,7 @@ namespace Zendarel.Index.Accessors {
         /// </summary>
         /// <returns>新的关键词-文档存取器</returns>
         public override IKeyIndexAccessor CreateKeyIndexAccesser() {
-            IKeyIndexAccessor ret = new KeyIndexAccessor();
-            return ret;
+            return new KeyIndexAccessor();
         }
 
         /// <summary>
@@ -89,8 +83,7 @@ namespace Zendarel.Index.Accessors {
         /// <param name="formatter">序列化特征</param>
         /// <returns>新的词语-文档记录存取器</returns>
         public override ISequenceAccessor CreateSequenceAccesser(IFormatter formatter) {
-            ISequenceAccessor ret = new SQLite.SequenceAccessor(formatter);
-            return ret;
+            return new SQLite.SequenceAccessor(formatter);
         }
     }
 }

@@ -24,22 +24,19 @@ namespace Zendarel.Index.Accessors
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override IBHSIndexAccessor CreateBHSIndexAccesser(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBHSIndexAccessor accessor = new BHSIndexAccessor(analyzer,formatter);
-            return accessor;
+            return new BHSIndexAccessor(analyzer,formatter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override IBufferedIndexAccessor CreateBufferedIndexAccesser(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBufferedIndexAccessor accessor = new BufferedIndexAccessor(analyzer, formatter);
-            return accessor;
+            return new BufferedIndexAccessor(analyzer, formatter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override IDocumentAccessor CreateDocumentAccesser(IFormatter formatter)
         {
-            IDocumentAccessor accessor = new DocumentAccessor(formatter);
-            return accessor;
+            return new DocumentAccessor(formatter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -49,32 +46,28 @@ namespace Zendarel.Index.Accessors
             // All three formatters have the same type, so swapping arguments still compiles but
             // pairs each formatter with the wrong data: documents, index document info, sequence
             // document info, in that order.
-            IIndexAccessor accessor = new IndexAccessor(analyzer,
+            return new IndexAccessor(analyzer,
                 docFormatter, indexDocInfoFormatter, sequenceDocInfoFormatter);
-            return accessor;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override IIndexAccessor CreateIndexAccesser(IAnalyzer analyzer)
         {
             // Leaves the choice of formatters to IndexAccessor.
-            IIndexAccessor accessor = new IndexAccessor(analyzer);
-            return accessor;
+            return new IndexAccessor(analyzer);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override IKeyIndexAccessor CreateKeyIndexAccesser()
         {
             // The key accessor is built with neither analyzer nor formatter.
-            IKeyIndexAccessor accessor = new KeyIndexAccessor();
-            return accessor;
+            return new KeyIndexAccessor();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override ISequenceAccessor CreateSequenceAccesser(IFormatter formatter)
         {
-            ISequenceAccessor accessor = new SequenceAccessor(formatter);
-            return accessor;
+            return new SequenceAccessor(formatter);
         }
 
     }
