@@ -17,22 +17,19 @@ namespace Zendarel.Index.Mergers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IBHSIndexMerger CreateBHSIndexMerger(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBHSIndexMerger merger = new BHSIndexMerger(analyzer, formatter);
-            return merger;
+            return new BHSIndexMerger(analyzer, formatter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IBufferedIndexMerger CreateBufferedIndexMerger(IAnalyzer analyzer, IFormatter formatter)
         {
-            IBufferedIndexMerger merger = new BufferedIndexMerger(analyzer, formatter);
-            return merger;
+            return new BufferedIndexMerger(analyzer, formatter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IDocumentMerger CreateDocumentMerger(IFormatter formatter)
         {
-            IDocumentMerger merger = new DocumentMerger(formatter);
-            return merger;
+            return new DocumentMerger(formatter);
         }
 
         /// <summary>
@@ -41,8 +38,7 @@ namespace Zendarel.Index.Mergers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IKeyMerger CreateKeyMerger()
         {
-            IKeyMerger merger = new KeyMerger();
-            return merger;
+            return new KeyMerger();
         }
 
         /// <summary>
@@ -51,8 +47,7 @@ namespace Zendarel.Index.Mergers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IIndexMerger CreateIndexMerger(IAnalyzer analyzer)
         {
-            IIndexMerger merger = new IndexMerger(analyzer);
-            return merger;
+            return new IndexMerger(analyzer);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -63,16 +58,14 @@ namespace Zendarel.Index.Mergers
         {
             // All three formatters have the same type, so argument order alone decides which one
             // handles documents, index document info and sequence document info.
-            IIndexMerger merger = new IndexMerger(analyzer,
+            return new IndexMerger(analyzer,
                 docFormatter, indexDocInfoFormatter, sequenceDocInfoFormatter);
-            return merger;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ISequenceMerger CreateSequenceMerger(IFormatter formatter)
         {
-            ISequenceMerger merger = new SequenceMerger(formatter);
-            return merger;
+            return new SequenceMerger(formatter);
         }
 
     }
