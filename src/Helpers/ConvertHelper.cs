@@ -7,8 +7,7 @@ namespace Zendarel.Helpers
     {
         public static long Ip2Long(IPAddress ip) {
             string[] ips = ip.ToString().Split('.');
-            long result = long.Parse(ips[0]) * 1000000000 + long.Parse(ips[1]) * 1000000 + long.Parse(ips[2]) * 1000 + long.Parse(ips[3]);
-            return result;
+            return long.Parse(ips[0]) * 1000000000 + long.Parse(ips[1]) * 1000000 + long.Parse(ips[2]) * 1000 + long.Parse(ips[3]);
         }
 
         /// <summary>

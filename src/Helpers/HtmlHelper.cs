@@ -378,8 +378,7 @@ namespace Zendarel.Helpers
                 // Doubled braces are literal braces in string.Format. The script is one
                 // expression, and its value is passed back.
                 element.SetAttribute("text", string.Format("function {0}() {{\r\n{2}\r\nreturn {1}\r\n}}", functionName, jQueryScript, m_JQueryNoConflict));
-                object obj = doc.InvokeScript(functionName);
-                return obj;
+                return doc.InvokeScript(functionName);
             }
         }
 

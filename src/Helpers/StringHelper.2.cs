@@ -19,8 +19,7 @@ namespace Zendarel.Helpers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EqualIgnoreCase(string a, string b)
         {
-            bool result = a.Equals(b, System.StringComparison.CurrentCultureIgnoreCase);
-            return result;
+            return a.Equals(b, System.StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>
@@ -33,8 +32,7 @@ namespace Zendarel.Helpers
         {
             char[] data = str.ToCharArray();
             System.Array.Reverse(data);
-            string result = new string(data);
-            return result;
+            return new string(data);
         }
 
         /// <summary>
@@ -104,8 +102,7 @@ namespace Zendarel.Helpers
         public static bool IsRepeatNonsense(string input, int maxRepeat)
         {
             Regex regex = new Regex(string.Format(@"((\w)\2{{{0},}})", maxRepeat), RegexOptions.IgnoreCase);
-            bool result = regex.Match(input).Success;
-            return result;
+            return regex.Match(input).Success;
         }
 
         /// <summary>
@@ -131,8 +128,7 @@ namespace Zendarel.Helpers
                     c[i] = (char)(c[i] + 65248);
                 }
             }
-            string result = new string(c);
-            return result;
+            return new string(c);
 
         }
 
@@ -157,8 +153,7 @@ namespace Zendarel.Helpers
                     c[i] = (char)(c[i] - 65248);
             }
 
-            string result = new string(c);
-            return result;
+            return new string(c);
         }
     }
 }
