@@ -504,8 +504,7 @@ namespace Zendarel.Search
             Hits hits2 = Search(right, scorer, null, null, resultCount);
 
             // query.Boost is used only by the AND branch of MergeResult.
-            Hits result = MergeResult(hits1, hits2, op, query.Boost);
-            return result;
+            return MergeResult(hits1, hits2, op, query.Boost);
         }
 
         /// <summary>
@@ -1059,8 +1058,7 @@ namespace Zendarel.Search
                     return doc.GetField(fieldname);
                 }
 
-                Field ret = new Field(fieldname, info.Value);
-                return ret;
+                return new Field(fieldname, info.Value);
             }
         }
 

@@ -510,8 +510,7 @@ namespace Zendarel.Search
         /// <returns>一个指定的字段对象</returns>
         public Zendarel.Documents.Field SelectField(HitDoc doc, string fieldname)
         {
-            Field field = doc.GetDoc().GetField(fieldname);
-            return field;
+            return doc.GetDoc().GetField(fieldname);
         }
 		#endregion
 

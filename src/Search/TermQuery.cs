@@ -84,8 +84,7 @@ namespace Zendarel.Search
         /// <returns>一个名称+值的字符串</returns>
 		public override string ToString()
 		{
-			string str = string.Format("{0}{1}:{2}^{3}", IsNOT ? "!" : "", this.queryTerm.FieldName, this.queryTerm.Value, Boost);
-			return str;
+			return string.Format("{0}{1}:{2}^{3}", IsNOT ? "!" : "", this.queryTerm.FieldName, this.queryTerm.Value, Boost);
 		}
 		#endregion
 
