@@ -83,8 +83,7 @@ namespace Zendarel.SpaceManagement
                     last = page;
                 }
 
-                BitTagBlock e = new BitTagBlock(first);
-                return e;
+                return new BitTagBlock(first);
             }
 
             //扩大占用空间
