@@ -448,8 +448,7 @@ namespace Zendarel.Collections.SQLite
 				command.Parameters.Add(DbHelper.Content, DbType.Object).Value = b;
 				command.Parameters.Add(DbHelper.Md5, DbType.String).Value = Md5Generator != null ? Md5Generator(value) : String.Empty;
 				ret = command.ExecuteNonQuery();
-				int _ret = sequenceIndeices.Add(index);
-				return _ret;
+				return sequenceIndeices.Add(index);
 			}
 			else
 			{
