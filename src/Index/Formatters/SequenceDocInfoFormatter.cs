@@ -61,8 +61,7 @@ namespace Zendarel.Index.Formatters
 			byte[] n = new byte[s.Length - 8];
 			s.Read( n, 0, n.Length );
 			object value = ObjectConverter.BytesToObject( n );
-			SequenceDocInfo info = new SequenceDocInfo( value, id, boost );
-			return info;
+			return new SequenceDocInfo( value, id, boost );
 		}
 
 		/// <summary>
