@@ -187,8 +187,7 @@ namespace Zendarel.Index.Accessors
             int length = 0;
             foreach (ISpaceBlock b in blocks)
             {
-                ISpaceBlock temp = b as ISpaceBlock;
-                length += temp.Header.Size;
+                length += b.Header.Size;
             }
             IBHS bhs = GetBHS(fieldname);
             ISpaceBlock block = _spaceMgr.Allocate(length);
@@ -206,11 +205,10 @@ namespace Zendarel.Index.Accessors
             }
             foreach (ISpaceBlock b in blocks)
             {
-                ISpaceBlock temp = b as ISpaceBlock;
                 int index = 0;
-                while (index < temp.Header.Size)
+                while (index < b.Header.Size)
                 {
-                    byte[] bytes = temp.GetData(index, 32768);
+                    byte[] bytes = b.GetData(index, 32768);
                     // Writing at the current Header.Size appends each chunk after the previous
                     // one; chunks are at most 32768 bytes.
                     block.SetData(bytes, block.Header.Size);

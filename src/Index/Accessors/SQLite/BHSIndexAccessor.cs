@@ -163,9 +163,8 @@ namespace Zendarel.Index.Accessors.SQLite
             {
             m_neverFlushed = true;
             int size = 0;
-            foreach( ISpaceBlock item in blocks )
+            foreach( ISpaceBlock block in blocks )
             {
-                ISpaceBlock block = item;
                 size += block.Header.Size;
             }
             IBHS ibhs = CreateOrOpenAccessor( fieldname );
@@ -184,9 +183,8 @@ namespace Zendarel.Index.Accessors.SQLite
                 ibhs.Add( keyword, poss );
             }
 
-            foreach( ISpaceBlock item in blocks )
+            foreach( ISpaceBlock block in blocks )
             {
-                ISpaceBlock block = item;
                 int pos = 0;
                 while( pos < block.Header.Size )
                 {
