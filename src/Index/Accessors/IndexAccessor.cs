@@ -784,9 +784,8 @@ namespace Zendarel.Index.Accessors
             foreach (string fieldname in bufIndexAccessor.FieldNames)
             {
                 List<string> keywords = new List<string>();
-                foreach (string tmp in bufIndexAccessor.GetKeys(fieldname))
+                foreach (string keyword in bufIndexAccessor.GetKeys(fieldname))
                 {
-                    string keyword = tmp;
                     List<IndexDocInfo> infolist = bufIndexAccessor.SelectIndex(fieldname, keyword);
                     // Only keywords whose buffered list has reached dumpSize entries are moved.
                     // With the default of 10, a keyword with 9 entries stays in the buffer.
@@ -798,9 +797,8 @@ namespace Zendarel.Index.Accessors
                 ConsoleHelper.WriteKeyValue(fieldname, keywords.Count);
                 // Buffered keywords are deleted in a second pass, after enumeration of GetKeys has
                 // finished, so the collection being enumerated is not changed mid-loop.
-                foreach (string tmp in keywords)
+                foreach (string keyword in keywords)
                 {
-                    string keyword = tmp;
                     bufIndexAccessor.Delete(fieldname, keyword);
                 }
             }

@@ -115,10 +115,8 @@ namespace Zendarel.Index.Mergers
                 // merger receives its sources, so all merged parts follow the same source order.
                 mAccessers.Sort();
 
-                foreach (IIndexAccessor iac in mAccessers)
+                foreach (IIndexAccessor accesser in mAccessers)
                 {
-                    IIndexAccessor accesser = iac;
-
                     // Flush first so buffered data reaches the parts handed to the mergers.
                     accesser.Flush();
                     mDocMerger.Add(accesser.DocAccesser);
@@ -140,10 +138,8 @@ namespace Zendarel.Index.Mergers
                 mMergeTo.New(dir, merge_docAccesser, merge_bufIndexAccesser, merge_BHSIndexAccessor, merge_sequenceAccessor, merge_KeyAccessor, mDeletes);
                 mMergeTo.DumpSize = mDumpSize;
                 mMergeTo.Flush();
-                foreach (IIndexAccessor iac in mAccessers)
+                foreach (IIndexAccessor accesser in mAccessers)
                 {
-                    IIndexAccessor accesser = iac;
-
                     // Sources are closed only after the merged index has been flushed. If anything
                     // before this throws, they stay open.
                     accesser.Close(true);
