@@ -822,24 +822,22 @@ namespace Zendarel.Search
 
                 foreach (HitDoc doc in right.HitDocs)
                 {
-                    // odoc is the same object as in the smaller operand's list. The merged
+                    // doc is the same object as in the smaller operand's list. The merged
                     // positions, score and boost are written into that operand's HitDoc, and the
                     // same object is then added to result.
-                    HitDoc odoc = doc;
-
-                    if ((index = left.HitDocs.BinarySearch(odoc)) >= 0)
+                    if ((index = left.HitDocs.BinarySearch(doc)) >= 0)
                     {
-                        odoc.Positions.AddRange(left.HitDocs[index].Positions);
-                        odoc.Positions.Sort();
+                        doc.Positions.AddRange(left.HitDocs[index].Positions);
+                        doc.Positions.Sort();
                         // For a document found in both operands the scores are multiplied, and so
                         // are the boosts. For example, scores 0.5 and 0.4 give 0.2. The query's
                         // own Boost is applied only on this AND path.
-                        odoc.Score *= left.HitDocs[index].Score;
-                        odoc.Boost *= left.HitDocs[index].Boost;
+                        doc.Score *= left.HitDocs[index].Score;
+                        doc.Boost *= left.HitDocs[index].Boost;
 
-                        odoc.Boost *= queryBoost;
+                        doc.Boost *= queryBoost;
 
-                        result.HitDocs.Add(odoc);
+                        result.HitDocs.Add(doc);
                     }
                 }
             }
@@ -852,14 +850,12 @@ namespace Zendarel.Search
 
                 foreach (HitDoc doc in right.HitDocs)
                 {
-                    HitDoc tdoc = doc;
-
                     // The later BinarySearch calls in this loop rely on each insertion keeping
                     // result in Id order.
-                    if ((index = result.HitDocs.BinarySearch(tdoc)) < 0)
+                    if ((index = result.HitDocs.BinarySearch(doc)) < 0)
                     {
-                        int i = BinarySearchHelper.GetItemIndex(result.HitDocs, tdoc);
-                        result.HitDocs.Insert(i, tdoc);
+                        int i = BinarySearchHelper.GetItemIndex(result.HitDocs, doc);
+                        result.HitDocs.Insert(i, doc);
                     }
                     else
                     {
@@ -867,9 +863,9 @@ namespace Zendarel.Search
                         // operand's positions are appended and re-sorted, and the scores are
                         // added, for example 0.5 + 0.4 = 0.9. Boost and queryBoost are not changed
                         // on this path.
-                        result.HitDocs[index].Positions.AddRange(tdoc.Positions);
+                        result.HitDocs[index].Positions.AddRange(doc.Positions);
                         result.HitDocs[index].Positions.Sort();
-                        result.HitDocs[index].Score += tdoc.Score;
+                        result.HitDocs[index].Score += doc.Score;
                     }
                 }
             }
