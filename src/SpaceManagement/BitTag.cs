@@ -202,7 +202,7 @@ namespace Zendarel.SpaceManagement
             // Each page holds PageCapacity - 25 = 4071 bytes, and 17 is added to size before
             // rounding up. Size 5000 gives 5017, which is 1 full page plus 946 bytes, so 2 pages.
             // Size 0 gives 1 page.
-            int contentsize = PageCapacity - 25;
+            int contentsize = PageCapacity - BitPage.HeaderSize;
             int n = size + 17;
             int c = n % contentsize;
             int d = n / contentsize;

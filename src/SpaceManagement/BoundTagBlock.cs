@@ -28,7 +28,7 @@ namespace Zendarel.SpaceManagement
 
 		void LoadHead()
 		{
-			byte[] hd = new byte[16];
+			byte[] hd = new byte[BoundTagBlockHead.HeadSize];
 			long space = 0;
 			lock (mStream)
 			{
@@ -93,13 +93,13 @@ namespace Zendarel.SpaceManagement
 		{
 			// The requested data plus its 16-byte header must be strictly smaller than this block,
 			// so this block keeps a non-empty remainder.
-			if (!(size + 16 < mHead.BlockSize))
+			if (!(size + BoundTagBlockHead.HeadSize < mHead.BlockSize))
 			{
 				throw new ArgumentOutOfRangeException("分割块大小错误");
 			}
 
 			BoundTagBlockHead addHead = new BoundTagBlockHead();
-			addHead.BlockSize = size + 16;
+			addHead.BlockSize = size + BoundTagBlockHead.HeadSize;
 			addHead.Used = false;
 
 			byte[] bs = addHead.GetBytes();
@@ -152,7 +152,7 @@ namespace Zendarel.SpaceManagement
 			lock (mStream)
 			{
 				// The data area starts after the 16-byte header.
-				space = mPosition - mStream.Position + 16;
+				space = mPosition - mStream.Position + BoundTagBlockHead.HeadSize;
 				mStream.Seek(space, SeekOrigin.Current);
 				mStream.Write(data, 0, data.Length);
 			}
@@ -178,7 +178,7 @@ namespace Zendarel.SpaceManagement
 			long space = 0;
 			lock (mStream)
 			{
-				space = mPosition - mStream.Position + index + 16;
+				space = mPosition - mStream.Position + index + BoundTagBlockHead.HeadSize;
 				mStream.Seek(space, SeekOrigin.Current);
 				mStream.Write(data, 0, data.Length);
 			}
@@ -209,7 +209,7 @@ namespace Zendarel.SpaceManagement
 			long space = 0;
 			lock (mStream)
 			{
-				space = mPosition - mStream.Position + index + 16;
+				space = mPosition - mStream.Position + index + BoundTagBlockHead.HeadSize;
 				mStream.Seek(space, SeekOrigin.Current);
 				mStream.Write(data, sourceIndex, length);
 			}
@@ -232,7 +232,7 @@ namespace Zendarel.SpaceManagement
 			long space = 0;
 			lock (mStream)
 			{
-				space = mPosition - mStream.Position + 16;
+				space = mPosition - mStream.Position + BoundTagBlockHead.HeadSize;
 				mStream.Seek(space, SeekOrigin.Current);
 				mStream.Read(data, 0, data.Length);
 			}
@@ -270,7 +270,7 @@ namespace Zendarel.SpaceManagement
 			long space = 0;
 			lock (mStream)
 			{
-				space = mPosition - mStream.Position + 16 + index;
+				space = mPosition - mStream.Position + BoundTagBlockHead.HeadSize + index;
 				mStream.Seek(space, SeekOrigin.Current);
 				mStream.Read(data, 0, data.Length);
 			}

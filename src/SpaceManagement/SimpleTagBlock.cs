@@ -32,9 +32,9 @@ namespace Zendarel.SpaceManagement
                 stream.Seek(0, SeekOrigin.End);
                 this.position = stream.Position;
                 this.innerStream = stream;
-                len = (21 + size);
+                len = (SimpleTagBlockHead.HeadSize + size);
                 innerStream.SetLength(innerStream.Length +len);
-                var blockdata = new byte[21];
+                var blockdata = new byte[SimpleTagBlockHead.HeadSize];
                 // Header layout: byte 0 is the used flag, bytes 1 to 8 the total block length,
                 // bytes 9 to 12 the data size (starting at 0), then the checksum from byte 13.
                 blockdata[0] = 1;
@@ -45,7 +45,7 @@ namespace Zendarel.SpaceManagement
                 blockdata.CopyTo(msg, 8);
                 // The checksum covers the 8-byte block position plus the first 13 header bytes, so
                 // the same header bytes at another offset do not match it.
-                var crc = CrcHelper.Crc32Bytes(msg, 0, 21);
+                var crc = CrcHelper.Crc32Bytes(msg, 0, SimpleTagBlockHead.HeadSize);
                 crc.CopyTo(blockdata, 13);
                 // SetLength leaves Position at the old end, so this offset is 0. Every seek here
                 // moves relatively by target minus current position.
@@ -75,7 +75,7 @@ namespace Zendarel.SpaceManagement
             lock (this.innerStream)
             {
                 // Data starts right after the 21-byte header.
-                this.innerStream.Seek(this.position + 21 - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Read(data, 0, data.Length);
             }
             return data;
@@ -89,7 +89,7 @@ namespace Zendarel.SpaceManagement
             var data = new byte[len - index];
             lock (this.innerStream)
             {
-                this.innerStream.Seek(this.position + 21 + index - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize + index - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Read(data, 0, data.Length);
             }
             return data;
@@ -104,7 +104,7 @@ namespace Zendarel.SpaceManagement
             var data = new byte[length];
             lock (this.innerStream)
             {
-                this.innerStream.Seek(this.position + 21 + index - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize + index - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Read(data, 0, data.Length);
             }
             return data;
@@ -117,7 +117,7 @@ namespace Zendarel.SpaceManagement
                 throw new ArgumentOutOfRangeException("data的长度大于块容量");
             lock (this.innerStream)
             {
-                this.innerStream.Seek(this.position + 21 - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Write(data, 0, data.Length);
             }
             (this.Header as SimpleTagBlockHead).Size = data.Length;
@@ -133,7 +133,7 @@ namespace Zendarel.SpaceManagement
             }
             lock (this.innerStream)
             {
-                this.innerStream.Seek(this.position + 21 + index - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize + index - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Write(data, 0, data.Length);
             }
         }
@@ -147,7 +147,7 @@ namespace Zendarel.SpaceManagement
             }
             lock (this.innerStream)
             {
-                this.innerStream.Seek(this.position + 21 + index - this.innerStream.Position, SeekOrigin.Current);
+                this.innerStream.Seek(this.position + SimpleTagBlockHead.HeadSize + index - this.innerStream.Position, SeekOrigin.Current);
                 this.innerStream.Write(data, sourceIndex, length);
             }
         }
