@@ -356,7 +356,7 @@ namespace Zendarel.Collections
 				hashValueA = m_hash2.GetHashCode (keyword);
 				hashValueB = m_hash3.GetHashCode (keyword);
 
-				byte[] flag = new byte[25];
+				byte[] flag = new byte[ITEMSIZE];
 				long offset;
 				int pos = (int)(loc % m_capacity);
 				int start = pos;
@@ -374,7 +374,7 @@ namespace Zendarel.Collections
 			
 						// The probe stops at the first empty slot. For writing that is the free
 						// slot; for searching it means the key is absent.
-						if(flag[0] == 0) 
+						if(flag[ENABLE_FLAG] == 0) 
 						{
 							if(action == "SEARCHFORWRITE")
 								return pos;
@@ -382,12 +382,12 @@ namespace Zendarel.Collections
 							if(action == "SEARCH")
 								break;
 						}
-						else if(flag[0] == 1) 
+						else if(flag[ENABLE_FLAG] == 1) 
 						{
 							// A slot matches on the two secondary hashes alone. The stored key
 							// text is never read back or compared here.
-							if(BitConverter.ToInt32 (flag,1) == hashValueA 
-								&& BitConverter.ToInt32 (flag,5) == hashValueB ) 
+							if(BitConverter.ToInt32 (flag,HASH_A_FLAG) == hashValueA 
+								&& BitConverter.ToInt32 (flag,HASH_B_FLAG) == hashValueB ) 
 							{
 								if(action == "SEARCHFORWRITE") 
 									throw new ArgumentException(string.Format("The key is exist!", keyword.ToString()));
@@ -432,7 +432,7 @@ namespace Zendarel.Collections
 				int hashValueA = m_hash2.GetHashCode (keyword) ;
 				int hashValueB = m_hash3.GetHashCode (keyword) ;
 
-				byte[] flag = new byte[25];
+				byte[] flag = new byte[ITEMSIZE];
 				long offset;
 				int pos = (int)(loc % m_capacity);
 				int start = pos;
@@ -445,17 +445,17 @@ namespace Zendarel.Collections
 						m_hashFile.Seek(offset,SeekOrigin.Current);
 						m_hashFile.Read (flag,0,flag.Length);
 					
-						if(flag[0] == 0) 
+						if(flag[ENABLE_FLAG] == 0) 
 						{
 							if(action == "SEARCHFORWRITE")
 								return pos;
 							if(action == "SEARCH")
 								break;
 						}
-						else if(flag[0] == 1) 
+						else if(flag[ENABLE_FLAG] == 1) 
 						{
-							if(BitConverter.ToInt32 (flag,1) == hashValueA 
-								&& BitConverter.ToInt32 (flag,5) == hashValueB )  
+							if(BitConverter.ToInt32 (flag,HASH_A_FLAG) == hashValueA 
+								&& BitConverter.ToInt32 (flag,HASH_B_FLAG) == hashValueB )  
 							{
 								if(action == "SEARCHFORWRITE") 
 									throw new ArgumentException(string.Format("The key is exist!", keyword.ToString()));
@@ -489,7 +489,7 @@ namespace Zendarel.Collections
 			lock(this) 
 			{
 				long offset = hashPos * ITEMSIZE;
-				byte[] buf = new byte[25];
+				byte[] buf = new byte[ITEMSIZE];
 
 				lock(m_hashFile) 
 				{					
@@ -720,15 +720,15 @@ namespace Zendarel.Collections
 					long valuePointer = PutObject (value, m_valSpaceManager);;
 
 					//Insert into hash table
-					byte [] buf = new byte[25];
+					byte [] buf = new byte[ITEMSIZE];
 
 					// Slot layout is 25 bytes: the flag (1 = used), hash A at 1, hash B at 5, then
 					// the 8-byte value pointer at 9 and the 8-byte key pointer at 17.
-					buf[0]	= 1;
+					buf[ENABLE_FLAG]	= 1;
 
-					BitConverter.GetBytes (hashValueA).CopyTo (buf,1);
-					BitConverter.GetBytes (hashValueB).CopyTo (buf,5);
-					BitConverter.GetBytes (valuePointer).CopyTo (buf,9);
+					BitConverter.GetBytes (hashValueA).CopyTo (buf,HASH_A_FLAG);
+					BitConverter.GetBytes (hashValueB).CopyTo (buf,HASH_B_FLAG);
+					BitConverter.GetBytes (valuePointer).CopyTo (buf,VALUE_POINTER_FLAG);
 					BitConverter.GetBytes (keyPointer).CopyTo (buf,KEY_POINTER_FLAG);
 					WriteHashItem (hashPos,buf);
 					// The count reaches disk only through SaveInfo during Flush.
@@ -918,7 +918,7 @@ namespace Zendarel.Collections
 					// Flag 2 frees the slot and keeps the probe chain going past it. The old hashes
 					// and pointers stay in the bytes but are ignored, and the pointers are still read
 					// from this buffer below.
-					buf[0] = 2;
+					buf[ENABLE_FLAG] = 2;
 
 					//Release current space
 					m_valSpaceManager.Release(BitConverter.ToInt64(buf, VALUE_POINTER_FLAG));
@@ -967,7 +967,7 @@ namespace Zendarel.Collections
 					if (iPos >= 0)
 					{
 						byte[] buf = ReadHashItem(iPos);
-						long pointer = BitConverter.ToInt64(buf,9);
+						long pointer = BitConverter.ToInt64(buf,VALUE_POINTER_FLAG);
 						
 						return GetObject(pointer, m_valSpaceManager);
 					}
@@ -1059,7 +1059,7 @@ namespace Zendarel.Collections
 			lock(this) 
 			{
 				long offset = nHashPos * ITEMSIZE;
-				byte[] buf = new byte[25];
+				byte[] buf = new byte[ITEMSIZE];
 				
 				lock(this)
 				{
