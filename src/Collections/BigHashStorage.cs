@@ -208,14 +208,14 @@ namespace Zendarel.Collections
                     {
                         XmlDocument xmldoc = new XmlDocument();
                         XmlNode xn = xmldoc.CreateNode(XmlNodeType.Element, @"CLASS", "");
-                        XmlNode xn2 = xmldoc.CreateNode(XmlNodeType.Element, @"FileSize", "");
-                        xn2.InnerText = this.m_FileSize.ToString();
-                        xn.AppendChild(xn2);
-                        XmlNode xn3 = xmldoc.CreateNode(XmlNodeType.Element, @"UnitSize", "");
+                        XmlNode fileSizeNode = xmldoc.CreateNode(XmlNodeType.Element, @"FileSize", "");
+                        fileSizeNode.InnerText = this.m_FileSize.ToString();
+                        xn.AppendChild(fileSizeNode);
+                        XmlNode unitSizeNode = xmldoc.CreateNode(XmlNodeType.Element, @"UnitSize", "");
                         // Saves the next sub-store's capacity, which the opening constructor
                         // restores.
-                        xn3.InnerText = this.m_UnitSize.ToString();
-                        xn.AppendChild(xn3);
+                        unitSizeNode.InnerText = this.m_UnitSize.ToString();
+                        xn.AppendChild(unitSizeNode);
                         xmldoc.AppendChild(xn);
                         swrite.Write(xmldoc.OuterXml);
                     }

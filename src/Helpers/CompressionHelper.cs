@@ -34,9 +34,9 @@ namespace Zendarel.Helpers
         {
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
-                using (System.IO.MemoryStream ms1 = new System.IO.MemoryStream(data))
+                using (System.IO.MemoryStream compressed = new System.IO.MemoryStream(data))
                 {
-                    using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(ms1, System.IO.Compression.CompressionMode.Decompress, true))
+                    using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(compressed, System.IO.Compression.CompressionMode.Decompress, true))
                     {
                         byte[] buff = new byte[1024 * 1];
                         int count = 0;

@@ -1143,7 +1143,7 @@ namespace Zendarel.Index
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private List<T> Unique<T>(T[] arr)
         {
-            List<T> arr2 = new List<T>();
+            List<T> result = new List<T>();
             // Equality comes from each element's Equals and GetHashCode. Order of first appearance
             // is kept.
             Hashtable tb = new Hashtable();
@@ -1152,11 +1152,11 @@ namespace Zendarel.Index
             {
                 if (!tb.ContainsKey(t))
                 {
-                    arr2.Add(t);
+                    result.Add(t);
                     tb.Add(t, null);
                 }
             }
-            return arr2;
+            return result;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -389,14 +389,14 @@ namespace Zendarel.Search
         /// <returns>包含一个文档对象的列表</returns>
         public List<Document> SelectDoc(HitDoc[] docs)
         {
-            List<Document> docs2 = new List<Document>();
+            List<Document> result = new List<Document>();
             foreach(HitDoc doc in docs)
             {
                 // A null entry is added for a hit with an out-of-range index id, and a hit of
                 // another type aborts the whole call.
-                docs2.Add(SelectDoc(doc));
+                result.Add(SelectDoc(doc));
             }
-            return docs2;
+            return result;
         }
 
         /// <summary>
@@ -409,12 +409,12 @@ namespace Zendarel.Search
         public List<Document> SelectDoc(HitDoc[] docs,string[] fieldnames)
         {
             IFormatter formatter = new PartialDocumentFormatter(fieldnames);
-            List<Document> docs2 = new List<Document>();
+            List<Document> result = new List<Document>();
             foreach(HitDoc doc in docs)
             {
-                docs2.Add(SelectDoc(doc,fieldnames));
+                result.Add(SelectDoc(doc,fieldnames));
             }
-            return docs2;
+            return result;
         }
 
         /// <summary>

@@ -173,7 +173,7 @@ namespace Zendarel.SpaceManagement
                 // clamped back into range.
                 if (_freeblocks.Count > 0 && _space_search_cycle >= _freeblocks.Count)
                     _space_search_cycle = _freeblocks.Count - 1;
-                int t = _space_search_cycle;
+                int start = _space_search_cycle;
                 BoundTagBlock block = null;
                 while (_freeblocks.Count > 0)
                 {
@@ -191,7 +191,7 @@ namespace Zendarel.SpaceManagement
                     block = null;
                     _space_search_cycle = (_space_search_cycle + 1) % _freeblocks.Count;
                     // Being back at the starting index means every free block has been tried once.
-                    if (_space_search_cycle == t)
+                    if (_space_search_cycle == start)
                         break;
                 }
                 if (block != null)
@@ -251,32 +251,32 @@ namespace Zendarel.SpaceManagement
             lock (this)
             {
                 _modified = true;
-                BoundTagBlock lock2 = block as BoundTagBlock;
-                _usedblocks.Remove(lock2);
-                BoundTagBlockHead head = lock2.Header as BoundTagBlockHead;
+                BoundTagBlock released = block as BoundTagBlock;
+                _usedblocks.Remove(released);
+                BoundTagBlockHead head = released.Header as BoundTagBlockHead;
                 head.Used = false;
                 head.Size = 0;
                 // The right neighbour is absorbed first and taken off the free list, so a block
                 // freed between two free ones ends up as one block.
-                if (lock2.Right != null && !lock2.Right.Header.Used)
+                if (released.Right != null && !released.Right.Header.Used)
                 {
-                    _freeblocks.Remove(lock2.Right);
-                    lock2.Merge(lock2.Right);
+                    _freeblocks.Remove(released.Right);
+                    released.Merge(released.Right);
                 }
                 // A free left neighbour is already on the free list, so it absorbs this block and
                 // this block is not added.
-                if (lock2.Left != null && !lock2.Left.Header.Used)
+                if (released.Left != null && !released.Left.Header.Used)
                 {
-                    BoundTagBlock block2 = lock2.Left;
-                    block2.Merge(lock2);
+                    BoundTagBlock left = released.Left;
+                    left.Merge(released);
                     // The cursor moves to the surviving block so it never points at one that was
                     // merged away.
-                    _lastblock = block2;
+                    _lastblock = left;
                 }
                 else
                 {
-                    _freeblocks.Add(lock2);
-                    _lastblock = lock2;
+                    _freeblocks.Add(released);
+                    _lastblock = released;
                 }
             }
         }

@@ -160,8 +160,8 @@ namespace Zendarel.Analysis.TokenStreams
 						int backStart = start - this.WordMaxLength < 0 ? 0 : start - this.WordMaxLength;
 						// Get the substring
 						string subString = keyword.Substring(backStart, start - backStart);
-						WordInfo[] words1 = FromStringForBackward(subString, start);
-						foreach (WordInfo word in words1)
+						WordInfo[] windowWords = FromStringForBackward(subString, start);
+						foreach (WordInfo word in windowWords)
 						{
 							// Words arrive right to left; the stack turns them back into
 							// left-to-right order for the queue.

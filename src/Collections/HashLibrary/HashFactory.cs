@@ -40,17 +40,17 @@ namespace Zendarel.Collections.HashLibrary
             // The direct cast means a non-string key throws InvalidCastException, and null throws
             // when enumerated. An empty string hashes to 1.
             string s = (string)obj;
-            int num1 = 1;
-            int num2 = 4;
+            int hash = 1;
+            int step = 4;
             foreach (char ch in s)
             {
                 // For "a" (97): ((1 & 63) + 4) * 97 + (1 << 8) = 741, and 1 ^ 741 = 740.
                 // Arithmetic is unchecked, so large values wrap instead of throwing.
-                num1 ^= (((num1 & 63) + num2) * ((int)ch) + (num1 << 8));
+                hash ^= (((hash & 63) + step) * ((int)ch) + (hash << 8));
                 // The step grows by 3 for each character: 4, 7, 10, and so on.
-                num2 += 3;
+                step += 3;
             }
-            return num1;
+            return hash;
         }
         /// <summary>蹩脚的相等比较</summary>
         /// <param name="x">对象A</param>

@@ -426,10 +426,10 @@ namespace Zendarel.Index.Accessors
                 index = fieldnames.Count;
                 IDirectory directory = this.directory.NewDirectory(String.Format("{0}{1}", index, DirecotryPrefix));
 
-                IBigList seqs2 = new BigList(directory, this.formatter);
+                IBigList newSeqs = new BigList(directory, this.formatter);
                 this.fieldnames.Add(fieldname);
-                this.sequences.Add(fieldname, seqs2);
-                return seqs2;
+                this.sequences.Add(fieldname, newSeqs);
+                return newSeqs;
             }
         }
 

@@ -158,42 +158,42 @@ namespace Zendarel.Index.Accessors.SQLite
                 IBigList list = OpenList(fieldname);
                 if (list != null)
                 {
-                    SequenceDocInfo sdi1 = new SequenceDocInfo(min);
-                    SequenceDocInfo sdi2 = new SequenceDocInfo(max);
+                    SequenceDocInfo minInfo = new SequenceDocInfo(min);
+                    SequenceDocInfo maxInfo = new SequenceDocInfo(max);
 
                     // Start of min's equal range and end of max's equal range, so both bounds are
                     // inclusive.
-                    int index1 = BinarySearchHelper.GetItemIndexRange(list, sdi1)[0];
-                    int index2 = BinarySearchHelper.GetItemIndexRange(list, sdi2)[1];
+                    int low = BinarySearchHelper.GetItemIndexRange(list, minInfo)[0];
+                    int high = BinarySearchHelper.GetItemIndexRange(list, maxInfo)[1];
 
                     List<SequenceDocInfo> sdiList = new List<SequenceDocInfo>();
 
-                    if(index2 > index1)
+                    if(high > low)
                     {
                         if (asc)
                         {
-                            for (int i = index1; i <= index2 && i < list.Count && sdiList.Count < length; i++)
+                            for (int i = low; i <= high && i < list.Count && sdiList.Count < length; i++)
                             {
                                 sdiList.Add(list[i] as SequenceDocInfo);
                             }
                         }
                         else
                         {
-                            for (int i = index2; i >= index1 && i >= 0 && sdiList.Count < length; i--)
+                            for (int i = high; i >= low && i >= 0 && sdiList.Count < length; i--)
                             {
                                 sdiList.Add(list[i] as SequenceDocInfo);
                             }
                         }
                     }
-                    else if (index2 == index1)
+                    else if (high == low)
                     {
-                        while (index2 < list.Count)
+                        while (high < list.Count)
                         {
-                            SequenceDocInfo seqInfo = list[index2] as SequenceDocInfo;
-                            if (seqInfo.CompareTo(sdi1) == 0)
+                            SequenceDocInfo seqInfo = list[high] as SequenceDocInfo;
+                            if (seqInfo.CompareTo(minInfo) == 0)
                             {
                                 sdiList.Add(seqInfo);
-                                index2++;
+                                high++;
                             }
                             else
                             {
@@ -229,7 +229,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 IBigList list = OpenList(fieldname);
                 if (list != null)
                 {
-                    List<SequenceDocInfo> list2 = new List<SequenceDocInfo>();
+                    List<SequenceDocInfo> matches = new List<SequenceDocInfo>();
                     SequenceDocInfo sdi = new SequenceDocInfo(value);
                     int[] indexRange = BinarySearchHelper.GetItemIndexRange(list, sdi);
                     // Within the range found by comparison, only entries whose Value Equals the
@@ -238,10 +238,10 @@ namespace Zendarel.Index.Accessors.SQLite
                     {
                         if ((list[i] as SequenceDocInfo).Value.Equals(value))
                         {
-                            list2.Add(list[i] as SequenceDocInfo);
+                            matches.Add(list[i] as SequenceDocInfo);
                         }
                     }
-                    return list2;
+                    return matches;
                 }
                 return new List<SequenceDocInfo>();
             }
