@@ -356,7 +356,7 @@ namespace Zendarel.Collections
 				hashValueA = m_hash2.GetHashCode (keyword);
 				hashValueB = m_hash3.GetHashCode (keyword);
 
-				byte[] flag = new byte[ITEMSIZE];
+				byte[] slot = new byte[ITEMSIZE];
 				long offset;
 				int pos = (int)(loc % m_capacity);
 				int start = pos;
@@ -367,14 +367,14 @@ namespace Zendarel.Collections
 					{
 						// This relative seek from the current position amounts to an absolute seek
 						// to pos * 25 bytes.
-						offset = (pos * flag.Length - m_hashFile.Position);
+						offset = (pos * slot.Length - m_hashFile.Position);
 						
 						m_hashFile.Seek(offset,SeekOrigin.Current);
-						m_hashFile.Read (flag,0,flag.Length);
+						m_hashFile.Read (slot,0,slot.Length);
 			
 						// The probe stops at the first empty slot. For writing that is the free
 						// slot; for searching it means the key is absent.
-						if(flag[ENABLE_FLAG] == 0) 
+						if(slot[ENABLE_FLAG] == 0) 
 						{
 							if(action == "SEARCHFORWRITE")
 								return pos;
@@ -382,12 +382,12 @@ namespace Zendarel.Collections
 							if(action == "SEARCH")
 								break;
 						}
-						else if(flag[ENABLE_FLAG] == 1) 
+						else if(slot[ENABLE_FLAG] == 1) 
 						{
 							// A slot matches on the two secondary hashes alone. The stored key
 							// text is never read back or compared here.
-							if(BitConverter.ToInt32 (flag,HASH_A_FLAG) == hashValueA 
-								&& BitConverter.ToInt32 (flag,HASH_B_FLAG) == hashValueB ) 
+							if(BitConverter.ToInt32 (slot,HASH_A_FLAG) == hashValueA 
+								&& BitConverter.ToInt32 (slot,HASH_B_FLAG) == hashValueB ) 
 							{
 								if(action == "SEARCHFORWRITE") 
 									throw new ArgumentException(string.Format("The key is exist!", keyword.ToString()));
@@ -432,7 +432,7 @@ namespace Zendarel.Collections
 				int hashValueA = m_hash2.GetHashCode (keyword) ;
 				int hashValueB = m_hash3.GetHashCode (keyword) ;
 
-				byte[] flag = new byte[ITEMSIZE];
+				byte[] slot = new byte[ITEMSIZE];
 				long offset;
 				int pos = (int)(loc % m_capacity);
 				int start = pos;
@@ -441,21 +441,21 @@ namespace Zendarel.Collections
 				{					
 					do 
 					{
-						offset = (pos * flag.Length - m_hashFile.Position);
+						offset = (pos * slot.Length - m_hashFile.Position);
 						m_hashFile.Seek(offset,SeekOrigin.Current);
-						m_hashFile.Read (flag,0,flag.Length);
+						m_hashFile.Read (slot,0,slot.Length);
 					
-						if(flag[ENABLE_FLAG] == 0) 
+						if(slot[ENABLE_FLAG] == 0) 
 						{
 							if(action == "SEARCHFORWRITE")
 								return pos;
 							if(action == "SEARCH")
 								break;
 						}
-						else if(flag[ENABLE_FLAG] == 1) 
+						else if(slot[ENABLE_FLAG] == 1) 
 						{
-							if(BitConverter.ToInt32 (flag,HASH_A_FLAG) == hashValueA 
-								&& BitConverter.ToInt32 (flag,HASH_B_FLAG) == hashValueB )  
+							if(BitConverter.ToInt32 (slot,HASH_A_FLAG) == hashValueA 
+								&& BitConverter.ToInt32 (slot,HASH_B_FLAG) == hashValueB )  
 							{
 								if(action == "SEARCHFORWRITE") 
 									throw new ArgumentException(string.Format("The key is exist!", keyword.ToString()));

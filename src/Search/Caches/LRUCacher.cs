@@ -190,17 +190,17 @@ namespace Zendarel.Search.Caches
 					{
 						CacheItem itemA = this.buffer[a];
 						CacheItem itemB = this.buffer[b];
-						int flag=itemA.AccessTimes.CompareTo(itemB.AccessTimes);
-						if(flag==0)
+						int cmp=itemA.AccessTimes.CompareTo(itemB.AccessTimes);
+						if(cmp==0)
 						{
-							flag=itemA.LastAccessTime.CompareTo(itemB.LastAccessTime);
-							if(flag==0)
+							cmp=itemA.LastAccessTime.CompareTo(itemB.LastAccessTime);
+							if(cmp==0)
 							{
 								return itemA.CreateTime.CompareTo(itemB.CreateTime);
 							}
-							return flag;
+							return cmp;
 						}
-						return flag;
+						return cmp;
 					});
 					// Removal order is fewest accesses, then oldest last access, then oldest
 					// creation, until Count <= MaxSize. Add never checks size, so the cache can

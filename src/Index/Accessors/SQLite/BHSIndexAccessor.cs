@@ -49,7 +49,7 @@ namespace Zendarel.Index.Accessors.SQLite
         /// <summary>
         /// Set by every change and by New. Flush writes only while it is true and then clears it.
         /// </summary>
-        private bool m_neverFlushed = false;
+        private bool m_unflushed = false;
 
         public List<string> FieldNames {
             get { lock (this) { return m_FieldNames; } }
@@ -75,7 +75,7 @@ namespace Zendarel.Index.Accessors.SQLite
         /// </summary>
         internal BHSIndexAccessor( IAnalyzer analyzer,IFormatter formatter)
         {
-            m_neverFlushed = false;
+            m_unflushed = false;
             m_Formatter = formatter;
             m_Analyzer = analyzer;
             m_KeyWordList = new List<string>();
@@ -95,7 +95,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 m_SpaceManager = new BitTag( stream );
                 // Marked as changed so the first Flush writes fields.bhsidx even with no fields,
                 // since Open later reads that file.
-                m_neverFlushed = true;
+                m_unflushed = true;
             }
         }
         public void Open( IDirectory dir )
@@ -149,7 +149,7 @@ namespace Zendarel.Index.Accessors.SQLite
                     ibhs.Add( keyword, pos );
                     m_KeyWordList.Add( keyword );
                 }
-                m_neverFlushed = true;
+                m_unflushed = true;
             }
         }
         /// <summary>
@@ -161,7 +161,7 @@ namespace Zendarel.Index.Accessors.SQLite
         {
             lock (this)
             {
-            m_neverFlushed = true;
+            m_unflushed = true;
             int size = 0;
             foreach( ISpaceBlock item in blocks )
             {
@@ -212,7 +212,7 @@ namespace Zendarel.Index.Accessors.SQLite
                 if( ibhs.ContainsKey( keyword ) )
                 {
                     ibhs.Remove( keyword );
-                    m_neverFlushed = true;
+                    m_unflushed = true;
 
                 }
             }
@@ -239,7 +239,7 @@ namespace Zendarel.Index.Accessors.SQLite
                                 while( stream != null && stream.Next() )
                                 {
                                     this.DeleteKeywordDocIndex( ibhs, stream.Current.Keyword, doc.Id );
-                                    m_neverFlushed = true;
+                                    m_unflushed = true;
                                 }
                             }
                         }
@@ -247,7 +247,7 @@ namespace Zendarel.Index.Accessors.SQLite
                         {
                             string keyword = field.Value.ToString();
                             this.DeleteKeywordDocIndex( ibhs, keyword, doc.Id );
-                            m_neverFlushed = true;
+                            m_unflushed = true;
                         }
                     }
                 }
@@ -386,7 +386,7 @@ namespace Zendarel.Index.Accessors.SQLite
         {
             lock (this)
             {
-                if ( m_neverFlushed )
+                if ( m_unflushed )
                 {
                     WriteFieldNames( m_FieldNames );
 
@@ -397,7 +397,7 @@ namespace Zendarel.Index.Accessors.SQLite
 
                     m_SpaceManager.Flush();
                     m_Directory.Flush();
-                    m_neverFlushed = false;
+                    m_unflushed = false;
                 }
             }
         }
@@ -596,7 +596,7 @@ namespace Zendarel.Index.Accessors.SQLite
                     {
                         ibhs.Remove( keyword );
                     }
-                    m_neverFlushed = true;
+                    m_unflushed = true;
                 }
             }
         }
