@@ -126,8 +126,8 @@ namespace Zendarel.IO
         //
         Stream Create(string filename, bool overWrite)
         {
-            int _ReverseSize = m_DefaultInitialSize;
-            return Create(filename, _ReverseSize, overWrite);
+            int _ReserveSize = m_DefaultInitialSize;
+            return Create(filename, _ReserveSize, overWrite);
         }
 
         //
@@ -135,7 +135,7 @@ namespace Zendarel.IO
         //
         // Parameters:
         //   filename: 流的名字
-        //   reverseSize: 保留空间大小
+        //   reserveSize: 保留空间大小
         // 
         // 返回值:
         //   流
@@ -143,7 +143,7 @@ namespace Zendarel.IO
         // 异常:
         //  IOException 如果会非法操作
         //
-        Stream Create(string filename, int reverseSize, bool overWrite)
+        Stream Create(string filename, int reserveSize, bool overWrite)
         {
             ISpaceBlock _SpaceBlock;
 
@@ -154,19 +154,19 @@ namespace Zendarel.IO
                 if (m_DirInfo.ContainsKey(filename))
                 {
                     if (overWrite)
-                        this.Delete2(filename);
+                        this.DeleteEntry(filename);
                     else
                         throw new IOException("Exists!");
                 }
 
-                _SpaceBlock = m_SpaceManager.Allocate(reverseSize);
+                _SpaceBlock = m_SpaceManager.Allocate(reserveSize);
 
                 m_DirInfo.Add(filename, new LogicStreamInfo());
                 m_DirInfo[filename].Add(_SpaceBlock.Position);
                 m_DirInfo[filename].Capacity = m_DirInfo[filename].Capacity + _SpaceBlock.Header.Capacity;
                 m_DirInfo[filename].BlockOffset.Add(m_DirInfo[filename].Capacity);
 
-                return this.Open2(filename);
+                return this.OpenEntry(filename);
                 
             }            
 
@@ -181,7 +181,7 @@ namespace Zendarel.IO
         // 异常:
         //  IOException 如果会非法操作
         //        
-        void Delete2(string filename)
+        void DeleteEntry(string filename)
         {
             lock (this)
             {
@@ -208,7 +208,7 @@ namespace Zendarel.IO
         // 异常:
         //  IOException 如果会非法操作
         //
-        Stream Open2(string filename)
+        Stream OpenEntry(string filename)
         {
             LogicStreamInfo _StreamInfo;
 
@@ -439,7 +439,7 @@ namespace Zendarel.IO
             {
                 throw new Exceptions.ZendarelIOException("非法路径");
             }
-            return Open2(filename);
+            return OpenEntry(filename);
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace Zendarel.IO
             {
                 throw new Exceptions.ZendarelIOException("非法路径");
             }
-            Stream _Stream = Open2("\\~" + dirname);
+            Stream _Stream = OpenEntry("\\~" + dirname);
             return new LogicDirectory(_Stream);
         }
 
@@ -517,7 +517,7 @@ namespace Zendarel.IO
             {
                 throw new Exceptions.ZendarelIOException("非法路径");
             }
-            Delete2(filename);
+            DeleteEntry(filename);
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace Zendarel.IO
         /// <param name="dirname">目录名</param>
         public void DeleteDirectory(string dirname)
         {
-            Delete2("\\~" + dirname);
+            DeleteEntry("\\~" + dirname);
         }
 
         /// <summary>
