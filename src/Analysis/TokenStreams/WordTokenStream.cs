@@ -342,7 +342,7 @@ namespace Zendarel.Analysis.TokenStreams
 		}
 
 		/// <summary>
-		/// IDispose
+		/// IDisposable
 		/// </summary>
 		public void Dispose()
 		{

@@ -4,7 +4,7 @@ namespace Zendarel.Collections.SQLite
     using System.Collections;
 
     /// <summary>
-    /// Pilha que e armazenada numa base SQlite.
+    /// Pilha que e armazenada numa base SQLite.
     /// </summary>
     public class SQLiteStack : Stack
     {
