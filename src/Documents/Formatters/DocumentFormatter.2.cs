@@ -93,7 +93,7 @@ namespace Zendarel.Documents.Formatters
             return document;
         }
 
-        private static byte[] ReadBytes(Stream stream, int length)
+        internal static byte[] ReadBytes(Stream stream, int length)
         {
             if (length < 0)
             {

@@ -35,14 +35,6 @@ namespace Zendarel.Documents.Formatters
             _fields = new List<string>(fieldnames);
         }
 
-        private static void ReadFully(Stream stream, byte[] buffer)
-        {
-            int offset = 0;
-            int read;
-            while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
-                offset += read;
-        }
-
         #region IFormatter メンバ
 
         public SerializationBinder Binder
@@ -90,10 +82,9 @@ namespace Zendarel.Documents.Formatters
                 FieldAttributes attr = (FieldAttributes)(byte)read;
 
                 //FieldName
-                ReadFully(srz, buff);
+                buff = DocumentFormatter.ReadBytes(srz, 4);
                 int size = BitConverter.ToInt32(buff, 0);
-                byte[] name = new byte[size];
-                ReadFully(srz, name);
+                byte[] name = DocumentFormatter.ReadBytes(srz, size);
                 string fname = Encoding.UTF8.GetString(name);
 
                 //Value
@@ -102,13 +93,12 @@ namespace Zendarel.Documents.Formatters
                 // value, so their names and attributes remain visible.
                 if (_fields.Contains(fname))
                 {
-                    ReadFully(srz, buff);
+                    buff = DocumentFormatter.ReadBytes(srz, 4);
                     size = BitConverter.ToInt32(buff, 0);
                     // A length of zero, as written for UnStore fields, leaves the value null.
                     if (size > 0)
                     {
-                        byte[] bytes = new byte[size];
-                        ReadFully(srz, bytes);
+                        byte[] bytes = DocumentFormatter.ReadBytes(srz, size);
                         // Decompression comes before conversion, the reverse of the order
                         // Serialize uses.
                         if ((attr & FieldAttributes.Compress) == FieldAttributes.Compress)
@@ -118,7 +108,7 @@ namespace Zendarel.Documents.Formatters
                 }
                 else //skip value
                 {
-                    ReadFully(srz, buff);
+                    buff = DocumentFormatter.ReadBytes(srz, 4);
                     size = BitConverter.ToInt32(buff, 0);
                     // Skipping uses Seek, so the stream must be seekable.
                     srz.Seek(size, SeekOrigin.Current);
