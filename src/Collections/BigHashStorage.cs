@@ -158,6 +158,7 @@ namespace Zendarel.Collections
                         // another sub-store.
                         if (subhashtable.Count < m_UnitSize / m_ResizeFactor)
                         {
+                            HaveChanged = true;
                             return subhashtable.Insert(key, value);
                         }
                     }
@@ -183,8 +184,8 @@ namespace Zendarel.Collections
         {
             lock (this)
             {
-                // Nothing is written unless a new sub-store, Clear, Remove or an indexer set has
-                // marked the table changed.
+                // Nothing is written unless an insert, Clear, Remove or an indexer set has marked
+                // the table changed.
                 if (HaveChanged)
                 {
                     foreach (IBHS hs in m_BHSList)

@@ -70,7 +70,7 @@ namespace Zendarel.IO {
                         blockData = CompressionHelper.Decompress(blockData);
                         ms.Write(blockData, 0, blockData.Length);
 
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter() { Binder = new LogicDirectoryInfoBinder() };
                         ms.Seek(0, SeekOrigin.Begin);
                         logicDirectoryInfo = formatter.Deserialize(ms) as LogicDirectoryInfo;
                         blockData = null;
@@ -110,7 +110,7 @@ namespace Zendarel.IO {
                     blockData = CompressionHelper.Decompress(blockData);
                     ms.Write(blockData, 0, blockData.Length);
 
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    BinaryFormatter formatter = new BinaryFormatter() { Binder = new LogicDirectoryInfoBinder() };
                     ms.Seek(0, SeekOrigin.Begin);
                     logicDirectoryInfo = formatter.Deserialize(ms) as LogicDirectoryInfo;
                     blockData = null;

@@ -67,7 +67,7 @@ namespace Zendarel.IO
                         _Data = Zendarel.Helpers.CompressionHelper.Decompress(_Data);
                         _Memory.Write(_Data, 0, _Data.Length);
 
-                        BinaryFormatter _BinaryFormatter = new BinaryFormatter();
+                        BinaryFormatter _BinaryFormatter = new BinaryFormatter() { Binder = new LogicDirectoryInfoBinder() };
                         _Memory.Seek(0, SeekOrigin.Begin);
                         m_DirInfo = _BinaryFormatter.Deserialize(_Memory) as LogicDirectoryInfo;
                         _Data = null;
@@ -110,7 +110,7 @@ namespace Zendarel.IO
                     _Data = Zendarel.Helpers.CompressionHelper.Decompress(_Data);
                     _Memory.Write(_Data, 0, _Data.Length);
 
-                    BinaryFormatter _BinaryFormatter = new BinaryFormatter();
+                    BinaryFormatter _BinaryFormatter = new BinaryFormatter() { Binder = new LogicDirectoryInfoBinder() };
                     _Memory.Seek(0, SeekOrigin.Begin);
                     m_DirInfo = _BinaryFormatter.Deserialize(_Memory) as LogicDirectoryInfo;
                     _Data = null;

@@ -82,9 +82,8 @@ namespace Zendarel.IO
         public string FindNext(string keyword, StringComparison comparisonType = StringComparison.InvariantCultureIgnoreCase)
         {
             string line = null;
-            // The search stops at the first empty line as well as at end of file, returning null
-            // in both cases.
-            while (!string.IsNullOrEmpty(line = Read()))
+            // The search stops at end of file, returning null.
+            while ((line = Read()) != null)
                 if (line.IndexOf(keyword, comparisonType) != -1)
                     return line;
             return null;

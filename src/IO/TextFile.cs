@@ -71,9 +71,8 @@ namespace Zendarel.IO
 		{
 			String strline = null;
 
-			// Scanning stops at the first empty line or end of file, and consumed lines are not
-			// revisited by later calls.
-			while (!String.IsNullOrEmpty(strline = Read()))
+			// Scanning stops at end of file, and consumed lines are not revisited by later calls.
+			while ((strline = Read()) != null)
 			{
 				if (strline.IndexOf(keyword, comparisonType) != -1)
 				{

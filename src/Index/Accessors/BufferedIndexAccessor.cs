@@ -139,8 +139,9 @@ namespace Zendarel.Index.Accessors
                     // Entries for one document are appended together during a single Add. If the
                     // last entry already has this DocId, the keyword occurred earlier in the same
                     // document, so its positions go on that entry. For example, "red car red"
-                    // gives "red" one entry with token indexes 0 and 2.
-                    IndexDocInfo indexDocInfo = list[list.Count - 1];
+                    // gives "red" one entry with token indexes 0 and 2. An empty list, which
+                    // AppendData can store, gets a fresh entry for this document.
+                    IndexDocInfo indexDocInfo = list.Count > 0 ? list[list.Count - 1] : null;
                     if (indexDocInfo == null || indexDocInfo.DocId != doc.Id)
                     {
                       indexDocInfo = new IndexDocInfo(doc.Id, doc.Boost);
@@ -311,10 +312,13 @@ namespace Zendarel.Index.Accessors
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Delete(string fieldname, string keyword)
     {
-      IDictionary<string, List<IndexDocInfo>> dictionary = this.LoadIndex(fieldname);
-      if (dictionary.ContainsKey(keyword))
-        dictionary.Remove(keyword);
-      this._indexModified = true;
+      lock (this)
+      {
+        IDictionary<string, List<IndexDocInfo>> dictionary = this.LoadIndex(fieldname);
+        if (dictionary.ContainsKey(keyword))
+          dictionary.Remove(keyword);
+        this._indexModified = true;
+      }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

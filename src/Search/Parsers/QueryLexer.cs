@@ -825,7 +825,7 @@ namespace Zendarel.Search.Parsers {
                                 new EarlyExitException(5, input);
                             throw eee15;
                         }
-                        if ((input.LA(1) >= 0 && input.LA(1) <= '\b') || (input.LA(1) >= '\n' && input.LA(1) <= '\uFFFF')) {
+                        if ((input.LA(1) >= 0 && input.LA(1) <= '!') || (input.LA(1) >= '#' && input.LA(1) <= '\uFFFF')) {
                             input.Consume();
                         }
                         else {

@@ -1245,7 +1245,7 @@ public class QueryParser : Parser
         	}
 
         	string text = input.ToString((IToken)retval.Start, input.LT(-1));
-        	if(text.Equals("&&", StringComparison.InvariantCultureIgnoreCase) || text == "|"){retval.value = true;}else { retval.value = false; }
+        	if(text.Equals("AND", StringComparison.InvariantCultureIgnoreCase) || text == "&&" || text == "&"){retval.value = true;}else { retval.value = false; }
 
             retval.Stop = input.LT(-1);
 
@@ -1294,7 +1294,7 @@ public class QueryParser : Parser
         	}
 
         	string text = input.ToString((IToken)retval.Start, input.LT(-1));
-        	if(text == "-" || text.Equals("NOT", StringComparison.InvariantCultureIgnoreCase)){retval.value = true;}else {retval.value = false;}
+        	if(text == "!" || text == "&not" || text.Equals("NOT", StringComparison.InvariantCultureIgnoreCase)){retval.value = true;}else {retval.value = false;}
 
             retval.Stop = input.LT(-1);
 

@@ -1,7 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
+using Zendarel.Analysis.Analyzers;
 using Zendarel.Index;
+using Zendarel.Index.Accessors;
+using Zendarel.Index.Formatters;
+using Zendarel.IO;
 using Zendarel.Tests.Storage;
 
 namespace Zendarel.Tests.Index
@@ -31,6 +36,14 @@ namespace Zendarel.Tests.Index
                 Assert.Null(manager.SelectDoc(33));
                 Assert.Equal(35, manager.SelectDoc(35).GetField("rank").Value);
                 manager.Close();
+
+                // A keyword that AppendData stored with an empty list takes the next document that holds it.
+                StandardAnalyzer analyzer = new StandardAnalyzer { WordDict = IndexFixture.Words };
+                IBufferedIndexAccessor buffer = new StandardAccessorFactory().CreateBufferedIndexAccesser(analyzer, new IndexDocInfoFormatter());
+                buffer.New(new PhysicalDirectory(Path.Combine(path, "buffer")));
+                buffer.AppendData("body", "fruit", new List<IndexDocInfo>());
+                buffer.Add(IndexFixture.Doc(3));
+                Assert.Single(buffer.SelectIndex("body", "fruit"));
             }
         }
 

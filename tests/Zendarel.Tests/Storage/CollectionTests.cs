@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Xunit;
@@ -36,6 +37,15 @@ namespace Zendarel.Tests.Storage
                 while (e.MoveNext()) seen++;
                 Assert.Equal(3000, seen);
                 bhs.Close();
+
+                // Flush writes a key put into an existing sub-store: a copy of the flushed bytes holds it.
+                MemoryStream ms = new MemoryStream();
+                bhs = new BigHashStorage(new LogicDirectory(ms), 0.05, new BinaryFormatter());
+                bhs.Add("a", 1);
+                bhs.Flush();
+                bhs.Add("b", 2);
+                bhs.Flush();
+                Assert.Equal(2, new BigHashStorage(new LogicDirectory(new MemoryStream(ms.ToArray())), new BinaryFormatter())["b"]);
             }
         }
 

@@ -1,8 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Xunit;
+using Zendarel.Helpers;
 using Zendarel.IO;
+using Zendarel.SpaceManagement;
 
 namespace Zendarel.Tests.Storage
 {
@@ -50,6 +56,20 @@ namespace Zendarel.Tests.Storage
                 Assert.Equal(new[] { "beta" }, dir.SearchDirectories("^b"));
                 dir.OpenDirectory(dir.DirectoryNames.First()).Close();
                 dir.Close();
+
+                // A header that holds an object of any other type is refused.
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    new BinaryFormatter().Serialize(ms, new List<string> { "a.txt" });
+                    byte[] other = CompressionHelper.Compress(ms.ToArray());
+                    BoundTag tags = new BoundTag(new FileStream(tmp.File("one.dat"), FileMode.Open));
+                    ISpaceBlock block = tags.Allocate(other.Length);
+                    block.SetData(other);
+                    tags.GetBlock(0).SetData(BitConverter.GetBytes(block.Position));
+                    tags.Close();
+                }
+                using (FileStream fs = new FileStream(tmp.File("one.dat"), FileMode.Open))
+                    Assert.Throws<SerializationException>(() => new LogicDirectory(fs));
             }
         }
 

@@ -29,6 +29,7 @@ namespace Zendarel.Tests.Storage
                 using (TextFile text = new TextFile(tmp.File("a.txt"), Encoding.UTF8, FileMode.Create))
                 {
                     text.Write("first line");
+                    text.Write("");
                     text.Write("second line");
                 }
                 using (TextFile text = new TextFile(tmp.File("a.txt"), Encoding.UTF8, FileMode.Open))

@@ -144,8 +144,9 @@ namespace Zendarel.Index.Accessors.SQLite
                                         // Doc lists grow in the order documents are added. So if
                                         // this document already produced the keyword, its entry is
                                         // the last one, and a further occurrence appends a
-                                        // position instead of a second entry.
-                                        IndexDocInfo idi = idiList[idiList.Count - 1];
+                                        // position instead of a second entry. An empty list,
+                                        // which AppendData can store, gets a fresh entry.
+                                        IndexDocInfo idi = idiList.Count > 0 ? idiList[idiList.Count - 1] : null;
 
                                         if (idi == null || idi.DocId != doc.Id)
                                         {
@@ -314,12 +315,15 @@ namespace Zendarel.Index.Accessors.SQLite
 
         public void Delete(string fieldname, string keyword)
         {
-            var currentCache = GetIndexCache(fieldname);
-            if (currentCache.ContainsKey(keyword))
+            lock (this)
             {
-                currentCache.Remove(keyword);
+                var currentCache = GetIndexCache(fieldname);
+                if (currentCache.ContainsKey(keyword))
+                {
+                    currentCache.Remove(keyword);
+                }
+                _hasChanged = true;
             }
-            _hasChanged = true;
         }
 
         public List<IndexDocInfo> SelectIndex(string fieldname, string keyword)
