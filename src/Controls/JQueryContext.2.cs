@@ -102,13 +102,11 @@ namespace Zendarel.Controls
                         return string.Empty;
                     }
 
-                    // Here {1} has no quotes around it, so attrName goes into the script as
-                    // JavaScript text. To read a named attribute the caller supplies the quotes,
-                    // as in "'href'".
+                    // attrName is placed between single quotes as given, as the setter does.
                     var script = string.Format(
                         @"try
                           {{
-                             $('{0}').attr({1});
+                             $('{0}').attr('{1}');
                           }}
                           catch(e)
                           {{

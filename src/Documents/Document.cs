@@ -230,7 +230,7 @@ namespace Zendarel.Documents
         {
             List<Document> documents = new List<Document>();
             Field field;
-            string attribute, valuetype;
+            string name, attribute, valuetype;
             object value;
             List<Field> fields = new List<Field>();
             // Schema check first. Any failure there surfaces as ZendarelDocbaseException.
@@ -258,11 +258,14 @@ namespace Zendarel.Documents
                     document = new Document();
                     foreach (XmlNode fieldNode in documentNode.ChildNodes)
                     {
+                        name = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldName).Value;
                         attribute = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldAttribute).Value;
-                        valuetype = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldValueType).Value; 
+                        // ToXml writes no value-type attribute for a null value.
+                        XmlNode typeNode = fieldNode.SelectSingleNode("@" + Properties.Resources.DocumentFieldValueType);
+                        valuetype = typeNode == null ? null : typeNode.Value;
                         string valueString = fieldNode.InnerText;
-                        value = ParseFieldValue(valuetype, valueString);
-                        field = new Field(attribute, value);
+                        value = valuetype == null ? null : ParseFieldValue(valuetype, valueString);
+                        field = new Field(name, value, (FieldAttributes)Enum.Parse(typeof(FieldAttributes), attribute));
                         
                         document.Fields.Add(field);
                     }

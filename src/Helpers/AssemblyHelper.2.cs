@@ -26,9 +26,9 @@ namespace Zendarel.Helpers
             {
                 System.Reflection.Assembly assembly = typeof(AssemblyHelper).Assembly;
                 System.IO.Stream stream = assembly.GetManifestResourceStream(string.Format("{0}", filename));
-                m_TextCache.Add(key, stream);
+                m_TextCache.Add(key, stream == null ? null : new System.IO.BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            return (System.IO.Stream)m_TextCache[key];
+            return m_TextCache[key] == null ? null : new System.IO.MemoryStream((byte[])m_TextCache[key], false);
         }
 
         ///<summary>
@@ -64,9 +64,9 @@ namespace Zendarel.Helpers
             {
                 System.Reflection.Assembly assembly = type.Assembly;
                 System.IO.Stream stream = assembly.GetManifestResourceStream(name);
-                m_TextCache.Add(key, stream);
+                m_TextCache.Add(key, stream == null ? null : new System.IO.BinaryReader(stream).ReadBytes((int)stream.Length));
             }
-            return (System.IO.Stream)m_TextCache[key];
+            return m_TextCache[key] == null ? null : new System.IO.MemoryStream((byte[])m_TextCache[key], false);
         }
 
         ///<summary>

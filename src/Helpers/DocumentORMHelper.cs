@@ -104,7 +104,7 @@ namespace Zendarel.Helpers
                 {
                     IDbDataParameter param = cmd.CreateParameter();
                     param.ParameterName = "@p" + index;
-                    param.Value = Convert.ToString(item.Value);
+                    param.Value = item.Value is byte[] ? item.Value : Convert.ToString(item.Value);
                     cmd.Parameters.Add(param);
 
                     sb.AppendFormat("@p{0}, {1},", index, (int)item.Attribute);

@@ -22,11 +22,11 @@ namespace Zendarel.Helpers
 
         /// <summary>
         /// Only quoted href values match, in double or single quotes. The text group stops at the
-        /// first closing anchor tag after the opening one.
+        /// first closing anchor tag after the opening one, across line breaks.
         /// </summary>
         private static Regex reAnchors = new Regex(
             @"<a\s+[^>]*href=(""(?<url>[^""]*)""|'(?<url>[^']*)')[^>]*>(?<text>.*?)</a>",
-            RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
         private static Regex reImages = new Regex(
             @"<img(?:(?=[^>]*\salt=(""(?<text>[^""]*)""|'(?<text>[^']*)')))?\s+[^>]*src=(""(?<url>[^""]*)""|'(?<url>[^']*)')[^>]*>",
             RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -287,8 +287,9 @@ namespace Zendarel.Helpers
     $('body').append( $('<input id=""___has_jquery___"" type=""hidden"" value=""yes"" />') );
 }";
 
-            // The result is true whenever the script call returns anything non-null.
-            object obj = Select(doc, jQueryScript);
+            // The script is a statement, so it runs through Execute, and the marker tells the result.
+            Execute(doc, jQueryScript);
+            object obj = doc.GetElementById("___has_jquery___");
             if (obj != null)
             {
                 return true;

@@ -15,6 +15,7 @@ namespace Zendarel.Tests.Analysis
             Document doc = new Document();
             doc.Fields.Add(new Field("title", title, FieldAttributes.Index | FieldAttributes.Analyse));
             doc.Fields.Add(new Field("size", size));
+            doc.Fields.Add(new Field("data", new byte[] { (byte)size, 0 }));
             return doc;
         }
 
@@ -40,6 +41,7 @@ namespace Zendarel.Tests.Analysis
                     Assert.Equal(1, DocumentORMHelper.Update(conn, "docs", "size = 5 WHERE title = 'b'"));
                     Assert.Equal(1, DocumentORMHelper.Delete(conn, "docs", "title = 'a'"));
                     Assert.Equal(5L, Convert.ToInt64(Scalar(conn, "SELECT size FROM docs")));
+                    Assert.Equal(new byte[] { 2, 0 }, Scalar(conn, "SELECT data FROM docs"));
                 }
             }
             finally
