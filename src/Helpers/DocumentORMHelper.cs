@@ -47,8 +47,8 @@ namespace Zendarel.Helpers
 
             foreach (Field item in doc.Fields)
             {
-                sb.AppendLine(string.Format(",	{0} {1} ", item.Name, item.Value == null ? string.Empty : GetTypestring(item.Value.GetType())));
-                sb.AppendLine(string.Format(",	{0}_attrib INTEGER DEFAULT 0 ", item.Name));
+                sb.AppendLine(string.Format(",	[{0}] {1} ", item.Name, item.Value == null ? string.Empty : GetTypestring(item.Value.GetType())));
+                sb.AppendLine(string.Format(",	[{0}_attrib] INTEGER DEFAULT 0 ", item.Name));
             }
 
             if (pkFields != null && pkFields.Length > 0)
@@ -56,7 +56,7 @@ namespace Zendarel.Helpers
                 sb.Append(",	UNIQUE(");
                 foreach (string pkField in pkFields)
                 {
-                    sb.Append(string.Format("{0},", pkField));
+                    sb.Append(string.Format("[{0}],", pkField));
                 }
                 sb.Remove(sb.Length - 1, 1); // 删除最后一个 ，
                 sb.AppendLine(")");
@@ -104,7 +104,9 @@ namespace Zendarel.Helpers
                 {
                     IDbDataParameter param = cmd.CreateParameter();
                     param.ParameterName = "@p" + index;
-                    param.Value = item.Value is byte[] ? item.Value : Convert.ToString(item.Value);
+                    param.Value = item.Value == null ? DBNull.Value
+                        : item.Value is byte[] || item.Value is double || item.Value is float || item.Value is DateTime ? item.Value
+                        : Convert.ToString(item.Value);
                     cmd.Parameters.Add(param);
 
                     sb.AppendFormat("@p{0}, {1},", index, (int)item.Attribute);

@@ -82,11 +82,16 @@ namespace Zendarel.Helpers
 				{
 					int len = 0;
 					Encoding encoding = null;
+					Decoder decoder = null;
 					while ((len = stream.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						if (encoding == null)
+						{
 							encoding = EncodingHelper.GetEncoding(buffer, len);
-						builder.Append(encoding.GetString(buffer, 0, len));
+							decoder = encoding.GetDecoder();
+						}
+						char[] chars = new char[encoding.GetMaxCharCount(len)];
+						builder.Append(chars, 0, decoder.GetChars(buffer, 0, len, chars, 0));
 						size += len;
 						if (size >= maxSize * 1024)
 						{
@@ -171,14 +176,19 @@ namespace Zendarel.Helpers
 				{
 					int len = 0;
 					Encoding encoding = null;
+					Decoder decoder = null;
 					while ((len = respStream.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						if (encoding == null)
+						{
 							encoding = EncodingHelper.GetEncoding(buffer, len);
+							decoder = encoding.GetDecoder();
+						}
 						byte[] temp;
 						if (encoding != Encoding.UTF8)
 						{
-							temp = Encoding.Convert(encoding, Encoding.UTF8, buffer, 0, len);
+							char[] chars = new char[encoding.GetMaxCharCount(len)];
+							temp = Encoding.UTF8.GetBytes(chars, 0, decoder.GetChars(buffer, 0, len, chars, 0));
 							len = temp.Length;
 						}
 						else

@@ -72,14 +72,15 @@ namespace Zendarel.Search {
 						DocCacher.Add(docId, doc);
 					}
 				}
+				if (doc == null) return null;
 
-				Document result = new Document();
+				Document result = new Document(doc.Id) { Boost = doc.Boost };
 
 				// The result keeps every field of the cached document; fields not requested stay
 				// as names with null values.
 				foreach (Field field in doc.Fields) {
 					if (index.Contains(field.Name)) {
-						result.Fields.Add(doc.GetField(field.Name));
+						result.Fields.Add(field);
 					}
 					else {
 						result.Fields.Add(new Field(field.Name, null));

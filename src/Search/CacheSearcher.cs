@@ -104,15 +104,19 @@ namespace Zendarel.Search
                         this.DocCacher.Add(docId, doc);
                     }
                 }
+                if (doc == null)
+                {
+                    return null;
+                }
 
-                // A new document is returned so the cached one is never handed out. Unrequested
-                // fields stay in it with null values, in the cached field order.
-                Document document = new Document();
+                // A new document with the same Id and Boost is returned so the cached one is never
+                // handed out. Unrequested fields stay in it with null values, in the cached field order.
+                Document document = new Document(doc.Id) { Boost = doc.Boost };
                 foreach (Field field in doc.Fields)
                 {
                     if (d.Contains(field.Name))
                     {
-                        document.Fields.Add(doc.GetField(field.Name));
+                        document.Fields.Add(field);
                     }
                     else
                     {

@@ -161,11 +161,11 @@ namespace Zendarel.Search.Highlight
                         Position current = items[i].Position;
                         Position next = items[i + 1].Position;
 
-                        // Matches whose starts are more than preLength + postLength apart are
+                        // Matches with more than preLength + postLength characters between them are
                         // split. The first is followed by postLength characters and the
                         // placeholder, and the next match follows directly with no leading
                         // context. Closer matches keep all the text between them.
-                        if (next.Start - current.Start > lineMaxLength)
+                        if (next.Start - current.Start - current.Length > lineMaxLength)
                         {
                             builder.Append(items[i].Section);
                             builder.Append(text.Substring(current.Start + current.Length, postLength) + placeHolder);

@@ -144,9 +144,9 @@ namespace Zendarel.Search.Highlight
                     {
                         Index.Position p = list[i].Position;
                         Index.Position pn = list[i + 1].Position;
-                        // Compared as long to avoid overflow; when the next match is this close,
-                        // the whole gap is copied and no placeholder is added.
-                        if (pn.Start - p.Start <= (long)preLength + postLength)
+                        // Compared as long to avoid overflow; when the gap to the next match is this
+                        // short, the whole gap is copied and no placeholder is added.
+                        if (pn.Start - p.Start - p.Length <= (long)preLength + postLength)
                         {
                             result.Append(list[i].HighlightStr);
                             result.Append(content.Substring(p.Start + p.Length, pn.Start - p.Start - p.Length));

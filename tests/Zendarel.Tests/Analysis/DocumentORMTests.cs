@@ -16,6 +16,10 @@ namespace Zendarel.Tests.Analysis
             doc.Fields.Add(new Field("title", title, FieldAttributes.Index | FieldAttributes.Analyse));
             doc.Fields.Add(new Field("size", size));
             doc.Fields.Add(new Field("data", new byte[] { (byte)size, 0 }));
+            doc.Fields.Add(new Field("ratio", size / 3.0));
+            doc.Fields.Add(new Field("added", new DateTime(2024, 3, 5, 10, 20, 30, 123)));
+            doc.Fields.Add(new Field("note", null));
+            doc.Fields.Add(new Field("order", size));
             return doc;
         }
 
@@ -42,6 +46,9 @@ namespace Zendarel.Tests.Analysis
                     Assert.Equal(1, DocumentORMHelper.Delete(conn, "docs", "title = 'a'"));
                     Assert.Equal(5L, Convert.ToInt64(Scalar(conn, "SELECT size FROM docs")));
                     Assert.Equal(new byte[] { 2, 0 }, Scalar(conn, "SELECT data FROM docs"));
+                    Assert.Equal(2 / 3.0, Scalar(conn, "SELECT ratio FROM docs"));
+                    Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30, 123), Scalar(conn, "SELECT added FROM docs"));
+                    Assert.Equal(1L, Scalar(conn, "SELECT COUNT(*) FROM docs WHERE note IS NULL"));
                 }
             }
             finally

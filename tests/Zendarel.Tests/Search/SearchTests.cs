@@ -97,6 +97,8 @@ namespace Zendarel.Tests.Search
                 c.Search(T("apple"), new DefaultScorer(), new PageFilter(0, 5));
                 Assert.Equal(s.Search(T("apple"), new DefaultScorer(), new PageFilter(5, 5)).HitDocs, c.Search(T("apple"), new DefaultScorer(), new PageFilter(5, 5)).HitDocs);
                 Assert.Equal(7, c.SelectDoc(7, "n").GetField("n").Value);
+                Assert.Equal(7, c.SelectDoc(7, "n").Id);
+                Assert.Null(c.SelectDoc(99, "n"));
                 Assert.Equal("kiwi apricot", c.SelectDoc(7).GetField("body").Value);
             }
         }
@@ -121,6 +123,7 @@ namespace Zendarel.Tests.Search
         {
             HitDoc hit = new IndexSearcher(_ix.Big).Search(T("apple") & T("cherry")).HitDocs.Single(h => h.DocId == 10);
             Assert.Equal("kiwi <b>apple</b> <b>cherry</b>", new StandardHighlighter(hit).Highlight("body", "<b>{0}</b>", 5, 10, 10, "..."));
+            Assert.Equal("<b>apple</b> <b>cherry</b>", new StandardHighlighter(hit).Highlight("body", "<b>{0}</b>", 5, 0, 3, "..."));
         }
 
         [Fact]
