@@ -71,7 +71,7 @@ namespace Zendarel.Helpers
             // 将字典读入到列表
             IDictionary table = Open(dictFile, encoding);
             // 创建首词正则
-            Regex expr = new Regex(@"^\d+(?=(\.|、)[^a-z0-9]+?)", RegexOptions.Compiled);
+            Regex expr = new Regex(@"(?<=^\d+(\.|、))[^a-z0-9]+", RegexOptions.Compiled);
 
             #region 单词处理
 
@@ -82,10 +82,10 @@ namespace Zendarel.Helpers
                 {
                     string lines = reader.ReadLine().ToLower();
 
-                    // Matches only the leading digits when they are followed by "." or "、" and at
-                    // least one character outside a-z and 0-9. The lookahead keeps that
-                    // punctuation out of the match, so "12、任务" yields "12" and "3.abc" yields
-                    // nothing. Without Multiline, ^ gives at most one match per line.
+                    // Matches the word after the leading digits and "." or "、", made of characters
+                    // outside a-z and 0-9. The lookbehind keeps the number and that punctuation out
+                    // of the match, so "12、任务" yields "任务" and "3.abc" yields nothing. Without
+                    // Multiline, ^ gives at most one match per line.
                     MatchCollection mcol = expr.Matches(lines);
 
                     foreach (Match m in mcol)

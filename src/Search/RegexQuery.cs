@@ -89,8 +89,7 @@ namespace Zendarel.Search
 
         public override string ToString()
         {
-            // Shows field and value only; options and boost are left out.
-            return string.Format("{0}:{1}", _term.FieldName, _term.Value);
+            return string.Format("{0}{1}:/{2}/{3}^{4}", IsNOT ? "!" : "", _term.FieldName, _term.Value, _options, Boost);
         }
     }
 }

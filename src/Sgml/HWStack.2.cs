@@ -78,8 +78,9 @@ namespace Zendarel.Sgml
         {
             a[i] = null;
             // Array.Copy handles the overlapping source and destination correctly. Later items
-            // shift down one place.
+            // shift down one place, and the freed top slot is emptied.
             System.Array.Copy(a, i + 1, a, i, (top - i) - 1);
+            a[top - 1] = null;
             --top;
         }
     }

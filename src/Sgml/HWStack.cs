@@ -65,8 +65,10 @@ namespace Zendarel.Sgml
         }
         public void RemoveAt(int i) {
             stack[i] = null;
-            // Shifts the later items down one place.
+            // Shifts the later items down one place and empties the freed top slot, so Push
+            // doesn't hand out an item that is still on the stack.
             Array.Copy(stack, i + 1, stack, i, count - i - 1);
+            stack[count - 1] = null;
             count--;
         }
     }

@@ -212,13 +212,13 @@ namespace Zendarel.SpaceManagement
 		{
 			if (!this.head.Disposed)
 			{
-				// Size becomes the new payload length, so this overload replaces the whole content
-				// rather than patching it.
-				this.head.Size = data.Length;
 				if (data.Length > this.head.Capacity)
 				{
 					throw new System.ArgumentOutOfRangeException(eIOTCwgtN7fvJXNYMS.emYpxP33xAq8jO8oJ1.eopWKtZX1(30982));
 				}
+				// Size becomes the new payload length, so this overload replaces the whole content
+				// rather than patching it.
+				this.head.Size = data.Length;
 				bool flag = false;
 				System.IO.Stream stream = default(System.IO.Stream);
 				try

@@ -49,6 +49,7 @@ namespace Zendarel.IO.ObjectStream
 
         public void Clear()
         {
+            Array.Clear(_buffer, 8, _buffer.Length - 8);
             _count = _bytesLength = 0;
             _pointer = 8;
         }
@@ -58,10 +59,10 @@ namespace Zendarel.IO.ObjectStream
             byte[] buffer = ObjectConverter.ObjectToBytes(value, _formatter);
 
             // When the record does not fit, nothing is written and the count stays the same. The
-            // return value is then the shortfall plus 8.
+            // return value is then the negative of the shortfall plus 8.
             if (_pointer + buffer.Length + 4 > _buffer.Length)
             {
-                return (_pointer + buffer.Length + 12) - _buffer.Length;
+                return -((_pointer + buffer.Length + 12) - _buffer.Length);
             }
 
             BitConverter.GetBytes(buffer.Length).CopyTo(_buffer, _pointer);
@@ -90,6 +91,8 @@ namespace Zendarel.IO.ObjectStream
 
         public void Close()
         {
+            if (_pointer == -1)
+                return;
             Flush();
 
             _pointer = -1;

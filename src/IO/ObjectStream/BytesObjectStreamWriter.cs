@@ -51,8 +51,9 @@ namespace Zendarel.IO.ObjectStream
         /// </summary>
         public void Clear()
         {
-            // Only counters reset; old bytes remain, and the header keeps its old values until
-            // Flush.
+            // The old records are zeroed, as the reader stops at a zero length prefix; the header
+            // keeps its old values until Flush.
+            Array.Clear(this._buffer, 8, this._buffer.Length - 8);
             this._capacity = this._bufferLen = 0;
             this._position = 8;
         }

@@ -110,6 +110,8 @@ namespace Zendarel.IO.ObjectStream
 		/// </summary>
 		public void Close()
 		{
+			if (this.offset == -1)
+				return;
 			this.Flush();
 			this.offset = -1;
 			this.count = -1;

@@ -50,6 +50,10 @@ namespace Zendarel.Tests.Storage
             Assert.True(bw.Write(new string('x', 100)) < 0);
             bw.Flush();
             Assert.Equal(new object[] { "abc", 42 }, new BytesObjectStreamReader(bw.Buffer, f).ReadToEnd());
+            bw.Clear();
+            bw.Write("z");
+            bw.Flush();
+            Assert.Equal(new object[] { "z" }, new BytesObjectStreamReader(bw.Buffer, f).ReadToEnd());
 
             ISpaceBlock block = new BoundTag(new MemoryStream()).Allocate(256);
             SpaceBlockObjectStreamWriter sw = new SpaceBlockObjectStreamWriter(block, f);
